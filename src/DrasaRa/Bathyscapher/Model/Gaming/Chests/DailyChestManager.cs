@@ -1,0 +1,102 @@
+using System;
+using TorroLor;
+using DrasaRa.Bathyscapher.Model.Core.Configuration;
+using DrasaRa.Bathyscapher.Model.Core.Providing;
+using DrasaRa.Bathyscapher.Model.Gaming.Shop;
+using DrasaRa.Bathyscapher.Model.Saving;
+using SimpleJSON;
+using UniRx;
+
+namespace DrasaRa.Bathyscapher.Model.Gaming.Chests
+{
+	/// <summary>
+	/// Holds the subscriber daily chest and its cooldown end time, in the same clock units as
+	/// Chronometer.TimeModule.ActualTime.
+	/// </summary>
+	public class DailyChestManager : IEncodable
+	{
+		private const string timeToNextChestKey = "tm_to_nxt_chst";
+
+		private readonly Subject<Null> onUpdateDailyChest = new Subject<Null>();
+		
+		private Chest.Base chestBase;
+		private IProvidersRepository repository;
+		private ChestsProcessor processor;
+
+		private IChest chest;
+		private long timeToNextChest;
+		private long startTime;
+		
+		public DailyChestManager(IProvidersRepository repository, GameConfiguration gameConfiguration, JSONNode saveData, ChestsProcessor processor)
+		{
+			chestBase = gameConfiguration.collections.dailyChest;
+			this.processor = processor;
+			this.repository = repository;
+
+			if (saveData == null)
+			{
+				timeToNextChest = 0L;
+			}
+			else
+			{
+				InitializeFromSave(saveData);
+			}
+		}
+		
+		public IObservable<Null> OnUpdateDailyChest
+		{
+			get { return onUpdateDailyChest; }
+		}
+
+		public long TimeToNextChest
+		{
+			get { return timeToNextChest; }
+		}
+
+		public bool ChestIsTaken
+		{
+			// A zero end time, the default without a save, means the chest is available.
+			get { return Chronometer.TimeModule.ActualTime < TimeToNextChest; }
+		}
+
+		public bool ChestIsAvalible
+		{
+			get { return repository.ShopingProvider.SubscriptionModule.IsThisFeatureAvailable(SubscriptionFeature.DAILY_CHEST); }
+		}
+
+		public IChest Chest
+		{
+			get
+			{
+				// Created once and reused, so every daily claim returns the same chest instance
+				// and reward.
+				return chest ?? (chest = processor.OpenChest(chestBase));
+			}
+		}
+
+		public IChest TakeDailyBonus()
+		{
+			// The cooldown starts when claimed, e.g. claimed at 1000 with timeBetweenChest 86400
+			// gives next chest at 87400.
+			timeToNextChest = Chronometer.TimeModule.ActualTime + chestBase.timeBetweenChest;
+			onUpdateDailyChest.OnNext(null);
+
+			return Chest;
+		}
+
+		JSONNode IEncodable.ToJSON()
+		{
+			JSONNode res = new JSONObject();
+			// Float cast loses precision for large timestamps, same as the processor's saved
+			// times.
+			res[timeToNextChestKey] = (float)timeToNextChest;
+			
+			return res;
+		}
+		
+		private void InitializeFromSave(JSONNode saveData)
+		{
+			timeToNextChest = saveData[timeToNextChestKey].AsLong;
+		}
+	}
+}

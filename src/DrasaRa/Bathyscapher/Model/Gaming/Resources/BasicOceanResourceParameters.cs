@@ -1,0 +1,20 @@
+using TorroLor.Quests.Addons.Classified;
+using DrasaRa.Bathyscapher.Model.Gaming.Traveling;
+using DrasaRa.Bathyscapher.Model.Quests.Actions.Classified.Gaming;
+using SimpleJSON;
+
+namespace DrasaRa.Bathyscapher.Model.Gaming.Resources
+{
+    public abstract class BasicOceanResourceParameters
+    {
+        /// <summary>
+        /// Read from remote configuration; a missing key reads as 0.
+        /// </summary>
+        public readonly float tutorialSpeedFactor;
+
+        public BasicOceanResourceParameters(JSONNode node)
+        {
+            tutorialSpeedFactor = node["tutorial_speed_factor"].AsFloat;
+        }
+    }
+}

@@ -1,0 +1,97 @@
+using System;
+
+using JetBrains.Annotations;
+
+using UnityEngine;
+
+namespace TorroLor.Ads.ApplovinAds
+{
+    /// <summary>
+    /// Receives AppLovin events by object name and keeps a rewarded ad loaded, retrying failed
+    /// loads up to three times.
+    /// </summary>
+    internal class AppLovinProcessor : MonoBehaviour
+    {
+        private const int maxLoadTryCount = 3;
+        private       int loadAdsTryCount;
+
+        [CanBeNull] private Block adsShowedBlock;
+
+        internal void Activate()
+        {
+
+            AppLovin.SetUnityAdListener(gameObject.name);
+
+            Preload();
+        }
+
+        internal void Show([NotNull] Block onSuccess)
+        {
+            // If no ad is ready the call returns without invoking any callback.
+            if (AppLovin.IsIncentInterstitialReady() == false)
+            {
+                return;
+            }
+
+            adsShowedBlock = onSuccess;
+            AppLovin.ShowRewardedInterstitial();
+        }
+
+        private void Preload()
+        {
+            // After three consecutive failures loading stops until a later success resets the
+            // count.
+            if (loadAdsTryCount >= maxLoadTryCount)
+            {
+                return;
+            }
+
+            AppLovin.LoadRewardedInterstitial();
+        }
+
+        #region Messages
+
+        /// <summary>
+        /// Invoked by name through the SDK's Unity listener, so the name and signature must stay as
+        /// is.
+        /// </summary>
+        private void onAppLovinEventReceived(string e)
+        {
+            if (string.Equals(e, "LOADEDREWARDED"))
+            {
+                OnAdLoaded();
+            }
+            else if (string.Equals(e, "LOADREWARDEDFAILED"))
+            {
+                OnAdLoadFailed();
+            }
+            else if (string.Equals(e, "HIDDENREWARDED"))
+            {
+                OnAdHidden();
+            }
+        }
+
+       
+        #endregion
+
+        private void OnAdLoaded()
+        {
+            loadAdsTryCount = 0;
+        }
+
+        private void OnAdLoadFailed()
+        {
+            ++loadAdsTryCount;
+            Preload();
+        }
+
+        private void OnAdHidden()
+        {
+            // The next ad is requested before the reward callback runs; the stored callback is
+            // cleared so it fires once.
+            Preload();
+            DelegateUtils.SafeInvoke(adsShowedBlock);
+            adsShowedBlock = null;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace TorroLor.Clans.Model
+{
+    /// <summary>
+    /// InClan is zero, so a default UserStatus reads as InClan, not NoClan.
+    /// </summary>
+    internal enum UserStatus
+    {
+        InClan,
+        Kicked,
+        Left,
+        NoClan,
+        ClanDisbanded
+    }
+}

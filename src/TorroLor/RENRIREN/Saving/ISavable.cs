@@ -1,0 +1,10 @@
+namespace TorroLor.RENRIREN.Saving
+{
+	internal interface ISavable
+	{
+		/// <summary>
+		/// Returns a Save, the element type of ISaveState.Saves.
+		/// </summary>
+		Save ToSave();
+	}
+}
