@@ -233,5 +233,23 @@ namespace TorroLor
 			}
 			return new PDouble (0);
 		}
+
+		/// <summary>
+		/// Parse without exceptions: false for malformed input or a hash mismatch, with result 0.
+		/// </summary>
+		public static bool TryParse (string str, out PDouble result)
+		{
+			result = new PDouble (0);
+			var strs = str == null ? new string[0] : str.Split (new char[] { '|' });
+			int hash;
+			long val, k;
+			if (strs.Length < 3 || !int.TryParse (strs [0], out hash) || !long.TryParse (strs [1], out val) || !long.TryParse (strs [2], out k))
+				return false;
+			var intProtected = new PDouble (val, k);
+			if (hash != intProtected.Offset.GetHashCode ())
+				return false;
+			result = new PDouble (intProtected.Value);
+			return true;
+		}
 	}
 }

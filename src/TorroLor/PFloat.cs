@@ -216,5 +216,23 @@ namespace TorroLor
 			}
 			return new PFloat (0);
 		}
+
+		/// <summary>
+		/// Parse without exceptions: false for malformed input or a hash mismatch, with result 0.
+		/// </summary>
+		public static bool TryParse (string str, out PFloat result)
+		{
+			result = new PFloat (0);
+			var strs = str == null ? new string[0] : str.Split (new char[] { '|' });
+			int hash;
+			int val, k;
+			if (strs.Length < 3 || !int.TryParse (strs [0], out hash) || !int.TryParse (strs [1], out val) || !int.TryParse (strs [2], out k))
+				return false;
+			var intProtected = new PFloat (val, k);
+			if (hash != intProtected.Offset.GetHashCode ())
+				return false;
+			result = new PFloat (intProtected.Value);
+			return true;
+		}
 	}
 }

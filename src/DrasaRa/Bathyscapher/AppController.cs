@@ -282,7 +282,7 @@ namespace DrasaRa.Bathyscapher
 			else
 			{
 				IsInitialized = false;
-				loader.LoadScene(new ValidateSceneParams(), block: OnValidateSceneLoaded, fullBlocker: true);
+				loader.LoadScene(new ValidateSceneParams(), callback: OnValidateSceneLoaded, forceLoad: true);
 			}
 		}
 

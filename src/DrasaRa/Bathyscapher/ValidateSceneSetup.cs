@@ -2,12 +2,9 @@ using TorroLor;
 using DrasaRa.Bathyscapher.Audio;
 using DrasaRa.Bathyscapher.Model;
 using DrasaRa.Bathyscapher.Model.Gaming;
-using DrasaRa.Bathyscapher.Model.MainMenu;
 using DrasaRa.Bathyscapher.Model.Tutorial;
 using DrasaRa.Bathyscapher.Presentation;
 using DrasaRa.Bathyscapher.SceneLoading;
-using DrasaRa.Bathyscapher.View.FlexUi;
-using DrasaRa.Bathyscapher.View.Riders;
 using UniRx;
 using UnityEngine;
 

@@ -7,6 +7,7 @@ namespace TorroLor.Resolutor
     {
         InitializeFailed = -1,
         NotInitiated = 0,
+        Idle = 3,
         Initialising = 1,
         Initialized = 2
     }

@@ -1,5 +1,4 @@
 using TorroLor;
-using DrasaRa.Bathyscapher.ScriptableObjects.Configuration;
 using UnityEngine;
 using UnityEngine.UI;
 using Spine;

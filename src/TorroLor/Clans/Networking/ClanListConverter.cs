@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using TorroLor.Clans.Model;
 using TorroLor.GameCore.Networking;
-using TorroLor.Utils.Debug;
 using JetBrains.Annotations;
 using SimpleJSON;
 

@@ -1,6 +1,5 @@
 using TorroLor.Clans.Model;
 using TorroLor.GameCore.Networking;
-using TorroLor.Utils.Debug;
 using SimpleJSON;
 
 // ReSharper disable once CheckNamespace

@@ -21,7 +21,6 @@ using TorroLor.GameCore.Features.Save;
 using TorroLor.GameCore.Features.AppUpdate;
 using TorroLor.GameCore.Features.Ads;
 using TorroLor.GameCore.Features.BBGames;
-using TorroLor.GameCore.GCSettings;
 
 namespace TorroLor.GameCore.Features
 {

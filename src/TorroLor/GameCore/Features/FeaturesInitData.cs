@@ -1,8 +1,5 @@
 using UnityEngine;
 using TorroLor.GameCore.Features.Alerts;
-using TorroLor.GameCore.Features.Report;
-using TorroLor.GameCore.Privacy;
-using TorroLor.GameCore.Features.Utils.Bus;
 
 namespace TorroLor.GameCore.Features
 {

@@ -1,6 +1,5 @@
 using TorroLor.RENRIREN.General;
 using TorroLor.RENRIREN.Modules.Codes;
-using TorroLor.RENRIREN.Modules.Debugging;
 using TorroLor.RENRIREN.Modules.Files;
 using TorroLor.RENRIREN.Modules.GDPR;
 using TorroLor.RENRIREN.Modules.Purchasing;

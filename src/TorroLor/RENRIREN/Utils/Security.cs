@@ -37,5 +37,31 @@ namespace TorroLor.RENRIREN.Utils
         {
             return string.Equals(serverKey, GetServerKey(input, randKey));
         }
+
+        /// <summary>
+        /// Hash of a downloaded file in the server's form "prefix-md5", where md5 is taken over the file's md5, prefix and key
+        /// </summary>
+        /// <returns>Hash string, or empty if there is no such file.</returns>
+        internal static string GetMD5Hash(string prefix, string key, string filePath)
+        {
+            if (!System.IO.File.Exists(filePath))
+            {
+                return string.Empty;
+            }
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+            using (var stream = System.IO.File.OpenRead(filePath))
+            {
+                var fileHash = BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", string.Empty).ToLowerInvariant();
+                return prefix + "-" + TorroLor.Utils.Security.GetMD5Hash(fileHash + prefix + key, TorroLor.Utils.Security.MD5Format.lower);
+            }
+        }
+
+        /// <summary>
+        /// Compares two hashes ignoring case; an empty hash equals nothing
+        /// </summary>
+        internal static bool EqualHashes(string first, string second)
+        {
+            return !string.IsNullOrEmpty(first) && string.Equals(first, second, StringComparison.OrdinalIgnoreCase);
+        }
     }
 }

@@ -18,7 +18,6 @@ using UniRx;
 using UnityEngine;
 
 using TorroLor;
-using TorroLor.UI.MonoAdapted;
 
 using DrasaRa.Bathyscapher.Model.Analytics;
 

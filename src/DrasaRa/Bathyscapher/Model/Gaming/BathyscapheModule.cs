@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DrasaRa.Bathyscapher.Model.Common;
 using DrasaRa.Bathyscapher.Model.Core.Configuration;
 using DrasaRa.Bathyscapher.Model.Core.Providing;
 using DrasaRa.Bathyscapher.Model.Gaming.BathyscapheOffer;
@@ -12,7 +11,6 @@ using SimpleJSON;
 using UniRx;
 using TorroLor.Utils.Collections;
 using TorroLor;
-using TorroLor.Diagnostics;
 using DrasaRa.Bathyscapher.Model.Saving;
 using DrasaRa.Bathyscapher.Model.Analytics;
 

@@ -2,21 +2,16 @@ using DrasaRa.Bathyscapher.Model.Gaming.Achievements;
 using DrasaRa.Bathyscapher.Model.Gaming.Artifacts;
 using DrasaRa.Bathyscapher.Model.Gaming.Effects;
 using DrasaRa.Bathyscapher.Model.Gaming.Paywall;
-using DrasaRa.Bathyscapher.Model.Gaming.PlayerWallet;
 using DrasaRa.Bathyscapher.Model.Gaming.Rockfall;
 using DrasaRa.Bathyscapher.Model.Gaming.Quests;
 using DrasaRa.Bathyscapher.Model.Gaming.Traveling;
 using DrasaRa.Bathyscapher.Model.Saving;
 using SimpleJSON;
 using TorroLor.Chronometer;
-using TorroLor.GameCore.CraftingSpace;
 using DrasaRa.Bathyscapher.Model.Analytics;
 using DrasaRa.Bathyscapher.Model.Core;
 using DrasaRa.Bathyscapher.Model.Core.Configuration;
-using DrasaRa.Bathyscapher.Model.Core.Configuration.GameComponents.Data;
 using DrasaRa.Bathyscapher.Model.Core.Providing;
-using DrasaRa.Bathyscapher.Model.Gaming.Achievements.Conditions;
-using DrasaRa.Bathyscapher.Model.Gaming.Rewards;
 using DrasaRa.Bathyscapher.Model.Gaming.Shop;
 using DrasaRa.Bathyscapher.Model.Gaming.Storaging;
 using DrasaRa.Bathyscapher.Model.LocalNotification;
@@ -24,7 +19,6 @@ using DrasaRa.Bathyscapher.Model.Repeller;
 using DrasaRa.Bathyscapher.Model.Rockets;
 using DrasaRa.Common;
 using UnityEngine;
-using BigDouble = TorroLor.GameCore.CraftingSpace.BigDouble;
 
 namespace DrasaRa.Bathyscapher.Model.Gaming
 {

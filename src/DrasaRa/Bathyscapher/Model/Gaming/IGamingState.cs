@@ -14,8 +14,6 @@ using DrasaRa.Bathyscapher.Model.Repeller;
 using DrasaRa.Bathyscapher.Model.Rockets;
 using DrasaRa.Bathyscapher.Model.Saving;
 using DrasaRa.Bathyscapher.Model.Tutorial;
-using DrasaRa.Bathyscapher.Presentation.Game.Dive;
-using DrasaRa.Bathyscapher.Presentation.LocalNotification;
 using DrasaRa.Bathyscapher.Presentation.UI.Screens;
 
 namespace DrasaRa.Bathyscapher.Model.Gaming

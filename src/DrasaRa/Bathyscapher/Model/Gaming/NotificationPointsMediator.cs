@@ -1,12 +1,9 @@
+using System;
 using TorroLor;
-using TorroLor.Clans.Data.Common;
-using TorroLor.Clans.TaskProcessor.Operation.Entity.GetChatMembersFullInfo;
 using TorroLor.GameCore;
 using TorroLor.GameCore.Features.Chronometer;
 using TorroLor.GameCore.Features.Clans;
 using TorroLor.GameCore.Features.CoreDefaults;
-using TorroLor.GameCore.Social.Profiles;
-using TorroLor.GameCore.Social.Profiles.MonoBases;
 using DrasaRa.Bathyscapher.Model.Core;
 using DrasaRa.Bathyscapher.Model.Core.Configuration;
 using DrasaRa.Bathyscapher.Model.Gaming.Artifacts;

@@ -1,3 +1,4 @@
+using System;
 using SimpleJSON;
 using DrasaRa.Bathyscapher.Model.Saving;
 using UniRx;

@@ -1,23 +1,15 @@
 using TorroLor;
-using TorroLor.Quests;
-using DrasaRa.Bathyscapher.Model.Amounts;
 using DrasaRa.Bathyscapher.Model.Analytics;
 using DrasaRa.Bathyscapher.Model.Gaming.Effects;
 using DrasaRa.Bathyscapher.Model.Gaming.Quests;
-using DrasaRa.Bathyscapher.Model.Gaming.States;
 using DrasaRa.Bathyscapher.Model.Gaming.Storaging;
-using DrasaRa.Bathyscapher.Model.Gaming.Timeline;
 using DrasaRa.Bathyscapher.Model.Gaming.Traveling;
 using DrasaRa.Bathyscapher.Model.Saving;
 using DrasaRa.Bathyscapher.Presentation.UI.Localization;
 using DrasaRa.Bathyscapher.ViewModel.Amounts;
-using TorroLor.GameCore.Features.Keys;
-using Common;
 using SimpleJSON;
 using System;
 using System.Collections.Generic;
-using DrasaRa.Bathyscapher.Planning;
-using TorroLor.GameCore.Features.Bundling;
 
 namespace DrasaRa.Bathyscapher.Model.Gaming
 {

@@ -28,7 +28,7 @@ namespace DrasaRa.Bathyscapher.Model.Messaging {
 			get { return message; }
 		}
 
-		public bool AddMessage(ShortMessageType type, Block onClick = null, string quantity = null, bool replaceable = false) {
+		public bool AddMessage(ShortMessageType type, Block onClick = null, string quantity = null, bool replaceable = false, bool showOverAll = false) {
 			// Messages are dropped, not deferred, until the basic tutorial is done and while the
 			// new-bathyscaphe tutorial may show.
 			if (!tutorialManager.State.BasicTutorialCompleted || tutorialManager.CanShowNewBathyscapheTutorial)

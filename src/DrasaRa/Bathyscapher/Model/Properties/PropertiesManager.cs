@@ -1,12 +1,9 @@
 using UniRx;
-using DrasaRa.Bathyscapher.Model.Loading;
 using DrasaRa.Bathyscapher.Model.Saving;
 using DrasaRa.Bathyscapher.Model.Core.Providing;
-using TorroLor.GameCore.BBGTools;
 using SimpleJSON;
 using TorroLor.GameCore.Features;
 using System;
-using DrasaRa.Bathyscapher.Model.Marketing;
 
 namespace DrasaRa.Bathyscapher.Model.Properties {
 	/// <summary>

@@ -1,22 +1,16 @@
 using System;
 using System.Linq;
 using TorroLor;
-using TorroLor.Architecture.Attributes;
-using TorroLor.Extensions.Notifications;
-using Common.RemConfig;
 using DrasaRa.Bathyscapher.Model.Analytics;
 using DrasaRa.Bathyscapher.Model.Core.Providing;
 using DrasaRa.Bathyscapher.Model.Gaming.Shop;
 using DrasaRa.Bathyscapher.Model.Gaming.Traveling;
 using DrasaRa.Bathyscapher.Model.Gaming;
-using DrasaRa.Bathyscapher.Model.Gaming.Upgrading;
 using DrasaRa.Bathyscapher.Model.Saving;
 using DrasaRa.Bathyscapher.Presentation.UI.Localization;
 using UniRx;
 using TorroLor.GameCore.Features.Clans;
 using TorroLor.GameCore;
-using Common;
-using TorroLor.GameCore.PushNotifications;
 
 namespace DrasaRa.Bathyscapher.Model.Repeller
 {
@@ -83,7 +77,7 @@ namespace DrasaRa.Bathyscapher.Model.Repeller
             Base baseData, 
             SimpleJSON.JSONNode saveData)
         {
-            clansFeature = FENLERIO.Features.GetFeature<ClansFeature>();
+            clansFeature = BBGC.Features.GetFeature<ClansFeature>();
 
             this.repository = repository;
             this.baseData = baseData;

@@ -1,7 +1,6 @@
 using TorroLor;
 using TorroLor.GameCore;
 using TorroLor.Utils.Collections;
-using TorroLor.Utils.Iteration;
 using DrasaRa.Bathyscapher.Model.Analytics;
 using DrasaRa.Bathyscapher.Model.Core.Providing;
 using DrasaRa.Bathyscapher.Model.Gaming;
@@ -11,7 +10,6 @@ using SimpleJSON;
 using System;
 using System.Collections.Generic;
 using UniRx;
-using Ads;
 
 namespace DrasaRa.Bathyscapher.Model.Rockets
 {

@@ -1,6 +1,4 @@
 using TorroLor;
-using Engine.Backend.PurchaseHisture;
-using Engine.Backend.ShopingManager;
 using DrasaRa.Bathyscapher.Model.Gaming.Shop;
 using UnityEngine.Purchasing;
 

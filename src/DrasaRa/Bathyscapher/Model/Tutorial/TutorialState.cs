@@ -1,3 +1,4 @@
+using System;
 using TorroLor;
 using SimpleJSON;
 using UniRx;

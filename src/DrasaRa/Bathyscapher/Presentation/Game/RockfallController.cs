@@ -1,9 +1,9 @@
 using TorroLor.GameCore;
 using UnityEngine;
 using Zenject;
-using TorroLor.GameCore.Extensions;
 using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Model.Gaming.Paywall;
+using DrasaRa.Bathyscapher.Presentation.Game.Oceans;
 using DrasaRa.Bathyscapher.Presentation.Game.Oceans.Decoration;
 using DrasaRa.Bathyscapher.Presentation.Game.UI;
 using DrasaRa.Bathyscapher.Presentation.UI;

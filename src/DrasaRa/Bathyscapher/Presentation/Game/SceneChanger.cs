@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using TorroLor.GameCore;
-using TorroLor.GameCore.Api;
-using TorroLor.GameCore.Extensions;
 using DrasaRa.Bathyscapher.Model.Gaming;
-using DrasaRa.Bathyscapher.Model.Gaming.HouseModule;
 using DrasaRa.Bathyscapher.Model.Gaming.Traveling;
 using DrasaRa.Bathyscapher.Model.Tutorial;
 using DrasaRa.Bathyscapher.Presentation.Game.Oceans; 

@@ -2,8 +2,6 @@ using System;
 using TorroLor;
 using TorroLor.GameCore.Graphic;
 using DrasaRa.Bathyscapher.Model.Tutorial;
-using DrasaRa.Bathyscapher.ProjectManagement.Bundling;
-using DrasaRa.Bathyscapher.ProjectManagement.Configuration.Bundling;
 using DrasaRa.Bathyscapher.Views.Buttons;
 using DrasaRa.Bathyscapher.Presentation.UI.Screens;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Zenject;
-using App;
 using DrasaRa.Bathyscapher.Presentation.UI.Screens;
 using DrasaRa.Bathyscapher.Model.Shoping;
 using UnityEngine.UI;

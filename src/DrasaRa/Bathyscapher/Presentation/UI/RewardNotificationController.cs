@@ -1,4 +1,3 @@
-using TorroLor.GameCore.Animations;
 using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Presentation.UI.Localization;
 using DrasaRa.Bathyscapher.Presentation.UI.DropItems;
@@ -7,8 +6,6 @@ using UnityEngine.UI;
 using Zenject;
 using System.Collections.Generic;
 using UniRx;
-using DrasaRa.Bathyscapher.Presentation.Sound.Interfaces;
-using TorroLor.GameCore.Pooling;
 using TorroLor.GameCore.Graphic;
 using TorroLor.Resolutor;
 

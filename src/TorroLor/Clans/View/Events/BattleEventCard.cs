@@ -64,7 +64,7 @@ namespace TorroLor.Clans.View.Events
         {
             base.OnInjectFinish();
 
-            this.Chronometer = FENLERIO.Features.GetFeature<ChronometerFeature>();
+            this.Chronometer = BBGC.Features.GetFeature<ChronometerFeature>();
         }
 
         protected override void OnDestroy()

@@ -24,7 +24,7 @@ namespace TorroLor.GameCore.Features.Chronometer
         private FailBlock initFailBlock;
 
         internal ChronometerFeature(ChronometerFeatureConfig config, IAppEvents appEvents)
-            : base(FeatureName.Chronometer, "Chronometer Feature")
+            : base((int)FeaturePriority.Chronometer, "Chronometer Feature")
         {
             this.config = config;
             this.appEvents = appEvents;

@@ -13,7 +13,7 @@ namespace TorroLor.GameCore.Features.Clans
         public ClanCore Core { get; private set; }
 
         internal ClansFeature(ClansFeatureConfig config)
-            : base(FeatureName.Clans, "Clans Feature")
+            : base((int)FeaturePriority.Clans, "Clans Feature")
         {
             this.config = config;
         }

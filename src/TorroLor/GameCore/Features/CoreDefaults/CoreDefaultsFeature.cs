@@ -77,7 +77,7 @@ namespace TorroLor.GameCore.Features.CoreDefaults
         public string StartVersion => state != null ? state.startVersion : string.Empty;
 
         internal CoreDefaultsFeature(CoreDefaultsFeatureConfig config, IAppEvents appEvents)
-            : base(FeatureName.CoreDefaults, "CoreDefaults Feature")
+            : base((int)FeaturePriority.CoreDefaults, "CoreDefaults Feature")
         {
             this.appEvents = appEvents;
             this.config = config;

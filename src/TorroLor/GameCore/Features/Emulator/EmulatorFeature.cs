@@ -7,7 +7,7 @@ namespace TorroLor.GameCore.Features.Emulator
     internal class EmulatorFeature : Feature
     {
         internal EmulatorFeature()
-            : base(FeatureName.Emulator, "Emulator Feature")
+            : base((int)FeaturePriority.Emulator, "Emulator Feature")
         {
         }
 

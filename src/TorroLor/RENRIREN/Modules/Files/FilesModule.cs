@@ -184,10 +184,10 @@ namespace TorroLor.RENRIREN.Modules.Files
 
 				// The part of the server hash before the first '-' is passed as the first argument
 				// to the hash call, and the full string is then compared.
-				string localFileHash = Security.GetMD5Hash(renrirenHash.Split('-')[0], Common.SecretKey, version.ResourceDirectory + "/" + res["filename"].Value);
-				Logger.LogFormat("renriren: {0} | file: {1} | is {2}", renrirenHash, localFileHash, Security.EqualHashes(renrirenHash, localFileHash) ? "valid" : "invalid");
+				string localFileHash = Utils.Security.GetMD5Hash(renrirenHash.Split('-')[0], Common.SecretKey, version.ResourceDirectory + "/" + res["filename"].Value);
+				Logger.LogFormat("renriren: {0} | file: {1} | is {2}", renrirenHash, localFileHash, Utils.Security.EqualHashes(renrirenHash, localFileHash) ? "valid" : "invalid");
 
-				if(Security.EqualHashes(renrirenHash, localFileHash) == false)
+				if(Utils.Security.EqualHashes(renrirenHash, localFileHash) == false)
 				{
 					DelegateUtils.SafeInvoke(onFail);
 					return;
@@ -244,8 +244,8 @@ namespace TorroLor.RENRIREN.Modules.Files
 			state.IsUpdating = false;
 			state.IsProcessingArchive = true;
 
-			string localHash = Security.GetMD5Hash(hashString.Split('-')[0], Common.SecretKey, archiveFileName);
-			if(Security.EqualHashes(hashString, localHash) == false)
+			string localHash = Utils.Security.GetMD5Hash(hashString.Split('-')[0], Common.SecretKey, archiveFileName);
+			if(Utils.Security.EqualHashes(hashString, localHash) == false)
 			{
 				Logger.LogFormat("Different hashes:: server: {0} | file: {1}", hashString, localHash);
 				state.IsProcessingArchive = false;

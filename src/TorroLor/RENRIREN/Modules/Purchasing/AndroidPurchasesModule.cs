@@ -190,6 +190,12 @@ namespace TorroLor.RENRIREN.Modules.Purchasing
             DelegateUtils.SafeInvoke(onSuccess, activeSubscrs);
         }
 
+        // Google Play hands owned purchases back through the listener on init, so nothing is left to restore.
+        internal override void RestorePurchases(Block onSuccess, FailBlock onFail) => DelegateUtils.SafeInvoke(onSuccess);
+
+        internal override void CheckPurchaseIsActive(PurchaseRENRIRENItem purchaseItem, Block<bool> onFinish) =>
+            DelegateUtils.SafeInvoke(onFinish, state.GetStoredPurchase(purchaseItem.PlatformInAppName)?.IsActive == true);
+
         protected override void InvokeGetProductsInfo(PurchaseItemBlock onSuccess, FailBlock onFail)
         {
             AndroidJavaRunnable onSuccessRunnable = new AndroidJavaRunnable(() =>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DrasaRa.Bathyscapher.Model.Common.AppContext.Globals;
 using DrasaRa.Bathyscapher.Model.Gaming.Storaging;
 using DrasaRa.Bathyscapher.Model.Saving;
 using UniRx;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DrasaRa.Bathyscapher.Model.Core.Providing;
 using DrasaRa.Bathyscapher.Model.Gaming.Effects;
-using DrasaRa.Bathyscapher.Model.Common.AppContext.Globals;
 using DrasaRa.Bathyscapher.Model.Gaming.Achievements;
 using DrasaRa.Bathyscapher.Model.Gaming.Traveling;
 using DrasaRa.Bathyscapher.Model.Saving;
@@ -276,7 +275,7 @@ namespace DrasaRa.Bathyscapher.Model.Gaming.Artifacts
                 repository.ShopingProvider.SpendHardCurrency(artifact.baseData.hardCost, 
                     () =>
                     {
-                        AnalyticsManager.Instance.PurchaseOfArtifacts(artifact);
+                        AnalyticsManager.Instance.PurchaseOfArtifacts(artifact, false);
                         ActivateArtifact(artifact);
                         DelegateUtils.SafeInvoke(onSuccess);
                     }, onFail);
@@ -306,7 +305,7 @@ namespace DrasaRa.Bathyscapher.Model.Gaming.Artifacts
                     ActivateArtifact(artifact);
                     DelegateUtils.SafeInvoke(onSuccess);
                     AnalyticsManager.Instance.PurchaseOfArtifacts(artifact, false, forContinue);
-                }, onFail: onFail);
+                }, null, onFail);
             }
         }
 

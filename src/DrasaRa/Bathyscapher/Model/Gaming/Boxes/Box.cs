@@ -3,7 +3,6 @@ using UnityEngine;
 using SimpleJSON;
 
 using DrasaRa.Common;
-using DrasaRa.Bathyscapher.Model.Core.Boosting;
 
 namespace DrasaRa.Bathyscapher.Model.Gaming.Boxes
 {

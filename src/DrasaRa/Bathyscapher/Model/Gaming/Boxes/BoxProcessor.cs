@@ -8,7 +8,6 @@ using UnityEngine;
 using TorroLor.Utils.Collections;
 
 using DrasaRa.Common;
-using DrasaRa.Bathyscapher.Model.Core.Boosting;
 using DrasaRa.Bathyscapher.Model.Core.Providing;
 using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Model.Gaming.Chests;

@@ -1,5 +1,6 @@
 using System;
 using TorroLor;
+using Chronometer = TorroLor.Chronometer;
 using DrasaRa.Bathyscapher.Model.Core.Configuration;
 using DrasaRa.Bathyscapher.Model.Core.Providing;
 using DrasaRa.Bathyscapher.Model.Gaming.Shop;

@@ -129,7 +129,7 @@ namespace DrasaRa.Bathyscapher.Model.Gaming.Details
 			}
 		}
 
-		public static uint GetColorByDetailType(DetailType type)
+		public static uint GetColorByDetailType(this DetailType type)
 		{
 			return detailColors[(int)type];
 		}

@@ -1,10 +1,7 @@
 using DrasaRa.Bathyscapher.Model.Gaming.Chests;
-using DrasaRa.Bathyscapher.Model.Gaming.WorkingTools;
 using TorroLor;
 using DrasaRa.Bathyscapher.Model.Gaming.Artifacts;
-using DrasaRa.Bathyscapher.Model.Gaming.Chests.OpenNotifications;
 using DrasaRa.Bathyscapher.Model.Gaming.Details;
-using DrasaRa.Bathyscapher.Model.Gaming.Tentacles;
 using DrasaRa.Bathyscapher.Model.Gaming.Storaging;
 
 namespace DrasaRa.Bathyscapher.Model.Gaming.Effects

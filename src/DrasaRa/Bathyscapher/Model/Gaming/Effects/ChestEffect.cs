@@ -1,7 +1,6 @@
 using DrasaRa.Bathyscapher.Model.Gaming.Artifacts;
 using DrasaRa.Bathyscapher.Model.Gaming.Chests;
 using DrasaRa.Bathyscapher.Model.Gaming.Details;
-using DrasaRa.Bathyscapher.Model.Gaming.WorkingTools;
 
 namespace DrasaRa.Bathyscapher.Model.Gaming.Effects
 {

@@ -3,7 +3,6 @@ using System;
 using DrasaRa.Bathyscapher.Model.Gaming.Chests;
 using DrasaRa.Bathyscapher.Model.Gaming.Paywall;
 using DrasaRa.Bathyscapher.Model.Gaming.Storaging;
-using DrasaRa.Bathyscapher.Model.Gaming.Time;
 
 using UnityEngine;
 

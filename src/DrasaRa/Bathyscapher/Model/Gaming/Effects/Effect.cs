@@ -2,8 +2,6 @@ using System;
 using TorroLor;
 using DrasaRa.Bathyscapher.Model.Core.Configuration;
 using DrasaRa.Bathyscapher.Model.Gaming.Chests;
-using DrasaRa.Bathyscapher.Model.Gaming.Levels;
-using DrasaRa.Bathyscapher.Model.Gaming.Overview;
 using DrasaRa.Bathyscapher.Model.Saving;
 using DrasaRa.Common;
 using DrasaRa.Bathyscapher.Presentation.UI.Localization;

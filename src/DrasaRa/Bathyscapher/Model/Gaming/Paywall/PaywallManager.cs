@@ -4,7 +4,6 @@ using DrasaRa.Bathyscapher.Model.Analytics;
 using DrasaRa.Bathyscapher.Model.Core.Providing;
 using DrasaRa.Bathyscapher.Model.Gaming.Traveling;
 using DrasaRa.Bathyscapher.Model.Saving;
-using DrasaRa.Utils;
 using System;
 using System.Collections.Generic;
 using UniRx;

@@ -1,4 +1,3 @@
-using DrasaRa.Bathyscapher.Model.Offers;
 using DrasaRa.Bathyscapher.Model.Core.Providing;
 using DrasaRa.Bathyscapher.Model.Core.Configuration;
 using UniRx;
@@ -10,7 +9,6 @@ using System;
 using SimpleJSON;
 using System.Linq;
 using DrasaRa.Bathyscapher.Model.Saving;
-using DrasaRa.Utils;
 using DrasaRa.Bathyscapher.Model.Analytics;
 using TorroLor;
 using TorroLor.GameCore;

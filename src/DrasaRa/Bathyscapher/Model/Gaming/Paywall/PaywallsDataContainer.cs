@@ -1,5 +1,4 @@
 using DrasaRa.Bathyscapher.Model.Core.Configuration;
-using DrasaRa.Bathyscapher.Model.Core.Repositories;
 using DrasaRa.Bathyscapher.Model.Gaming.Traveling;
 using SimpleJSON;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using TorroLor;
 using DrasaRa.Bathyscapher.Model.Gaming.Storaging;
 using DrasaRa.Bathyscapher.Model.Gaming.Traveling;
-using DrasaRa.Bathyscapher.Model.Gaming.Upgrading;
 using SimpleJSON;
 using UniRx;
 

@@ -1,5 +1,4 @@
 using TorroLor;
-using DrasaRa.Bathyscapher.Model.Gaming.OceanRewards;
 using DrasaRa.Bathyscapher.Model.Gaming.Traveling;
 using SimpleJSON;
 using UniRx;

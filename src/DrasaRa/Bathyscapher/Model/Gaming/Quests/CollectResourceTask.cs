@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using TorroLor;
 using DrasaRa.Bathyscapher.Model.Core.Configuration;
-using DrasaRa.Bathyscapher.Model.Gaming.BathyscapheModules;
 using DrasaRa.Bathyscapher.Model.Gaming.Storaging;
-using DrasaRa.Bathyscapher.Model.Gaming.Upgrading;
 using SimpleJSON;
 using UniRx;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using DrasaRa.Bathyscapher.Model.Gaming.BathyscapheModules;
 using SimpleJSON;
 using UniRx;
 

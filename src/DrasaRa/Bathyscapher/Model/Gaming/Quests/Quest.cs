@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using DrasaRa.Bathyscapher.Model.Core.Configuration;
 using UniRx;
 using TorroLor;
-using TorroLor.Json;
 using SimpleJSON;
 using DrasaRa.Bathyscapher.Model.Saving;
 using TorroLor.Utils.Collections;

@@ -198,7 +198,7 @@ namespace DrasaRa.Bathyscapher.Model.Gaming.Quests
 				// Quests that already count as completed when they start, for example an arrival
 				// location already reached, are rewarded and skipped in turn. The loop stops at
 				// the first open quest, or at null when the builder runs out.
-				while ((nextQuest = QuestBuilder.CreateQuest(gamingState, quests, null, @default: i)) != null)
+				while ((nextQuest = QuestBuilder.CreateQuest(gamingState, quests, null, index: i)) != null)
 				{
 					if (nextQuest.Completed)
 					{

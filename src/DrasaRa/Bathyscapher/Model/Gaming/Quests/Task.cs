@@ -1,6 +1,5 @@
 using System;
 using DrasaRa.Bathyscapher.Model.Saving;
-using DrasaRa.Bathyscapher.View.Analytics;
 using SimpleJSON;
 using UniRx;
 

@@ -1,5 +1,4 @@
 using DrasaRa.Bathyscapher.Model.Gaming.Artifacts;
-using DrasaRa.Bathyscapher.View.Analytics;
 using SimpleJSON;
 using UniRx;
 

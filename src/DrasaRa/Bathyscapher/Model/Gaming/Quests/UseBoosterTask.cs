@@ -1,6 +1,5 @@
 using System;
 using DrasaRa.Bathyscapher.Model.Gaming.Boosting;
-using DrasaRa.Bathyscapher.View.Analytics;
 using SimpleJSON;
 using UniRx;
 

@@ -1,6 +1,4 @@
-using TorroLor.Quests.Addons.Classified;
 using DrasaRa.Bathyscapher.Model.Gaming.Traveling;
-using DrasaRa.Bathyscapher.Model.Quests.Actions.Classified.Gaming;
 using SimpleJSON;
 
 namespace DrasaRa.Bathyscapher.Model.Gaming.Resources

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using TorroLor;
-using TorroLor.Extensions;
 using TorroLor.GameCore;
 using TorroLor.GameCore.Features.Clans;
 using DrasaRa.Bathyscapher.Model.Gaming.Paywall;

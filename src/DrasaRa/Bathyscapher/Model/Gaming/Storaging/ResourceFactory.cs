@@ -1,5 +1,4 @@
 using TorroLor;
-using TorroLor.GameCore.Factory;
 using TorroLor.Utils;
 using DrasaRa.Bathyscapher.Model.Saving;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TorroLor;
-using TorroLor.GameCore.Factory.Def;
 using TorroLor.Utils;
 using TorroLor.Utils.Collections;
 using SimpleJSON;

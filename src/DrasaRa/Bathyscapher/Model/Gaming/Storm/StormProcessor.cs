@@ -1,5 +1,4 @@
 using TorroLor;
-using TorroLor.Extensions;
 using TorroLor.Utils;
 using DrasaRa.Bathyscapher.Model.Analytics;
 using DrasaRa.Bathyscapher.Model.Core.Providing;

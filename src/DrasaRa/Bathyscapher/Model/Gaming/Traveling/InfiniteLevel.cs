@@ -8,7 +8,6 @@ using TorroLor.Utils.Collections;
 
 using DrasaRa.Bathyscapher.Model.Core.Configuration;
 using DrasaRa.Bathyscapher.Model.Saving;
-using DrasaRa.Bathyscapher.Model.Gaming.Storaging.Resource;
 
 namespace DrasaRa.Bathyscapher.Model.Gaming.Traveling
 {

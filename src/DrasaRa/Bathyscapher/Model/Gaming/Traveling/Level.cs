@@ -7,7 +7,6 @@ using TorroLor;
 using TorroLor.Utils.Collections;
 
 using DrasaRa.Bathyscapher.Model.Saving;
-using DrasaRa.Bathyscapher.Model.Gaming.Storaging.Resource;
 using DrasaRa.Bathyscapher.Model.Core.Configuration;
 
 namespace DrasaRa.Bathyscapher.Model.Gaming.Traveling

@@ -1,10 +1,8 @@
 using TorroLor.Clans;
-using TorroLor.Core;
-using TorroLor.GameCore.BBGC;
+using TorroLor.GameCore;
 using TorroLor.GameCore.Features.Clans;
 using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Model.Gaming.Details;
-using DrasaRa.Bathyscapher.Model.Storage;
 using DrasaRa.Bathyscapher.Model.Tutorial;
 using DrasaRa.Bathyscapher.Presentation.UI.Screens;
 using UniRx;

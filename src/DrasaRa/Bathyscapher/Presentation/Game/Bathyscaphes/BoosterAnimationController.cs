@@ -1,5 +1,4 @@
 using TorroLor;
-using TorroLor.Core;
 using TorroLor.Utils;
 using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Model.Gaming.Boosting;

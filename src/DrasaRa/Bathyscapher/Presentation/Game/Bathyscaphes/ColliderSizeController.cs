@@ -1,4 +1,3 @@
-using TorroLor.Core;
 using UniRx;
 using UnityEngine;
 

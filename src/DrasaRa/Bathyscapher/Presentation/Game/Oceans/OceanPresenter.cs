@@ -7,6 +7,7 @@ using DrasaRa.Bathyscapher.Model.Core.Configuration;
 using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Model.Gaming.Traveling;
 using DrasaRa.Bathyscapher.Model.Tutorial;
+using DrasaRa.Bathyscapher.Presentation.Game.Oceans.Decoration;
 using DrasaRa.Bathyscapher.Presentation.Game.Oceans.Decoration.BigFish;
 using DrasaRa.Bathyscapher.SceneLoading;
 using DrasaRa.Bathyscapher.ViewModel.Game.Oceans;

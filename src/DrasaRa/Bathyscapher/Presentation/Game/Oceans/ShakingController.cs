@@ -1,7 +1,6 @@
 #region Usings
 
 using System;
-using TorroLor.GameCore.Features.Audios;
 using DrasaRa.Bathyscapher.Audio;
 using DrasaRa.Bathyscapher.Model.Core;
 using DrasaRa.Bathyscapher.Model.Gaming.Shop;

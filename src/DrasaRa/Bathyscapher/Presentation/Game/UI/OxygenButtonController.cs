@@ -8,7 +8,6 @@ using UniRx;
 
 using DrasaRa.Bathyscapher.Model.Gaming;
 
-using TorroLor.Unity.Extensions;
 
 namespace DrasaRa.Bathyscapher.Presentation.Game.UI
 {

@@ -1,6 +1,5 @@
 using System;
 using TorroLor.GameCore;
-using TorroLor.GameCore.Extensions;
 using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Model.Gaming.Rockfall;
 using UniRx;

@@ -1,6 +1,5 @@
 using System;
 using TorroLor.GameCore;
-using TorroLor.GameCore.Extensions;
 using DrasaRa.Bathyscapher.Audio;
 using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Model.Gaming.Paywall;

@@ -4,7 +4,6 @@ using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Model.Gaming.Paywall;
 using DrasaRa.Bathyscapher.Model.Gaming.Storaging;
 using DrasaRa.Bathyscapher.Model.Gaming.Traveling;
-using DrasaRa.Bathyscapher.Model.Resources;
 using DrasaRa.Bathyscapher.ViewModel;
 using DrasaRa.Bathyscapher.ViewModel.UI.NavigationBar.Storage;
 using UniRx;

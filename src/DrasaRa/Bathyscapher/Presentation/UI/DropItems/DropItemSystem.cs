@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using TorroLor.GameCore.Common;
 using TorroLor.GameCore.Graphic;
 using TorroLor.Resolutor;
-using DrasaRa.Bathyscapher.Presentation.UI.Base;
 using DrasaRa.Bathyscapher.ViewModel;
 using UnityEngine;
 using UnityEngine.UI;

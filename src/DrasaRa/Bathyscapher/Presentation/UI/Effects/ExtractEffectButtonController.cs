@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using TorroLor.GameCore.Graphic;
 using TorroLor.Resolutor;
-using DrasaRa.Bathyscapher.Presentation.UI.Base;
 using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Model.Gaming.Effects;
 using DrasaRa.Bathyscapher.Model.Gaming.Storaging;

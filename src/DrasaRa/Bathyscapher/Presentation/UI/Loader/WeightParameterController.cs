@@ -2,7 +2,6 @@ using TorroLor;
 
 using DrasaRa.Bathyscapher.Model;
 using DrasaRa.Bathyscapher.Model.Gaming;
-using DrasaRa.Bathyscapher.Model.Gaming.Events;
 
 using System;
 

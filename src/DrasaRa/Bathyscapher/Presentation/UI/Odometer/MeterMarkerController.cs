@@ -1,6 +1,7 @@
 using System;
 using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Model.Gaming.Traveling;
+using BathyscapheParameters = DrasaRa.Bathyscapher.Model.Gaming.BathyscapheParameters;
 using UniRx;
 using UnityEngine;
 using Zenject;

@@ -8,6 +8,6 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens
 		/// <summary>
 		/// Must stay last: its value, 3, equals the number of queues before it.
 		/// </summary>
-		NumberOfQueues
+		QueueAmount
     }
 }

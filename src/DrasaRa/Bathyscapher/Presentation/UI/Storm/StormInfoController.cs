@@ -2,7 +2,6 @@ using System;
 using TorroLor;
 using DrasaRa.Bathyscapher.Model.Analytics;
 using DrasaRa.Bathyscapher.Model.Gaming;
-using DrasaRa.Bathyscapher.Model.Gaming.Artifact;
 using DrasaRa.Bathyscapher.Model.Gaming.Storm;
 using DrasaRa.Bathyscapher.Presentation.UI.Screens;
 using DrasaRa.Bathyscapher.Views.Elements;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DrasaRa.Bathyscapher.Presentation.UI.Cash.ShopConfigurator;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -7,6 +7,7 @@ using TorroLor.GameCore.Features.BackPress;
 using DrasaRa.Bathyscapher.Model.Core.Configuration;
 using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Presentation.Game;
+using DrasaRa.Bathyscapher.Presentation.Game.Oceans;
 using DrasaRa.Bathyscapher.Presentation.Game.Oceans.Decoration;
 using DrasaRa.Bathyscapher.Presentation.UI.GameScene.NavigationBar;
 using DrasaRa.Bathyscapher.Presentation.UI.Screens.Artifacts;

@@ -1,4 +1,3 @@
-using DrasaRa.Bathyscapher.Presentation.UI.NavigationBar;
 
 namespace DrasaRa.Bathyscapher.ViewModel.UI.NavigationBar
 {

@@ -1,4 +1,3 @@
-using DrasaRa.Bathyscapher.Presentation.UI.RightBar;
 
 namespace DrasaRa.Bathyscapher.ViewModel.UI.RightBar
 {

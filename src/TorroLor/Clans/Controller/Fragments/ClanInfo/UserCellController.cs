@@ -12,7 +12,6 @@ using TorroLor.GameCore.Views.Animation;
 using TorroLor.Resolutor;
 using TorroLor.Resolutor.Extensions;
 using TorroLor.Utils;
-using TorroLor.Utils.Disposable;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -6,7 +6,6 @@ using TorroLor.Clans.Model;
 using TorroLor.Clans.Model.PlayerProfiles;
 using TorroLor.Clans.View.Icons;
 using TorroLor.GameCore.Configurations;
-using TorroLor.GameCore.Containers;
 using TorroLor.GameCore.Views;
 using TorroLor.Resolutor;
 using TorroLor.Resolutor.Extensions;

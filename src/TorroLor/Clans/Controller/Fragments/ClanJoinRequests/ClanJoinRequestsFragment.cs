@@ -5,7 +5,6 @@ using TorroLor.Clans.Model.PlayerProfiles;
 using TorroLor.GameCore.Configurations;
 using TorroLor.GameCore.Features.Notifications;
 using TorroLor.GameCore.Graphic;
-using TorroLor.GameCore.Graphic.Logic.LCDTransitions;
 using TorroLor.Utils;
 using UnityEngine;
 using UnityEngine.UI;

@@ -24,7 +24,7 @@ namespace TorroLor.RENRIREN.Modules.Purchasing.RemoteValidation
 			signature = payload["signature"].Value;
 		}
 
-		public PurchaseValidationAndroid(TorroLor.Purchasing.Product product, PurchaseRENRIRENItem purchaseItem)
+		public PurchaseValidationAndroid(TorroLor.RENRIREN.Modules.Purchasing.Product product, PurchaseRENRIRENItem purchaseItem)
 			: base(purchaseItem)
 		{
 			productId = product.inAppId;

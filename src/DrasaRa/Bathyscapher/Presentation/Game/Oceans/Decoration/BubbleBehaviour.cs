@@ -7,7 +7,7 @@ using DrasaRa.Common.CameraUtils;
 using Zenject;
 using Spine;
 using Spine.Unity;
-using TorroLor.GameCore.BBGC;
+using TorroLor.GameCore;
 using TorroLor.GameCore.Features.Clans;
 using TorroLor.GameCore.Graphic;
 using TorroLor.Clans;

@@ -13,7 +13,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.GameScene.Boost {
     /// bathyscaphe's accelerator.
     /// </summary>
     public class BoostButtonController : MonoBehaviour {
-        public enum State { Undefined, Locked, Weak, Default, Work }
+        public enum State { Undefined, Locked, Weak, Default, Work, Busy = Locked, Availability = Weak }
 
         [SerializeField]
         private Button button = null;

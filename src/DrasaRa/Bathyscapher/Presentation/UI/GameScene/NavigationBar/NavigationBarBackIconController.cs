@@ -33,7 +33,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.GameScene.NavigationBar
             // Stored so TakeIcons can reapply the last type once the sprites are loaded in Start.
             currentType = type;
 
-            if (type == NavigationBarType.Cross)
+            if (type == NavigationBarType.Close)
             {
                 Image.sprite = crossSprite;
                 transform.localEulerAngles = Vector3.zero;

@@ -1,5 +1,4 @@
 using TorroLor.Bundler;
-using DrasaRa.Bathyscapher.ProjectManagement.Configuration.Bundling;
 using DrasaRa.Bathyscapher.SceneLoading;
 using System.Collections;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 using DrasaRa.Bathyscapher.Model;
 using DrasaRa.Bathyscapher.Model.Core;
 using DrasaRa.Bathyscapher.Model.Core.Configuration;
-using DrasaRa.Bathyscapher.Model.Core.Timing.DiscreteTimer;
 using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Model.Gaming.Artifacts;
 using DrasaRa.Bathyscapher.Model.Gaming.Effects;

@@ -5,6 +5,7 @@ using DrasaRa.Bathyscapher.Model.Core.Configuration;
 using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Model.Gaming.Artifacts;
 using DrasaRa.Bathyscapher.Model.Gaming.Traveling;
+using DrasaRa.Bathyscapher.ViewModel.UI;
 using I2.Loc;
 using UnityEngine;
 using UniRx;

@@ -4,7 +4,6 @@ using DrasaRa.Bathyscapher.Model.Gaming.Effects;
 using DrasaRa.Bathyscapher.Model.Gaming.Storaging;
 using DrasaRa.Bathyscapher.Presentation.UI.Localization;
 using DrasaRa.Bathyscapher.Presentation.UI.Teleport;
-using DrasaRa.Bathyscapher.ViewModel.UI.Localization;
 using I2.Loc;
 using UnityEngine;
 using DrasaRa.Common;

@@ -114,7 +114,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.LuckyWheel
             // upTextLocalize.
             upTextLocalize.PrimaryTermModifier = Localize.TermModification.ToUpper;
 
-            if (resourcesResourceLuckyWheelOutcome.Type == TypeReward.GameCurrency)
+            if (resourcesResourceLuckyWheelOutcome.Type == TypeReward.Sale)
             {
                 SetSimpleReward();
             } else if (resourcesResourceLuckyWheelOutcome.Type == TypeReward.SoftPPS)

@@ -9,8 +9,6 @@ using DrasaRa.Bathyscapher.Model.Gaming.Storaging;
 using DrasaRa.Bathyscapher.Model.LuckyWheel;
 using DrasaRa.Bathyscapher.Model.Messaging;
 using DrasaRa.Bathyscapher.Presentation.UI.Localization;
-using DrasaRa.Bathyscapher.Presentation.UI.NavigationBar;
-using DrasaRa.Bathyscapher.Presentation.UI.Screens.Chests.Reward;
 using DrasaRa.Bathyscapher.Views.Buttons;
 using DrasaRa.Bathyscapher.ViewModel;
 using DrasaRa.Bathyscapher.ViewModel.Amounts;
@@ -224,12 +222,12 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.LuckyWheel
 
 		private void OnAdsButtonClick(Unit unit)
 		{
-			luckyWheelManager.SpinForAdvertise(PutDownRoot);
+			luckyWheelManager.SpinForAdvertise(PutDownRoot, null);
 		}
 
 		private void OnHardCurrencyButtonClick(Unit unit)
 		{
-			luckyWheelManager.SpinForHardCurrency(PutDownRoot);
+			luckyWheelManager.SpinForHardCurrency(PutDownRoot, null);
 		}
 
 		/// <summary>

@@ -1,5 +1,4 @@
 using System;
-using DrasaRa.Bathyscapher.Infrastructure.Presentation;
 using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Presentation.UI.Localization;
 using UniRx;

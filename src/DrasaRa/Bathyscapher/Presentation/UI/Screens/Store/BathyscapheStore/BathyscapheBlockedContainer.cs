@@ -1,4 +1,3 @@
-using DrasaRa.Bathyscapher.Infrastructure.Presentation;
 using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Model.Gaming.Details;
 using DrasaRa.Bathyscapher.Model.Tutorial;

@@ -1,6 +1,5 @@
 using System;
 using DrasaRa.Bathyscapher.Audio;
-using DrasaRa.Bathyscapher.Infrastructure.Presentation;
 using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Model.Gaming.Details;
 using DrasaRa.Bathyscapher.Presentation.UI.Screens.Store.Info;

@@ -1,0 +1,4 @@
+namespace TorroLor.Bundler
+{
+    public delegate void BundlerEventHandler(object sender, BundlerEventArgs e);
+}

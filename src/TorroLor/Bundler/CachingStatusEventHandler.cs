@@ -1,0 +1,4 @@
+namespace TorroLor.Bundler
+{
+    public delegate void CachingStatusEventHandler(object sender, CachingStatusEventArgs e);
+}

@@ -1,0 +1,7 @@
+namespace TorroLor.GameCore.Features.AppUpdate
+{
+    [System.Serializable]
+    public class AppUpdateFeatureConfig : FeatureConfig
+    {
+    }
+}

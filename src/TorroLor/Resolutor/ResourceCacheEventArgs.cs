@@ -1,0 +1,11 @@
+using System;
+
+namespace TorroLor.Resolutor
+{
+    /// <summary>
+    /// Args of ResourceCacheEventHandler; they carry nothing beyond the sender.
+    /// </summary>
+    public class ResourceCacheEventArgs : EventArgs
+    {
+    }
+}
