@@ -1,5 +1,4 @@
 using TorroLor.Clans.Model;
-using TorroLor.Clans.Model.Extensions;
 using TorroLor.Clans.Model.PlayerProfiles;
 using TorroLor.GameCore.Features.CoreDefaults;
 using TorroLor.Clans.Events;

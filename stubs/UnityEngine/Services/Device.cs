@@ -1,6 +1,6 @@
 // Stand-in for Unity's UnityEngine.Screen, Input, Caching, SystemLanguage, Space and LayerMask (the engine can't be
-// had here): a device with a fixed screen (1080x1920 unless Screen.SetResolution is called), no accelerometer and no
-// touches, and an empty asset-bundle cache.
+// had here): a device with a fixed screen (1080x1920 unless Screen.SetResolution is called, no notch), no accelerometer,
+// no touches and no keys, and an empty asset-bundle cache.
 using System;
 
 namespace UnityEngine
@@ -9,6 +9,7 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1080;
         public static int height { get; private set; } = 1920;
+        public static Rect safeArea => new Rect(0f, 0f, width, height);
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
@@ -23,6 +24,12 @@ namespace UnityEngine
         public static Vector3 mousePosition => Vector3.zero;
 
         public static bool GetMouseButtonDown(int button) => false;
+        public static bool GetKeyDown(KeyCode key) => false;
+    }
+
+    public enum KeyCode
+    {
+        Escape = 27
     }
 
     public static class Caching

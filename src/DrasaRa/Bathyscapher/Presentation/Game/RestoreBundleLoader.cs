@@ -104,10 +104,10 @@ namespace DrasaRa.Bathyscapher.Presentation.Game
             if (loadedPack != null)
             {
                 if (loadedPack.foregroundAsset != null)
-                    Resources.UnloadAsset(loadedPack.foregroundAsset);
+                    UnityEngine.Resources.UnloadAsset(loadedPack.foregroundAsset);
                 
                 if (loadedPack.backgroundAsset != null)
-                    Resources.UnloadAsset(loadedPack.backgroundAsset);
+                    UnityEngine.Resources.UnloadAsset(loadedPack.backgroundAsset);
 
                 loadedPack = null;
             }

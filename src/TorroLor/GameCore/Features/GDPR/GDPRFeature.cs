@@ -1,12 +1,13 @@
 using TorroLor.GameCore.Features.RENRIREN;
+using TorroLor.RENRIREN;
 using SimpleJSON;
 
 namespace TorroLor.GameCore.Features.GDPR
 {
     /// <summary>
-    /// Signs the player up to the privacy policy on the RENRIREN backend once per player id, with
-    /// the device's country. The game goes on after the answer, even a failed one: the sign-up is
-    /// tried again at the next start.
+    /// Signs the player up to the privacy policy on the RENRIREN backend, with the device's country,
+    /// until the backend answers signed for this player id. The game goes on after any answer, even
+    /// a failed one: the sign-up is tried again at the next start.
     /// </summary>
     public sealed class GDPRFeature : Feature, ISaveable
     {
@@ -46,7 +47,10 @@ namespace TorroLor.GameCore.Features.GDPR
             }
             renriren.SignUpPrivacyPolicy(playerId, renriren.CurrentLocale, status =>
             {
-                signedPlayerId = playerId;
+                if (status == GDPRStatus.Signed)
+                {
+                    signedPlayerId = playerId;
+                }
                 DelegateUtils.SafeInvoke(onChecked);
             }, (code, message) =>
             {

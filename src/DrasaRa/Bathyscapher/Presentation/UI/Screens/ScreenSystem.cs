@@ -188,7 +188,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens
 				ShowScreen(landingScreen, queueType);
 		}
 
-		public void ShowBathyscapheStore(DetailType detailType = DetailType.None, bool onlyBathyscaphes = false)
+		public void ShowBathyscapheStore(DetailType detailType = DetailType.None, bool showSelectedTab = false)
 		{
 			var screenType = ScreenType.Store;
 			var queueType = QueueType.Standart;
@@ -198,7 +198,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens
 			var bathScreen = node != null ? node.Value as StoreScreen : GetScreenByType(container, screenType);
 			var data = new Dictionary<string, object>();
 			data["dtk"] = detailType;
-			data["onl_bts"] = onlyBathyscaphes;
+			data["onl_bts"] = showSelectedTab;
 			if (node != null)
 				ShowScreen(node, queueType, data);
 			else if (bathScreen != null)

@@ -102,7 +102,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Tutorial
                 screenSystem.ShowTutorialPointer(detailButton.gameObject, () =>
                 {
                     // The pointer forwards the tap as a click with no event data.
-                    detailButton.OnPointerClick(null);
+                    ((UnityEngine.EventSystems.IPointerClickHandler)detailButton).OnPointerClick(null);
                 });
             }
             else if(tutorialManager.State.NewBathyscapheGiftCompleted)

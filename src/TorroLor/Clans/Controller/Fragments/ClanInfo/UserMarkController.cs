@@ -5,7 +5,6 @@ using TorroLor.GameCore.Configurations;
 using TorroLor.GameCore.Graphic;
 using TorroLor.GameCore.Views;
 using TorroLor.Resolutor;
-using TorroLor.Resolutor.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 using TorroLor.Clans.View.Icons;

@@ -8,7 +8,6 @@ using TorroLor.Clans.View.Icons;
 using TorroLor.GameCore.Configurations;
 using TorroLor.GameCore.Views;
 using TorroLor.Resolutor;
-using TorroLor.Resolutor.Extensions;
 using TorroLor.Utils;
 using UnityEngine;
 using UnityEngine.UI;

@@ -5,7 +5,6 @@ using TorroLor.GameCore.Views;
 using UnityEngine;
 using UnityEngine.UI;
 using TorroLor.Clans.Model.Helpers;
-using TorroLor.Resolutor.Extensions;
 
 namespace TorroLor.Clans.Controller.Fragments.ClanTop
 {

@@ -91,8 +91,8 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Store.DetailsStore
 
 			// Insets apply only when the top cutout exceeds topSafeAreaOffsetTriggering pixels;
 			// values are divided by scale to convert screen pixels to canvas units.
-			max.y -= Screen.height - resolution.yMax > topSafeAreaOffsetTriggering ? ((Screen.height - resolution.yMax )/ scale) + topSafeAreaOffset : 0;
-			min.y += Screen.height - resolution.yMax > topSafeAreaOffsetTriggering ? resolution.yMin / scale : 0;
+			max.y -= UnityEngine.Screen.height - resolution.yMax > topSafeAreaOffsetTriggering ? ((UnityEngine.Screen.height - resolution.yMax )/ scale) + topSafeAreaOffset : 0;
+			min.y += UnityEngine.Screen.height - resolution.yMax > topSafeAreaOffsetTriggering ? resolution.yMin / scale : 0;
 
 			rectTransform.offsetMax = max;
 			rectTransform.offsetMin = min;
