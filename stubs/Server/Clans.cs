@@ -26,7 +26,7 @@ namespace Bathyscapher.Server
         public readonly Dictionary<string, ClanPlayer> Players = new Dictionary<string, ClanPlayer>();
         public readonly Dictionary<string, ClanRecord> Clans = new Dictionary<string, ClanRecord>();
         public readonly Dictionary<long, BattleRecord> Battles = new Dictionary<long, BattleRecord>();
-        public long NextId = 1;
+        public long NextId = 1, NextClanId = 1;
     }
 
     internal sealed class ClanPlayer
@@ -221,7 +221,7 @@ namespace Bathyscapher.Server
             if (string.IsNullOrWhiteSpace(title)) return Error(1, "No title");
             var clan = new ClanRecord
             {
-                Id = (s.NextId++).ToString(CultureInfo.InvariantCulture), Title = title, Description = Text(b, "description") ?? "",
+                Id = (s.NextClanId++).ToString(CultureInfo.InvariantCulture), Title = title, Description = Text(b, "description") ?? "",
                 Icon = Text(b, "icon") ?? "0", IsPublic = b["is_public"] == null || b["is_public"].ToString() == "true"
             };
             s.Clans[clan.Id] = clan;

@@ -14,5 +14,16 @@ namespace DrasaRa.Common
                 Random.Range(min.y, max.y),
                 Random.Range(min.z, max.z));
         }
+
+        /// <summary>
+        /// Turns the vector counterclockwise by the angle in degrees.
+        /// </summary>
+        public static Vector2 Rotate(this Vector2 v, float degrees)
+        {
+            float rad = degrees * Mathf.Deg2Rad;
+            float sin = Mathf.Sin(rad);
+            float cos = Mathf.Cos(rad);
+            return new Vector2(v.x * cos - v.y * sin, v.x * sin + v.y * cos);
+        }
     }
 }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using TorroLor;
 using DrasaRa.Bathyscapher.Model.Tutorial;
 using DrasaRa.Bathyscapher.Presentation.UI.Localization;
-using DrasaRa.Bathyscapher.Presentation.UI.Views;
 using DrasaRa.Bathyscapher.ViewModel;
 using TMPro;
 using UnityEngine;
