@@ -80,7 +80,3 @@ namespace Spine.Unity
     {
     }
 }
-
-namespace Spine.Unity.Modules
-{
-}

@@ -1,9 +1,11 @@
 // Stand-in for Zenject's container (the library can't be had here): [Inject], DiContainer with the binding calls an
-// installer needs (Bind<T>(), BindInstance, BindInterfacesTo/BindInterfacesAndSelfTo, To<U>(), FromInstance, AsSingle/
-// AsCached/AsTransient, BindMemoryPool (see MemoryPool.cs)), Resolve, Inject and prefab instantiation. Written from the
+// installer needs (Bind<T>(), BindInstance, BindInterfacesTo/BindInterfacesAndSelfTo, To<U>(), FromInstance, FromMethod,
+// FromComponentInHierarchy, AsSingle/AsCached/AsTransient, BindMemoryPool (see MemoryPool.cs)), Resolve, Inject and
+// prefab instantiation. Written from the
 // callers and Zenject's documented behaviour: Inject calls the [Inject] methods of the class and of its bases (bases
 // first) with resolved arguments; a contract with no binding, or with more than one, cannot be resolved; AsSingle gives
-// one instance per concrete type; a prefab is cloned inactive, every MonoBehaviour of the clone is injected, then the
+// one instance per concrete type; FromMethod calls its method and FromComponentInHierarchy looks the component up among
+// the scene's objects (inactive ones too) when resolved; a prefab is cloned inactive, every MonoBehaviour of the clone is injected, then the
 // clone is activated (so [Inject] runs before Awake).
 using System;
 using System.Collections.Generic;
@@ -156,6 +158,7 @@ namespace Zenject
         private Type concrete;
         private object instance;
         private bool hasInstance;
+        private Func<object> method;
         private bool single;
         private bool cached;
         private object cachedValue;
@@ -180,16 +183,18 @@ namespace Zenject
             {
                 if (!container.singles.TryGetValue(concrete, out var value))
                 {
-                    container.singles[concrete] = value = container.Instantiate(concrete);
+                    container.singles[concrete] = value = Make();
                 }
                 return value;
             }
             if (cached)
             {
-                return cachedValue ??= container.Instantiate(concrete);
+                return cachedValue ??= Make();
             }
-            return container.Instantiate(concrete);
+            return Make();
         }
+
+        private object Make() => method != null ? method() : container.Instantiate(concrete);
 
         public ConcreteBinder To<TConcrete>()
         {
@@ -201,6 +206,19 @@ namespace Zenject
         {
             this.instance = instance;
             hasInstance = true;
+            return this;
+        }
+
+        public ConcreteBinder FromMethod<T>(Func<T> method)
+        {
+            this.method = () => method();
+            return this;
+        }
+
+        public ConcreteBinder FromComponentInHierarchy()
+        {
+            method = () => Object.FindObjectsOfType<Component>(true).FirstOrDefault(c => concrete.IsInstanceOfType(c))
+                ?? throw new ZenjectException($"Unable to find a component of type '{concrete}' in the scene");
             return this;
         }
 

@@ -1,4 +1,3 @@
-using Spine.Unity.Modules;
 
 namespace Spine.Unity.Playables {
 	/// <summary>Delegate for per-keyframe user-defined SkeletonAnimation AnimationStateEvent callbacks in a SkeletonAnimationPlayable.</summary>

@@ -3,7 +3,6 @@ using Zenject;
 using DrasaRa.Bathyscapher.Presentation.UI.Screens;
 using DrasaRa.Bathyscapher.Model.Shoping;
 using UnityEngine.UI;
-using TMPro;
 
 
 

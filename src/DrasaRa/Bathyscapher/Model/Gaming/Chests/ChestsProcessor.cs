@@ -445,7 +445,7 @@ namespace DrasaRa.Bathyscapher.Model.Gaming.Chests
 		
 		private void CheckTeleportAndBoxCount()
 		{
-			long now = Chronometer.TimeModule.ActualTime;
+			long now = TorroLor.Chronometer.TimeModule.ActualTime;
 			long time = now - resetTeleportTime;
 
 			// Resets after more than 86400 seconds, a rolling day from the last reset rather than

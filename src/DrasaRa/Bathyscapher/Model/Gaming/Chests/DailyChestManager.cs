@@ -12,7 +12,7 @@ namespace DrasaRa.Bathyscapher.Model.Gaming.Chests
 {
 	/// <summary>
 	/// Holds the subscriber daily chest and its cooldown end time, in the same clock units as
-	/// Chronometer.TimeModule.ActualTime.
+	/// TorroLor.Chronometer.TimeModule.ActualTime.
 	/// </summary>
 	public class DailyChestManager : IEncodable
 	{
@@ -57,7 +57,7 @@ namespace DrasaRa.Bathyscapher.Model.Gaming.Chests
 		public bool ChestIsTaken
 		{
 			// A zero end time, the default without a save, means the chest is available.
-			get { return Chronometer.TimeModule.ActualTime < TimeToNextChest; }
+			get { return TorroLor.Chronometer.TimeModule.ActualTime < TimeToNextChest; }
 		}
 
 		public bool ChestIsAvalible
@@ -79,7 +79,7 @@ namespace DrasaRa.Bathyscapher.Model.Gaming.Chests
 		{
 			// The cooldown starts when claimed, e.g. claimed at 1000 with timeBetweenChest 86400
 			// gives next chest at 87400.
-			timeToNextChest = Chronometer.TimeModule.ActualTime + chestBase.timeBetweenChest;
+			timeToNextChest = TorroLor.Chronometer.TimeModule.ActualTime + chestBase.timeBetweenChest;
 			onUpdateDailyChest.OnNext(null);
 
 			return Chest;

@@ -13,7 +13,6 @@ using DrasaRa.Bathyscapher.SceneLoading;
 using DrasaRa.Bathyscapher.ViewModel.Game.Oceans;
 using Spine.Unity;
 using UnityEngine;
-using UnityEngine.U2D;
 using Zenject;
 using Ocean = DrasaRa.Bathyscapher.ViewModel.Game.Oceans.Ocean;
 using Screen = DrasaRa.Bathyscapher.Presentation.UI.Screens.Screen;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.PlayerLoop;
 using Zenject;
 
 namespace DrasaRa.Bathyscapher.Presentation.Game.UI {

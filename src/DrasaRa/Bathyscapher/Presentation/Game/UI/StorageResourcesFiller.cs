@@ -11,7 +11,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
 using ObservableExtensions = UniRx.ObservableExtensions;
-using UnityEngine.Assertions;
 using DrasaRa.Common;
 
 

@@ -3,7 +3,6 @@ using TorroLor;
 using DrasaRa.Bathyscapher.Model.Tutorial;
 using DrasaRa.Bathyscapher.Presentation.UI.Localization;
 using DrasaRa.Bathyscapher.ViewModel;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;

@@ -11,7 +11,6 @@ using DrasaRa.Bathyscapher.Model.Gaming.Shop;
 using DrasaRa.Bathyscapher.Model.Shoping;
 using DrasaRa.Bathyscapher.Presentation.UI.DropItems;
 using DrasaRa.Bathyscapher.Presentation.UI.Localization;
-using DrasaRa.Bathyscapher.Presentation.Wallet;
 using DrasaRa.Bathyscapher.Views.Buttons;
 using DrasaRa.Bathyscapher.ViewModel.Amounts;
 using DrasaRa.Bathyscapher.ViewModel.UI;

@@ -129,7 +129,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Hold
                     var license = this.storage.Licensor.GetLicenseById(resource.LicenseId);
                     if (this.storage.Licensor.IsBought(license))
                     {
-                        this.storage.SellResource(resource.Id);
+                        this.storage.SellResource(resource.Id, false);
                     }
                 }
             }

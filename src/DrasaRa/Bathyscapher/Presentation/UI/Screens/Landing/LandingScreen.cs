@@ -15,7 +15,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Landing
     /// Landing hub screen. Each button opens its target screen, then closes this one, and the hide
     /// waits for every bubble to fly back.
     /// </summary>
-    public sealed class LandingScreen : Screen, INavigationBarHandler
+    public sealed class LandingScreen : Screens.Screen, INavigationBarHandler
     {
         [SerializeField]
         private Button bathyscapheButton;

@@ -92,7 +92,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Shop
                     button.Pressable = false;
                     // Seconds left until the next chest; the same formula is used after closing
                     // the reward and on every timer tick.
-                    long time = dailyChestManager.TimeToNextChest - Chronometer.TimeModule.ActualTime;
+                    long time = dailyChestManager.TimeToNextChest - TorroLor.Chronometer.TimeModule.ActualTime;
                     button.Label = TimeUtils.SecondsToHHMMSS(time);
                 }
                 else
@@ -153,7 +153,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Shop
             // Runs when the reward screen closes; it switches the button to the countdown in the
             // same way as a taken chest in Awake.
             button.Pressable = false;
-            long time = dailyChestManager.TimeToNextChest - Chronometer.TimeModule.ActualTime;
+            long time = dailyChestManager.TimeToNextChest - TorroLor.Chronometer.TimeModule.ActualTime;
             button.Label = TimeUtils.SecondsToHHMMSS(time);
         }
 
@@ -263,7 +263,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Shop
 
                 if (chestTaken)
                 {
-                    long time = dailyChestManager.TimeToNextChest - Chronometer.TimeModule.ActualTime;
+                    long time = dailyChestManager.TimeToNextChest - TorroLor.Chronometer.TimeModule.ActualTime;
                     button.Label = TimeUtils.SecondsToHHMMSS(time);
                 }
             }

@@ -2,7 +2,6 @@ using DrasaRa.Bathyscapher.Presentation.Game.Bathyscaphes;
 using DrasaRa.Common.CameraUtils;
 using Spine;
 using Spine.Unity;
-using Spine.Unity.Modules;
 using UnityEngine;
 using Zenject;
 

@@ -61,8 +61,8 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Store.BathyscapheStore
 
             screen.ShowBathyscapheFromStore();
             var statistic = screen.Statistic;
-            // onlySelect is set when the previewed craft is the one already in the module.
-            statistic.SetInfo(new BathyscapheInfo(item.Bathyscaphe, module), onlySelect: item.Bathyscaphe.Id == module.Bathyscaphe.Id);
+            // Sharing is enabled only when the previewed craft is the one already in the module.
+            statistic.SetInfo(new BathyscapheInfo(item.Bathyscaphe, module), sharingEnabled: item.Bathyscaphe.Id == module.Bathyscaphe.Id);
             // Drops any earlier close subscription so a repeated preview does not call Close more
             // than once.
             RxUtils.SafeUnsubscribe(ref subscription);
