@@ -12,11 +12,13 @@ using DrasaRa.Bathyscapher;
 using DrasaRa.Bathyscapher.Audio;
 using DrasaRa.Bathyscapher.Components;
 using DrasaRa.Bathyscapher.Presentation;
+using DrasaRa.Bathyscapher.Presentation.UI.Localization;
 using DrasaRa.Bathyscapher.Resources;
 using DrasaRa.Bathyscapher.SceneLoading;
 using DrasaRa.Bathyscapher.ScriptableObjects.Bundles;
 using DrasaRa.Bathyscapher.ViewModel;
 using DrasaRa.Bathyscapher.ViewModel.UI;
+using I2.Loc;
 using Spine.Unity;
 using TorroLor.Bundler;
 using TorroLor.Chronometer;
@@ -26,6 +28,7 @@ using TorroLor.GameCore.Graphic;
 using TorroLor.Resolutor;
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.UI;
 using Zenject;
 using Object = UnityEngine.Object;
 
@@ -56,9 +59,9 @@ namespace Bathyscapher.Host
             {
                 Set(bundles, group + "Configuration", Resources.Load<BundleConfiguration>("BundleConfigs/" + group + "Configuration"));
             }
-            resourceIcons = ScriptableObject.CreateInstance<ResourceIconContainer>();
-            chests = ScriptableObject.CreateInstance<ChestsContainer>();
-            luckyWheel = ScriptableObject.CreateInstance<LuckyWheelViewModelContainer>();
+            resourceIcons = Resources.Load<ResourceIconContainer>("ViewModel/ResourceIconContainer");
+            chests = Resources.Load<ChestsContainer>("ViewModel/ChestsContainer");
+            luckyWheel = Resources.Load<LuckyWheelViewModelContainer>("ViewModel/LuckyWheelViewModelContainer");
 
             // The objects wake in this order once the context has injected them.
             var scalers = Root("Scalers");
@@ -107,9 +110,14 @@ namespace Bathyscapher.Host
             Set(App, "crashlyticsObject", new GameObject("Crashlytics"));
             Set(App, "serviceCanvas", serviceCanvas);
 
+            var localization = Root("Localization").AddComponent<LocalizationUtils>();
+            localization.text = localization.gameObject.AddComponent<Text>();
+            localization.localize = localization.gameObject.AddComponent<Localize>();
+            localization.localizationParamsManager = localization.gameObject.AddComponent<LocalizationParamsManager>();
+
             var audio = Root("Audio");
             var sound = audio.AddComponent<SoundManager>();
-            Set(sound, "soundContainer", ScriptableObject.CreateInstance<SoundContainer>());
+            Set(sound, "soundContainer", Resources.Load<SoundContainer>("ViewModel/SoundContainer"));
             Set(sound, "UIAudioSource", audio.AddComponent<AudioSource>());
             Set(sound, "oceanAudioSource", audio.AddComponent<AudioSource>());
             Set(audio.AddComponent<AudioMixerController>(), "mixer", new AudioMixer());
@@ -146,18 +154,23 @@ namespace Bathyscapher.Host
         }
 
         // Frames at 60 per second; realTime keeps them at the wall clock's pace (the servers' clock is real time).
-        public static void Run(float seconds, bool realTime = true)
+        // With player, the player stand-in (Player.cs) presses what the unwritten scenes offer.
+        public static void Run(float seconds, bool realTime = true, bool player = true)
         {
-            RunUntil(() => false, seconds, realTime);
+            RunUntil(() => false, seconds, realTime, player);
         }
 
-        public static bool RunUntil(Func<bool> done, float maxSeconds, bool realTime = true)
+        public static bool RunUntil(Func<bool> done, float maxSeconds, bool realTime = true, bool player = false)
         {
             var watch = Stopwatch.StartNew();
             int frames = (int)Math.Round(maxSeconds * 60f);
             for (int i = 0; i < frames && !done(); i++)
             {
                 Engine.Frame(1f / 60f);
+                if (player)
+                {
+                    Player.Act(App);
+                }
                 double wait = (i + 1) * 1000.0 / 60.0 - watch.Elapsed.TotalMilliseconds;
                 if (realTime && wait > 0)
                 {
@@ -183,7 +196,7 @@ namespace Bathyscapher.Host
                 return "no game";
             }
             var state = game.GamingManager.State;
-            return $"km: {state.Journey.Kilometers}, m: {state.Journey.Meters:0}, resources in the hold: {state.BathyscapheModule.ResourceStorage.TotalAmount}";
+            return $"km: {state.Journey.Kilometers}, m: {state.Journey.Meters:0}, resources in the hold: {state.BathyscapheModule.ResourceStorage.TotalAmount.value.Value:0.##}";
         }
 
         // Sets a serialized field, as a scene or prefab file does.

@@ -1,6 +1,7 @@
-// dotnet run --project host -- [--server URL] [--data DIR] [--save DIR] [--seconds N] [--fast]
+// dotnet run --project host -- [--server URL] [--data DIR] [--save DIR] [--seconds N] [--fast] [--no-player]
 // Boots the game as its boot scene would, runs it for N seconds (60 frames a second, at the wall clock's pace unless
-// --fast), then pauses and quits it so it saves. The save goes to DIR/save unless --save is given.
+// --fast), then pauses and quits it so it saves. The save goes to DIR/save unless --save is given. The player
+// stand-in (Player.cs) presses what the unwritten scenes offer, unless --no-player.
 using System;
 using System.IO;
 using System.Globalization;
@@ -14,7 +15,7 @@ namespace Bathyscapher.Host
         {
             string server = Boot.ConfigServer, data = "data", save = null;
             float seconds = 20f;
-            bool fast = false;
+            bool fast = false, player = true;
             for (int i = 0; i < args.Length; i++)
             {
                 switch (args[i])
@@ -24,13 +25,14 @@ namespace Bathyscapher.Host
                     case "--save": save = args[++i]; break;
                     case "--seconds": seconds = float.Parse(args[++i], CultureInfo.InvariantCulture); break;
                     case "--fast": fast = true; break;
+                    case "--no-player": player = false; break;
                     default:
-                        Console.Error.WriteLine($"unknown option {args[i]}; options: --server URL --data DIR --save DIR --seconds N --fast");
+                        Console.Error.WriteLine($"unknown option {args[i]}; options: --server URL --data DIR --save DIR --seconds N --fast --no-player");
                         return 2;
                 }
             }
             var app = Boot.Start(data, save ?? Path.Combine(data, "save"), server);
-            Boot.Run(seconds, !fast);
+            for (int k = 0; k < seconds; k++) { Boot.Run(1, !fast, player); var g = app.GameController; if (g != null) { var st = g.GamingManager.State; Console.WriteLine($"DBG t={k} scene={SceneManager.GetActiveScene().name} basic={g.TutorialManager.State.BasicTutorialCompleted} oxy={st.BathyscapheModule.OxygenStorage.Reserve} {Boot.Summary()}"); } }
             Boot.Stop();
             Console.WriteLine($"[host] {seconds} s run; initialized: {app.IsInitialized}; scene: {SceneManager.GetActiveScene().name}; {Boot.Summary()}");
             return app.IsInitialized ? 0 : 1;

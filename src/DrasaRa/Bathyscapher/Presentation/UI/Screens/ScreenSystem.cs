@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using TorroLor;
 using DrasaRa.Bathyscapher.Model;
+using DrasaRa.Bathyscapher.Model.Alerting;
+using DrasaRa.Bathyscapher.Model.Core;
 using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Model.Gaming.Chests;
 using DrasaRa.Bathyscapher.Model.Gaming.Details;
@@ -22,7 +24,7 @@ using Null = TorroLor.Null;
 namespace DrasaRa.Bathyscapher.Presentation.UI.Screens
 {
 	[RequireComponent(typeof(RectTransform))]
-	public class ScreenSystem : MonoBehaviour
+	public class ScreenSystem : MonoBehaviour, IAlertingListener
 	{
 		private List<LinkedList<Screen>> screenQueues = new List<LinkedList<Screen>>();
 		private DiContainer container;
@@ -115,12 +117,19 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens
 		public Screen CurrentScreen { get { return currentScreen; } }
 
 		[Inject]
-		private void Init(DiContainer container, IScreenHub hub, SceneChanger surfacingController)
+		private void Init(DiContainer container, IScreenHub hub, SceneChanger surfacingController, GameController game)
 		{
 			this.container = container;
 			this.hub = hub;
 			sceneChanger = surfacingController;
+			game.AlertingManager.SetListener(this);
 		}
+
+		void IAlertingListener.NotEnoughHardCurrency(CurrencyAmount needed, Block onSuccess, FailBlock onFail) => ShowPurchase(needed, onSuccess, onFail);
+
+		void IAlertingListener.NotEnoughSoftCurrency(CurrencyAmount neededSoftCurrency, CurrencyAmount hardCost, Block onSuccess, Block onSoftPlusHardPurchase, FailBlock onFail) => ShowNotEnoughSoftCurrency(neededSoftCurrency, hardCost, onSuccess, onSoftPlusHardPurchase, onFail);
+
+		void IAlertingListener.TakeChest(IChest chest, Block onSuccess) => ShowChestReward(chest, QueueType.Extra, onSuccess);
 
 		private void Awake()
 		{
