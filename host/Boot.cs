@@ -155,7 +155,7 @@ namespace Bathyscapher.Host
 
         // Frames at 60 per second; realTime keeps them at the wall clock's pace (the servers' clock is real time).
         // With player, the player stand-in (Player.cs) presses what the unwritten scenes offer.
-        public static void Run(float seconds, bool realTime = true, bool player = true)
+        public static void Run(float seconds, bool realTime = true, bool player = false)
         {
             RunUntil(() => false, seconds, realTime, player);
         }
@@ -196,7 +196,8 @@ namespace Bathyscapher.Host
                 return "no game";
             }
             var state = game.GamingManager.State;
-            return $"km: {state.Journey.Kilometers}, m: {state.Journey.Meters:0}, resources in the hold: {state.BathyscapheModule.ResourceStorage.TotalAmount.value.Value:0.##}";
+            var storage = state.BathyscapheModule.ResourceStorage;
+            return $"travelled: {state.Journey.Kilometers} km {state.Journey.Meters:0} m; hold: {storage.TotalAmount.value.Value:0.#}; oxygen: {state.BathyscapheModule.OxygenStorage.Reserve:0.#} s";
         }
 
         // Sets a serialized field, as a scene or prefab file does.
@@ -242,7 +243,9 @@ namespace Bathyscapher.Host
         private static T LoadingScreen<T>(GameObject loader, string name) where T : LoadingScreen
         {
             var screen = Child(loader, name, false).AddComponent<T>();
-            Set(screen, "smallBathyscapheSpine", Child(screen.gameObject, "Spine", true).AddComponent<SkeletonGraphic>());
+            var spine = Child(screen.gameObject, "Spine", true).AddComponent<SkeletonGraphic>();
+            spine.skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+            Set(screen, "smallBathyscapheSpine", spine);
             return screen;
         }
 

@@ -1,10 +1,12 @@
 // dotnet run --project host -- [--server URL] [--data DIR] [--save DIR] [--seconds N] [--fast] [--no-player]
-// Boots the game as its boot scene would, runs it for N seconds (60 frames a second, at the wall clock's pace unless
-// --fast), then pauses and quits it so it saves. The save goes to DIR/save unless --save is given. The player
-// stand-in (Player.cs) presses what the unwritten scenes offer, unless --no-player.
+// Boots the game as its boot scene would, runs it for N seconds of game time (60 frames a second at the wall
+// clock's pace; with --fast only until the game is initialized), then pauses and quits it so it saves. The save
+// goes to DIR/save unless --save is given. The player stand-in (Player.cs) presses what the unwritten scenes
+// offer, unless --no-player.
 using System;
 using System.IO;
 using System.Globalization;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 
 namespace Bathyscapher.Host
@@ -32,9 +34,14 @@ namespace Bathyscapher.Host
                 }
             }
             var app = Boot.Start(data, save ?? Path.Combine(data, "save"), server);
-            for (int k = 0; k < seconds; k++) { Boot.Run(1, !fast, player); var g = app.GameController; if (g != null) { var st = g.GamingManager.State; Console.WriteLine($"DBG t={k} scene={SceneManager.GetActiveScene().name} basic={g.TutorialManager.State.BasicTutorialCompleted} oxy={st.BathyscapheModule.OxygenStorage.Reserve} {Boot.Summary()}"); } }
+            // Start-up waits on the servers, so it runs at the clock's pace even with --fast.
+            if (Boot.RunUntil(() => app.IsInitialized, seconds, true, player))
+            {
+                Console.WriteLine($"[host] initialized after {Time.time:0.0} s; {Boot.Summary()}");
+            }
+            Boot.Run(seconds - Time.time, !fast, player);
             Boot.Stop();
-            Console.WriteLine($"[host] {seconds} s run; initialized: {app.IsInitialized}; scene: {SceneManager.GetActiveScene().name}; {Boot.Summary()}");
+            Console.WriteLine($"[host] quit after {Time.time:0.0} s; initialized: {app.IsInitialized}; scene: {SceneManager.GetActiveScene().name}; {Boot.Summary()}");
             return app.IsInitialized ? 0 : 1;
         }
     }
