@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using Bathyscapher.Host;
+using Bathyscapher.Server;
+using DrasaRa.Bathyscapher;
+using DrasaRa.Bathyscapher.Model.Core;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Bathyscapher.Tests
+{
+    /// <summary>
+    /// One game for the whole test run, booted as host/ does it against the server stand-in on a free loopback
+    /// port, with a copy of data/ (the engine and the framework hold static state, so it boots once).
+    /// </summary>
+    public sealed class GameFixture : IDisposable
+    {
+        public readonly string Data = Path.Combine(Path.GetTempPath(), "bathyscapher-" + Guid.NewGuid().ToString("N"));
+        public readonly LocalServer Server = new LocalServer();
+
+        public GameFixture()
+        {
+            Copy(TestData.Folder, Data);
+            int port = Server.Start(0, Data);
+            Boot.Start(Data, Path.Combine(Data, "save"), "http://127.0.0.1:" + port);
+            if (!Boot.RunUntil(() => App.IsInitialized, 60f))
+            {
+                throw new InvalidOperationException("the game did not initialize");
+            }
+        }
+
+        public AppController App => Boot.App;
+
+        public GameController Game => App.GameController;
+
+        /// <summary>
+        /// Runs frames of game time without waiting for the clock.
+        /// </summary>
+        public void Run(float seconds) => Boot.Run(seconds, false);
+
+        public void Dispose()
+        {
+            Boot.Stop();
+            Server.Stop();
+            Directory.Delete(Data, true);
+        }
+
+        internal static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (var file in Directory.GetFiles(from))
+            {
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            }
+            foreach (var dir in Directory.GetDirectories(from))
+            {
+                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+            }
+        }
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameFixture>
+    {
+    }
+}
