@@ -516,11 +516,11 @@ namespace DrasaRa.Bathyscapher.Model.Gaming
                 return;
             }
 
+            state.Rockfall.Player.Restart();
+
             if(state.Rockfall.Isinitialized && state.Rockfall.Type == RockfallType.Standart) {
                 return;
             }
-
-            state.Rockfall.Player.Restart();
 
             var rockConfig = gameConfiguration.data.rockfallStandart;
             state.Rockfall.StartStandartRockfall(rockConfig);
