@@ -301,10 +301,9 @@ namespace DrasaRa.Bathyscapher.Model.Gaming.Storaging
                 var freeSpace = capacity - totalAmount;
                 float coefByFreeSpace = (float)(freeSpace / packAmount);
                 pack = new ResourcePack(pack, coefByFreeSpace, freeSpace, null);
-                // The recursion ends because the scaled pack's total equals the free space, so the
-                // second pass no longer exceeds capacity.
-                AddResourcePack(pack);
-                return;
+                // The scaled pack fills the free space; the float coefficient may fall a hair short,
+                // so the total is set to the capacity itself.
+                newTotalAmount = capacity;
             }
 
             this.pack.AddResourcePack(pack);

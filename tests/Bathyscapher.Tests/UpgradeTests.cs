@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Bathyscapher.Host;
+using DrasaRa.Bathyscapher.Model.Core.Providing;
+using DrasaRa.Bathyscapher.Model.Gaming;
+using DrasaRa.Bathyscapher.Model.Gaming.Details;
+using DrasaRa.Bathyscapher.Model.Gaming.Rockfall;
+using DrasaRa.Bathyscapher.Model.Gaming.Storaging;
+using UniRx;
+using Xunit;
+
+namespace Bathyscapher.Tests
+{
+    [Collection("Game")]
+    public class UpgradeTests
+    {
+        private readonly GameFixture game;
+
+        public UpgradeTests(GameFixture game)
+        {
+            this.game = game;
+        }
+
+        private IGamingState State => game.Game.GamingManager.State;
+
+        private BathyscapheModule Module => State.BathyscapheModule;
+
+        private IShopingProvider Shop => (IShopingProvider)game.Game.ShopingManager;
+
+        [Fact]
+        public void ADetailIsLicensedCraftedAndInstalled()
+        {
+            var vessel = Module.Bathyscaphe;
+            var detail = vessel.DetailsToUnlock.First();
+            var soft = Shop.CurrentSoftCurrency;
+            Shop.AddSoftCurrency(vessel.GetUnlockSoftPriceForDetail(detail));
+            var installed = new List<Detail>();
+
+            vessel.UnlockDetailBySoftCurrency(detail.Id);
+            Assert.Equal(soft, Shop.CurrentSoftCurrency);
+            Fill(detail.baseData.craftPack);
+            vessel.CraftDetailByResources(detail.Id);
+            Assert.Equal(0, (double)Module.ResourceStorage.TotalAmount.value);
+            using (vessel.OnDetailInstalled.Subscribe(d => installed.Add(d)))
+            {
+                vessel.InstallDetail(detail.Id, null, null);
+            }
+
+            Assert.Same(detail, vessel.GetInstalledDetail(detail.Type));
+            Assert.Equal(new[] { detail }, installed);
+            Assert.DoesNotContain(detail, vessel.CraftedDetails);
+        }
+
+        [Fact]
+        public void TheNextBathyscapheIsLicensedCraftedAndInstalled()
+        {
+            var current = Module.Bathyscaphe;
+            var next = Module.BathyscapheToUnlock;
+            Assert.NotNull(next);
+            var soft = Shop.CurrentSoftCurrency;
+            Shop.AddSoftCurrency(Module.GetUnlockSoftPrice());
+            var fails = 0;
+
+            Module.UnlockBathyscapheBySoftCurrency(next.Id);
+            Assert.Equal(soft, Shop.CurrentSoftCurrency);
+            Module.InstallBathyscaphe(next.Id, null, (code, message) => fails++);
+            Assert.Equal(1, fails);
+            // The first new vessel's craft is the new-vessel tutorial's free step; later ones take the blueprint.
+            Fill(next.BaseData.craftPack);
+            Module.CraftBathyscapheByResources(next.Id);
+            Module.InstallBathyscaphe(next.Id);
+
+            Assert.Same(next, Module.Bathyscaphe);
+            Assert.Contains(current, Module.OldBathyscaphes);
+            Assert.Empty(Module.CraftedBathyscaphes);
+        }
+
+        [Fact]
+        public void ADetailIsNeitherCraftedWithoutItsResourcesNorInstalledBeforeCrafting()
+        {
+            var vessel = Module.Bathyscaphe;
+            var detail = vessel.NotCraftedDetails.FirstOrDefault() ?? vessel.DetailsToUnlock.First();
+            if (!vessel.NotCraftedDetails.Contains(detail))
+            {
+                Shop.AddHardCurrency(vessel.GetUnlockHardPriceForDetail(detail));
+                vessel.UnlockDetailByHardCurrency(detail.Id);
+            }
+            var fails = 0;
+            Fill(new Dictionary<int, ResourceAmount>());
+
+            vessel.InstallDetail(detail.Id, null, (code, message) => fails++);
+            vessel.CraftDetailByResources(detail.Id, null, (code, message) => fails++);
+
+            Assert.Equal(2, fails);
+            Assert.Contains(detail, vessel.NotCraftedDetails);
+            Assert.NotSame(detail, vessel.GetInstalledDetail(detail.Type));
+        }
+
+        [Fact]
+        public void TheBoostWorksWithItsEffectsOnceFilledUp()
+        {
+            var accelerator = Module.Bathyscaphe.Accelerator;
+            Assert.True(Dive(() => accelerator.IsFilling && !accelerator.IsLocked, 300f));
+            var effects = EffectsCount();
+
+            Assert.True(accelerator.Activate());
+            Assert.True(accelerator.IsWorking);
+            Assert.False(accelerator.Activate());
+            Assert.Equal(effects + accelerator.baseData.Effects.Count, EffectsCount());
+        }
+
+        // Empties the hold, then puts the pack in it (after a frame: the first tick sets the hold's capacity).
+        private void Fill(IDictionary<int, ResourceAmount> pack)
+        {
+            game.Run(0.1f);
+            var storage = Module.ResourceStorage;
+            foreach (var resource in storage.AppearedResources)
+            {
+                storage.TakeoutResource(resource.Id);
+            }
+            storage.AddResourcePack(new ResourcePack(pack, State.ResourceFactory));
+        }
+
+        private int EffectsCount()
+        {
+            var effects = State.EffectProcessor;
+            return Enumerable.Range(0, effects.ModulesCount).Sum(i => effects[i].TempEffects.Count());
+        }
+
+        // Runs the dive until done, past the basic tutorial, pumping the tank as the Afloat scene does and
+        // dodging rocks as the Game scene's rocks do (the hard rockfall's rocks hit, so its paywall comes and goes).
+        private bool Dive(Func<bool> done, float seconds)
+        {
+            if (!game.Game.TutorialManager.State.BasicTutorialCompleted)
+            {
+                game.Game.TutorialManager.SkipBaseTutorial();
+            }
+            var oxygen = State.BathyscapheModule.OxygenStorage;
+            var rockfall = State.Rockfall;
+            using (rockfall.OnRockDropped.Subscribe(rock => (rockfall.IsHardRockfall ? (Action<Rock>)rockfall.RockHit : rockfall.RockMiss)(rock)))
+            {
+                for (var time = 0f; time < seconds && !done(); time += 10f)
+                {
+                    oxygen.ManualPumping((float)oxygen.baseData.airCapacity);
+                    Boot.RunUntil(done, 10f, false);
+                }
+            }
+            return done();
+        }
+    }
+}
