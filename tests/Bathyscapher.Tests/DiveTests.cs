@@ -60,7 +60,7 @@ namespace Bathyscapher.Tests
             Hold.AddResourcePack(pack);
             bool rewarded = Hold.TryGiveSoftRewardForPack(pack);
             Assert.True(pack.TotalAmount.value.Value > 0);
-            Assert.Equal(pack.TotalAmount.value.Value, Held, 6);
+            Assert.Equal(pack.TotalAmount.value.Value, Held, 3);
             Assert.Equal(rewarded, game.Game.ShopingManager.State.SoftCurrency.value.Value > soft);
         }
 

@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Bathyscapher.Host;
+using Bathyscapher.Server;
+using DrasaRa.Bathyscapher.Presentation;
+using DrasaRa.Bathyscapher.Presentation.UI.Localization;
+using TorroLor;
+using TorroLor.Chronometer;
+using TorroLor.GameCore;
+using TorroLor.GameCore.Features;
+using TorroLor.GameCore.Features.GDPR;
+using TorroLor.GameCore.Features.Rate;
+using TorroLor.RENRIREN.General;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Bathyscapher.Tests
+{
+    [Collection("Game")]
+    public class FrameworkTests
+    {
+        private readonly GameFixture game;
+
+        public FrameworkTests(GameFixture game)
+        {
+            this.game = game;
+        }
+
+        [Fact]
+        public void TheBootStartedEveryFeatureInBuilderOrder()
+        {
+            var state = typeof(Feature).GetField("state", BindingFlags.Instance | BindingFlags.NonPublic);
+            var features = BBGC.Features.AllFeatures.ToList();
+
+            Assert.Equal(new[] { "Localization", "JellyB", "Alerts", "Notifications", "BackPress", "Emulator", "Chronometer", "RENRIREN",
+                "RENRIRENFiles", "CoreDefaults", "GDPR", "AppUpdate", "Rate", "Ads", "Referals", "GameServer", "BBGames", "Clans", "Save" },
+                features.Select(f => f.GetType().Name.Replace("Feature", "")));
+            Assert.All(features, f => Assert.Equal(InitializeState.Initialized, state.GetValue(f)));
+        }
+
+        [Fact]
+        public void TheFirstFailingFeatureStopsTheStartAndARetryResumesFromIt()
+        {
+            var first = new Step(true);
+            var failing = new Step(false);
+            var last = new Step(true);
+            var storage = new FeatureStorage(new Feature[] { first, failing, last });
+            long error = 0;
+            bool done = false;
+
+            storage.Initialize(null, () => done = true, (code, message) => error = code);
+            Assert.Equal(7, error);
+            Assert.False(done);
+            Assert.Equal(0, last.Starts);
+
+            failing.Works = true;
+            storage.Initialize(null, () => done = true, null);
+            Assert.True(done);
+            Assert.Equal(new[] { 1, 2, 1 }, new[] { first.Starts, failing.Starts, last.Starts });
+        }
+
+        [Fact]
+        public void TheStartValidatedTimeDownloadedTheFilesAndCreatedThePlayerOnTheServers()
+        {
+            string defaults = BBGC.Features.RENRIRENFiles().PathToFile("defaults.json");
+
+            Assert.True(TimeModule.IsValid);
+            Assert.NotEmpty(ServerState<Dictionary<string, Dictionary<string, string>>>("Devices"));
+            Assert.StartsWith(Application.persistentDataPath, defaults);
+            Assert.Equal(File.ReadAllText(Path.Combine(game.Data, "RENRIREN", "defaults.json")), File.ReadAllText(defaults));
+            Assert.Contains(game.Game.PlayerId, ServerState<Dictionary<string, Dictionary<string, string>>>("Players").Keys);
+        }
+
+        [Fact]
+        public void TheRateQuestionWaitsForTheBackendAndComesBackOnlyAfterItsResetDay()
+        {
+            var rate = BBGC.Features.GetFeature<RateFeature>();
+            var renriren = (State)Manager.Instance.State;
+            try
+            {
+                rate.TryToOpenRate();
+                Assert.Empty(AlertButtons("BBGC_RATE_ALERT_HEADER"));
+
+                renriren.RatingEnabled = true;
+                rate.TryToOpenRate();
+                AlertButtons("BBGC_RATE_ALERT_HEADER")[0].onClick.Invoke();
+                game.Run(0.1f);
+                rate.TryToOpenRate();
+                Assert.Empty(AlertButtons("BBGC_RATE_ALERT_HEADER"));
+
+                renriren.DayXTimestamp = TimeModule.ActualTime + 1;
+                rate.TryToOpenRate();
+                AlertButtons("BBGC_RATE_ALERT_HEADER")[1].onClick.Invoke();
+                game.Run(0.1f);
+            }
+            finally
+            {
+                renriren.RatingEnabled = false;
+                renriren.DayXTimestamp = 0;
+            }
+        }
+
+        [Fact]
+        public void TheStartSignsThePrivacyPolicyAndAResumeWithAnUncheckedClockRetriesTheTimeServer()
+        {
+            bool gdprChecked = false;
+            BBGC.Features.GetFeature<GDPRFeature>().CheckForGDPR(game.Game.PlayerId, () => gdprChecked = true);
+            Assert.Contains(game.Game.PlayerId, ServerState<HashSet<string>>("SignedPrivacy"));
+            Assert.True(gdprChecked);
+
+            game.Run(0.1f);
+            // Away for 10 minutes with the time server down.
+            Engine.Pause(true);
+            var chronometer = Object.FindObjectOfType<ChronometerBehaviour>();
+            var pauseTime = typeof(ChronometerBehaviour).GetField("pauseTime", BindingFlags.Instance | BindingFlags.NonPublic);
+            pauseTime.SetValue(chronometer, (long)pauseTime.GetValue(chronometer) - 600);
+            game.Server.ClockShift = TimeModule.ActualTime + 600 - DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            int port = game.Server.Port;
+            game.Server.Stop();
+            Engine.Pause(false);
+            string title = LocalizationUtils.Instance.GetString("BBGC_INIT_ERROR_TITLE");
+            bool alerted = Boot.RunUntil(() => AlertButtons(title).Length > 0, 10f, false);
+            game.Server.Start(port, game.Data);
+
+            Assert.True(alerted);
+            Assert.False(game.App.IsInitialized);
+            AlertButtons(title)[0].onClick.Invoke();
+            Assert.True(Boot.RunUntil(() => game.App.IsInitialized, 30f, false));
+            Assert.True(TimeModule.IsValid);
+        }
+
+        private T ServerState<T>(string field) => (T)typeof(LocalServer).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game.Server);
+
+        // The buttons of the alert on screen with this header (AlertsFeature puts it under the alerts root).
+        private static Button[] AlertButtons(string header)
+        {
+            var text = Object.FindObjectOfType<ServiceCanvasController>().Alerts.GetComponentsInChildren<Text>()
+                .FirstOrDefault(t => t.name == "Header" && t.text == header);
+            return text == null ? new Button[0] : text.transform.parent.GetComponentsInChildren<Button>();
+        }
+
+        private sealed class Step : Feature
+        {
+            public bool Works;
+            public int Starts;
+
+            public Step(bool works) : base(0, "Step")
+            {
+                Works = works;
+            }
+
+            protected override void InitProcess(FeaturesInitData initData, Block onSuccess, FailBlock onFail)
+            {
+                Starts++;
+                if (Works)
+                {
+                    Initialized();
+                    onSuccess();
+                }
+                else
+                {
+                    onFail(7, "down");
+                }
+            }
+        }
+    }
+}
