@@ -26,6 +26,7 @@ using TorroLor.GameCore;
 using TorroLor.GameCore.Features.Notifications;
 using TorroLor.GameCore.Graphic;
 using TorroLor.Resolutor;
+using TorroLor.TestApplication;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
@@ -229,6 +230,10 @@ namespace Bathyscapher.Host
             Set(config.Chronometer, "timeModuleParams", timeParams);
             var assets = json["renrirenFiles"]["defaultAssets"].AsArray().Select(p => Resources.Load<TextAsset>((string)p)).ToArray();
             Set(config.RENRIRENFiles, "defaultAssets", assets);
+            // The boot scene's localizator asset: framework and clan texts from the game's Localization file.
+            var localizator = Set(ScriptableObject.CreateInstance<I2Localizator>(), "localizationFileName", "Localization.txt");
+            Set(config.Localization, "localizator", localizator);
+            Set(config.Clans.Configuration, "localizator", localizator);
             return config;
         }
 

@@ -10,6 +10,7 @@ using DrasaRa.Bathyscapher.Presentation.UI.Localization;
 using TorroLor;
 using TorroLor.Chronometer;
 using TorroLor.GameCore;
+using TorroLor.GameCore.Features.Localization;
 using TorroLor.GameCore.Features;
 using TorroLor.GameCore.Features.GDPR;
 using TorroLor.GameCore.Features.Rate;
@@ -80,22 +81,23 @@ namespace Bathyscapher.Tests
         public void TheRateQuestionWaitsForTheBackendAndComesBackOnlyAfterItsResetDay()
         {
             var rate = BBGC.Features.GetFeature<RateFeature>();
+            var header = BBGC.Features.GetFeature<LocalizationFeature>().Get("BBGC_RATE_ALERT_HEADER");
             var renriren = (State)Manager.Instance.State;
             try
             {
                 rate.TryToOpenRate();
-                Assert.Empty(AlertButtons("BBGC_RATE_ALERT_HEADER"));
+                Assert.Empty(AlertButtons(header));
 
                 renriren.RatingEnabled = true;
                 rate.TryToOpenRate();
-                AlertButtons("BBGC_RATE_ALERT_HEADER")[0].onClick.Invoke();
+                AlertButtons(header)[0].onClick.Invoke();
                 game.Run(0.1f);
                 rate.TryToOpenRate();
-                Assert.Empty(AlertButtons("BBGC_RATE_ALERT_HEADER"));
+                Assert.Empty(AlertButtons(header));
 
                 renriren.DayXTimestamp = TimeModule.ActualTime + 1;
                 rate.TryToOpenRate();
-                AlertButtons("BBGC_RATE_ALERT_HEADER")[1].onClick.Invoke();
+                AlertButtons(header)[1].onClick.Invoke();
                 game.Run(0.1f);
             }
             finally
