@@ -42,7 +42,7 @@ namespace Bathyscapher.Tests
             using (rewards.BoxProcessor.OnBoxAppear.Where(b => !(b.reward is ResourceReward r) || r.resourcePack != null).Subscribe(b => box = box ?? b))
             using (rewards.BubbleProcessor.OnBubbleAppear.Subscribe(b => bubble = bubble ?? b))
             {
-                Assert.True(Dive(() => box != null && bubble != null, 600f));
+                Assert.True(game.Dive(() => box != null && bubble != null, 600f));
             }
             Subscription.ResetSubscription();
             foreach (var resource in State.BathyscapheModule.ResourceStorage.AppearedResources)
@@ -50,17 +50,17 @@ namespace Bathyscapher.Tests
                 State.BathyscapheModule.ResourceStorage.TakeoutResource(resource.Id);
             }
             var wealth = Wealth();
-            var effects = EffectsCount();
+            var effects = game.EffectsCount();
 
             while (!box.IsOpen)
             {
                 box.Damage();
             }
             rewards.BoxProcessor.OpenBox(new OceanReward(box.reward, Vector2.zero, Vector2.zero, 0f));
-            Assert.True(Wealth() > wealth || EffectsCount() > effects);
-            effects = EffectsCount();
+            Assert.True(Wealth() > wealth || game.EffectsCount() > effects);
+            effects = game.EffectsCount();
             rewards.BubbleProcessor.OpenBubble(new OceanReward(bubble, Vector2.zero, Vector2.zero, 0f));
-            Assert.Equal(effects + 1, EffectsCount());
+            Assert.Equal(effects + 1, game.EffectsCount());
         }
 
         [Fact]
@@ -143,7 +143,7 @@ namespace Bathyscapher.Tests
         // Waits for the next ocean chest with keyholes; an ad chest is dropped as the player would.
         private IChest NextChest()
         {
-            while (Dive(() => Chests.Chest != null, 600f) && Chests.Chest.IsAds)
+            while (game.Dive(() => Chests.Chest != null, 600f) && Chests.Chest.IsAds)
             {
                 Chests.ChestDrop(Chests.Chest);
             }
@@ -163,33 +163,6 @@ namespace Bathyscapher.Tests
         {
             return Shop.CurrentSoftCurrency.value + Shop.CurrentHardCurrency.value + Shop.ChestKeyCount
                 + State.BathyscapheModule.ResourceStorage.TotalAmount.value;
-        }
-
-        private int EffectsCount()
-        {
-            var effects = State.EffectProcessor;
-            return Enumerable.Range(0, effects.ModulesCount).Sum(i => effects[i].TempEffects.Count());
-        }
-
-        // Runs the dive until done, past the basic tutorial, pumping the tank as the Afloat scene does and
-        // dodging rocks as the Game scene's rocks do (the hard rockfall's rocks hit, so its paywall comes and goes).
-        private bool Dive(Func<bool> done, float seconds)
-        {
-            if (!game.Game.TutorialManager.State.BasicTutorialCompleted)
-            {
-                game.Game.TutorialManager.SkipBaseTutorial();
-            }
-            var oxygen = State.BathyscapheModule.OxygenStorage;
-            var rockfall = State.Rockfall;
-            using (rockfall.OnRockDropped.Subscribe(rock => (rockfall.IsHardRockfall ? (Action<Rock>)rockfall.RockHit : rockfall.RockMiss)(rock)))
-            {
-                for (var time = 0f; time < seconds && !done(); time += 10f)
-                {
-                    oxygen.ManualPumping((float)oxygen.baseData.airCapacity);
-                    Boot.RunUntil(done, 10f, false);
-                }
-            }
-            return done();
         }
     }
 }

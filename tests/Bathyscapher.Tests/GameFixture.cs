@@ -1,9 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
 using Bathyscapher.Host;
 using Bathyscapher.Server;
 using DrasaRa.Bathyscapher;
 using DrasaRa.Bathyscapher.Model.Core;
+using DrasaRa.Bathyscapher.Model.Gaming.Rockfall;
+using UniRx;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -38,6 +41,35 @@ namespace Bathyscapher.Tests
         /// Runs frames of game time without waiting for the clock.
         /// </summary>
         public void Run(float seconds) => Boot.Run(seconds, false);
+
+        /// <summary>
+        /// Runs the dive until done, past the basic tutorial, pumping the tank as the Afloat scene does and dodging
+        /// rocks as the Game scene's rocks do (the hard rockfall's rocks hit, so its paywall comes and goes).
+        /// </summary>
+        public bool Dive(Func<bool> done, float seconds)
+        {
+            if (!Game.TutorialManager.State.BasicTutorialCompleted)
+            {
+                Game.TutorialManager.SkipBaseTutorial();
+            }
+            var oxygen = Game.GamingManager.State.BathyscapheModule.OxygenStorage;
+            var rockfall = Game.GamingManager.State.Rockfall;
+            using (rockfall.OnRockDropped.Subscribe(rock => (rockfall.IsHardRockfall ? (Action<Rock>)rockfall.RockHit : rockfall.RockMiss)(rock)))
+            {
+                for (var time = 0f; time < seconds && !done(); time += 10f)
+                {
+                    oxygen.ManualPumping((float)oxygen.baseData.airCapacity);
+                    Boot.RunUntil(done, 10f, false);
+                }
+            }
+            return done();
+        }
+
+        public int EffectsCount()
+        {
+            var effects = Game.GamingManager.State.EffectProcessor;
+            return Enumerable.Range(0, effects.ModulesCount).Sum(i => effects[i].TempEffects.Count());
+        }
 
         public void Dispose()
         {

@@ -101,13 +101,13 @@ namespace Bathyscapher.Tests
         public void TheBoostWorksWithItsEffectsOnceFilledUp()
         {
             var accelerator = Module.Bathyscaphe.Accelerator;
-            Assert.True(Dive(() => accelerator.IsFilling && !accelerator.IsLocked, 300f));
-            var effects = EffectsCount();
+            Assert.True(game.Dive(() => accelerator.IsFilling && !accelerator.IsLocked, 300f));
+            var effects = game.EffectsCount();
 
             Assert.True(accelerator.Activate());
             Assert.True(accelerator.IsWorking);
             Assert.False(accelerator.Activate());
-            Assert.Equal(effects + accelerator.baseData.Effects.Count, EffectsCount());
+            Assert.Equal(effects + accelerator.baseData.Effects.Count, game.EffectsCount());
         }
 
         // Empties the hold, then puts the pack in it (after a frame: the first tick sets the hold's capacity).
@@ -120,33 +120,6 @@ namespace Bathyscapher.Tests
                 storage.TakeoutResource(resource.Id);
             }
             storage.AddResourcePack(new ResourcePack(pack, State.ResourceFactory));
-        }
-
-        private int EffectsCount()
-        {
-            var effects = State.EffectProcessor;
-            return Enumerable.Range(0, effects.ModulesCount).Sum(i => effects[i].TempEffects.Count());
-        }
-
-        // Runs the dive until done, past the basic tutorial, pumping the tank as the Afloat scene does and
-        // dodging rocks as the Game scene's rocks do (the hard rockfall's rocks hit, so its paywall comes and goes).
-        private bool Dive(Func<bool> done, float seconds)
-        {
-            if (!game.Game.TutorialManager.State.BasicTutorialCompleted)
-            {
-                game.Game.TutorialManager.SkipBaseTutorial();
-            }
-            var oxygen = State.BathyscapheModule.OxygenStorage;
-            var rockfall = State.Rockfall;
-            using (rockfall.OnRockDropped.Subscribe(rock => (rockfall.IsHardRockfall ? (Action<Rock>)rockfall.RockHit : rockfall.RockMiss)(rock)))
-            {
-                for (var time = 0f; time < seconds && !done(); time += 10f)
-                {
-                    oxygen.ManualPumping((float)oxygen.baseData.airCapacity);
-                    Boot.RunUntil(done, 10f, false);
-                }
-            }
-            return done();
         }
     }
 }
