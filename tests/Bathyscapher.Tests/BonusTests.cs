@@ -215,9 +215,7 @@ namespace Bathyscapher.Tests
             var target = TimeModule.ActualTime + seconds;
             while (TimeModule.ActualTime < target)
             {
-                game.Server.ClockShift += target - TimeModule.ActualTime;
-                TimeModule.Validate();
-                Assert.True(Boot.RunUntil(() => TimeModule.IsValid, 10));
+                game.SetClock(game.Server.ClockShift + target - TimeModule.ActualTime);
             }
         }
 

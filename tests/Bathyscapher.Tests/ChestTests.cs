@@ -127,10 +127,10 @@ namespace Bathyscapher.Tests
             Assert.Equal(hard + chest.Reward.HardCurrency, Shop.CurrentHardCurrency);
             Assert.True(daily.ChestIsTaken);
             var shift = game.Server.ClockShift;
-            SetClock(shift);
-            SetClock(shift + daily.TimeToNextChest - TimeModule.ActualTime + 10);
+            game.SetClock(shift);
+            game.SetClock(shift + daily.TimeToNextChest - TimeModule.ActualTime + 10);
             Assert.False(daily.ChestIsTaken);
-            SetClock(shift);
+            game.SetClock(shift);
         }
 
         [Fact]
@@ -149,14 +149,6 @@ namespace Bathyscapher.Tests
             }
             Assert.NotNull(Chests.Chest);
             return Chests.Chest;
-        }
-
-        // The game's clock takes the time server's again (its frames run faster than the wall clock).
-        private void SetClock(long shift)
-        {
-            game.Server.ClockShift = shift;
-            TimeModule.Validate();
-            Boot.RunUntil(() => TimeModule.IsValid, 20f);
         }
 
         private double Wealth()

@@ -6,6 +6,7 @@ using Bathyscapher.Server;
 using DrasaRa.Bathyscapher;
 using DrasaRa.Bathyscapher.Model.Core;
 using DrasaRa.Bathyscapher.Model.Gaming.Rockfall;
+using TorroLor.Chronometer;
 using UniRx;
 using Xunit;
 
@@ -63,6 +64,16 @@ namespace Bathyscapher.Tests
                 }
             }
             return done();
+        }
+
+        /// <summary>
+        /// Sets the time server's clock shift and lets the game check its time against it again.
+        /// </summary>
+        public void SetClock(long shift)
+        {
+            Server.ClockShift = shift;
+            TimeModule.Validate();
+            Assert.True(Boot.RunUntil(() => TimeModule.IsValid, 10f));
         }
 
         public int EffectsCount()
