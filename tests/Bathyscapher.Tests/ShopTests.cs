@@ -55,7 +55,7 @@ namespace Bathyscapher.Tests
         }
 
         [Fact]
-        public void AnIapPackGivesNothingWhenUnpaidOrNotVerified()
+        public void AnIapPackGivesNothingWhenUnpaidAndAPaidOneIsRefusedWithoutTheLicenceKeyEveryTime()
         {
             var hard = Hard;
             var results = new List<string>();
@@ -63,19 +63,21 @@ namespace Bathyscapher.Tests
             Block cancelled = () => results.Add("cancelled");
             FailBlock failed = (code, message) => results.Add("failed");
 
-            shop.BuyShopItem(1, paid, cancelled, failed);
+            // 5 is the non-consumable starter pack: a refused validation must not be stored as passed.
+            shop.BuyShopItem(5, paid, cancelled, failed);
             AndroidJavaObject.Device.PurchasePaid = true;
             try
             {
-                shop.BuyShopItem(1, paid, cancelled, failed);
-                Boot.RunUntil(() => results.Count == 2, 5f);
+                shop.BuyShopItem(5, paid, cancelled, failed);
+                shop.BuyShopItem(5, paid, cancelled, failed);
+                Boot.RunUntil(() => results.Count == 3, 5f);
             }
             finally
             {
                 AndroidJavaObject.Device.PurchasePaid = false;
             }
 
-            Assert.Equal(new[] { "cancelled", "failed" }, results);
+            Assert.Equal(new[] { "cancelled", "failed", "failed" }, results);
             Assert.Equal(hard, Hard, 6);
         }
 

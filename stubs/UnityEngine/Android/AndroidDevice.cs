@@ -2,7 +2,7 @@
 // the few Java calls the game makes with this machine's values (files dir = Application.persistentDataPath, locale
 // en_US, a stable device id kept under persistentDataPath, not an emulator, no other apps installed) and does nothing /
 // returns the default for the rest. Its Play billing answers unpaid: a purchase is cancelled through the listener proxy
-// unless a test sets Device.PurchasePaid.
+// unless a test sets Device.PurchasePaid; even then its validation refuses, as no licence key was handed to init.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -133,7 +133,9 @@ namespace UnityEngine
                     case "getActiveSubscriptions": return List();
                     case "purchaseInApp": Purchase((AndroidJavaProxy)args[0]); return null;
                     case "purchaseSubscription": Purchase(FindItem((string)args[1])); return null;
-                    case "validatePurchase":
+                    // The signature is checked with the licence key that init was handed; the app hands none
+                    // (KeyGenerator gives no key), so no purchase passes, whatever PurchasePaid says.
+                    case "validatePurchase": return false;
                     case "confirmPendingPurchase": return PurchasePaid;
                 }
                 return null;

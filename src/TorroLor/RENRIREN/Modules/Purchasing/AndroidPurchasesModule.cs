@@ -345,9 +345,9 @@ namespace TorroLor.RENRIREN.Modules.Purchasing
                 FailedPurchaseValidation(product);
             });
 
-            // Validation runs only when the stored record asks for it; otherwise the success path
-            // runs directly, including confirmation.
-            if (newPurchase.IsNeedValidation)
+            // Validation runs unless the stored record passed it and does not yet ask for it again;
+            // otherwise the success path runs directly, including confirmation.
+            if (newPurchase.IsNeedValidation || !newPurchase.IsActive)
             {
                 ProcessLocalValidation(product, validationHandler);
             }
