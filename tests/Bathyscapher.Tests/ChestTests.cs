@@ -127,10 +127,16 @@ namespace Bathyscapher.Tests
             Assert.Equal(hard + chest.Reward.HardCurrency, Shop.CurrentHardCurrency);
             Assert.True(daily.ChestIsTaken);
             var shift = game.Server.ClockShift;
-            game.SetClock(shift);
-            game.SetClock(shift + daily.TimeToNextChest - TimeModule.ActualTime + 10);
-            Assert.False(daily.ChestIsTaken);
-            game.SetClock(shift);
+            try
+            {
+                game.SetClock(shift);
+                game.SetClock(shift + daily.TimeToNextChest - TimeModule.ActualTime + 10);
+                Assert.False(daily.ChestIsTaken);
+            }
+            finally
+            {
+                game.SetClock(shift);
+            }
         }
 
         [Fact]

@@ -117,29 +117,44 @@ namespace Bathyscapher.Tests
 
             game.Run(0.1f);
             // Away for 10 minutes with the time server down.
-            Engine.Pause(true);
-            var chronometer = Object.FindObjectOfType<ChronometerBehaviour>();
-            var pauseTime = typeof(ChronometerBehaviour).GetField("pauseTime", BindingFlags.Instance | BindingFlags.NonPublic);
-            pauseTime.SetValue(chronometer, (long)pauseTime.GetValue(chronometer) - 600);
-            game.Server.ClockShift = TimeModule.ActualTime + 600 - DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            int port = game.Server.Port;
-            game.Server.Stop();
-            Engine.Pause(false);
-            string title = LocalizationUtils.Instance.GetString("BBGC_INIT_ERROR_TITLE");
-            bool alerted = Boot.RunUntil(() => AlertButtons(title).Length > 0, 10f, false);
-            game.Server.Start(port, game.Data);
+            long shift = game.Server.ClockShift;
+            try
+            {
+                Engine.Pause(true);
+                var chronometer = Object.FindObjectOfType<ChronometerBehaviour>();
+                var pauseTime = typeof(ChronometerBehaviour).GetField("pauseTime", BindingFlags.Instance | BindingFlags.NonPublic);
+                pauseTime.SetValue(chronometer, (long)pauseTime.GetValue(chronometer) - 600);
+                game.Server.ClockShift = TimeModule.ActualTime + 600 - DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                int port = game.Server.Port;
+                string title = LocalizationUtils.Instance.GetString("BBGC_INIT_ERROR_TITLE");
+                bool alerted;
+                game.Server.Stop();
+                try
+                {
+                    Engine.Pause(false);
+                    alerted = Boot.RunUntil(() => AlertButtons(title).Length > 0, 30f);
+                }
+                finally
+                {
+                    game.Server.Start(port, game.Data);
+                }
 
-            Assert.True(alerted);
-            Assert.False(game.App.IsInitialized);
-            AlertButtons(title)[0].onClick.Invoke();
-            Assert.True(Boot.RunUntil(() => game.App.IsInitialized, 30f, false));
-            Assert.True(TimeModule.IsValid);
+                Assert.True(alerted);
+                Assert.False(game.App.IsInitialized);
+                AlertButtons(title)[0].onClick.Invoke();
+                Assert.True(Boot.RunUntil(() => game.App.IsInitialized, 30f));
+                Assert.True(TimeModule.IsValid);
+            }
+            finally
+            {
+                game.Restore(shift);
+            }
         }
 
         private T ServerState<T>(string field) => (T)typeof(LocalServer).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game.Server);
 
         // The buttons of the alert on screen with this header (AlertsFeature puts it under the alerts root).
-        private static Button[] AlertButtons(string header)
+        internal static Button[] AlertButtons(string header)
         {
             var text = Object.FindObjectOfType<ServiceCanvasController>().Alerts.GetComponentsInChildren<Text>()
                 .FirstOrDefault(t => t.name == "Header" && t.text == header);

@@ -6,6 +6,7 @@ using Bathyscapher.Server;
 using DrasaRa.Bathyscapher;
 using DrasaRa.Bathyscapher.Model.Core;
 using DrasaRa.Bathyscapher.Model.Gaming.Rockfall;
+using DrasaRa.Bathyscapher.Presentation.UI.Localization;
 using TorroLor.Chronometer;
 using UniRx;
 using Xunit;
@@ -74,6 +75,21 @@ namespace Bathyscapher.Tests
             Server.ClockShift = shift;
             TimeModule.Validate();
             Assert.True(Boot.RunUntil(() => TimeModule.IsValid, 10f));
+        }
+
+        /// <summary>
+        /// Puts the shared game back after a test that un-initialized it: retries the start from its error alert until
+        /// the game is initialized again, then sets the time server's clock shift back.
+        /// </summary>
+        public void Restore(long shift)
+        {
+            string title = LocalizationUtils.Instance.GetString("BBGC_INIT_ERROR_TITLE");
+            if (!App.IsInitialized && Boot.RunUntil(() => App.IsInitialized || FrameworkTests.AlertButtons(title).Length > 0, 30f))
+            {
+                FrameworkTests.AlertButtons(title).FirstOrDefault()?.onClick.Invoke();
+                Boot.RunUntil(() => App.IsInitialized, 30f);
+            }
+            SetClock(shift);
         }
 
         public int EffectsCount()

@@ -77,24 +77,32 @@ namespace Bathyscapher.Tests
             double travelled = state.Journey.Kilometers * 1000.0 + state.Journey.Meters;
 
             // Away for 30 minutes: the device clock and the time server both move on.
-            Engine.Pause(true);
-            game.Server.ClockShift = TimeModule.ActualTime + 1800 - DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            var chronometer = Object.FindObjectOfType<ChronometerBehaviour>();
-            var pauseTime = typeof(ChronometerBehaviour).GetField("pauseTime", BindingFlags.Instance | BindingFlags.NonPublic);
-            pauseTime.SetValue(chronometer, (long)pauseTime.GetValue(chronometer) - 1800);
-            Engine.Pause(false);
-            string saved = File.ReadAllText(SavePath);
-            game.Game.OnQuit();
+            long shift = game.Server.ClockShift;
+            try
+            {
+                Engine.Pause(true);
+                game.Server.ClockShift = TimeModule.ActualTime + 1800 - DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                var chronometer = Object.FindObjectOfType<ChronometerBehaviour>();
+                var pauseTime = typeof(ChronometerBehaviour).GetField("pauseTime", BindingFlags.Instance | BindingFlags.NonPublic);
+                pauseTime.SetValue(chronometer, (long)pauseTime.GetValue(chronometer) - 1800);
+                Engine.Pause(false);
+                string saved = File.ReadAllText(SavePath);
+                game.Game.OnQuit();
 
-            Assert.False(TimeModule.IsValid);
-            Assert.Equal(saved, File.ReadAllText(SavePath));
-            Assert.True(Boot.RunUntil(() => game.App.IsInitialized, 30f, false));
-            var statistic = (OfflineStatistic)state.OfflineStatistic;
-            Assert.InRange(statistic.timeInOffline, 1800f, 1805f);
-            Assert.True(statistic.HasOfflineInfo);
-            Assert.True(statistic.OxygenEndTime > 0f);
-            Assert.True(state.Journey.Kilometers * 1000.0 + state.Journey.Meters > travelled);
-            oxygen.ManualPumping(oxygen.baseData.airCapacity);
+                Assert.False(TimeModule.IsValid);
+                Assert.Equal(saved, File.ReadAllText(SavePath));
+                Assert.True(Boot.RunUntil(() => game.App.IsInitialized, 30f));
+                var statistic = (OfflineStatistic)state.OfflineStatistic;
+                Assert.InRange(statistic.timeInOffline, 1800f, 1805f);
+                Assert.True(statistic.HasOfflineInfo);
+                Assert.True(statistic.OxygenEndTime > 0f);
+                Assert.True(state.Journey.Kilometers * 1000.0 + state.Journey.Meters > travelled);
+                oxygen.ManualPumping(oxygen.baseData.airCapacity);
+            }
+            finally
+            {
+                game.Restore(shift);
+            }
         }
 
         // A second SaveFeature, set up as the boot scene's GCConfig sets the game's, reads the save file as the start does.
