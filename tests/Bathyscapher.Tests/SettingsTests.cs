@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Bathyscapher.Host;
+using DrasaRa.Bathyscapher.Model.Gaming.Storaging;
 using DrasaRa.Bathyscapher.Model.Properties;
 using DrasaRa.Bathyscapher.Presentation.UI.Localization;
 using DrasaRa.Bathyscapher.Presentation.UI.Screens.Landing;
@@ -74,6 +75,28 @@ namespace Bathyscapher.Tests
 
             Assert.StartsWith(Application.persistentDataPath, path);
             Assert.Equal(line[3], LocalizationUtils.Instance.GetString(line[0]));
+        }
+
+        [Fact]
+        public void PausingANewGameBeforeItsFirstDiveSchedulesTheLocalNotifications()
+        {
+            // A new game's hold: no capacity (so nothing in it) until the first dive's recalculation.
+            var hold = game.Game.GamingManager.State.BathyscapheModule.ResourceStorage;
+            var capacity = hold.Capacity;
+            List<object[]> scheduled;
+            try
+            {
+                hold.Capacity = ResourceAmount.zero;
+                Engine.Pause(true);
+                scheduled = Scheduled();
+                Engine.Pause(false);
+            }
+            finally
+            {
+                hold.Capacity = capacity;
+            }
+
+            Assert.Contains(scheduled, n => (string)n[0] == LocalizationUtils.Instance.GetString("PUSH_LOCAL_LACK_OF_PLAYER"));
         }
 
         [Fact]

@@ -69,7 +69,7 @@ namespace DrasaRa.Bathyscapher.Model.Gaming.Storaging
                 InitializeWithSave(saveData);
             }
             // Any transition from full to not full saves the game, whichever path freed the space.
-            OnFreeSpace.Subscribe(_ => repository.SaveProvider.TryToSave());
+            OnFreeSpace.Subscribe(_ => repository?.SaveProvider.TryToSave());
         }
 
         /// <summary>
