@@ -30,6 +30,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens
 		private DiContainer container;
 		private IScreenHub hub;
 		private SceneChanger sceneChanger;
+		private AlertingManager alertingManager;
 
 		private RectTransform[] queueRectTransforms = new RectTransform[3];
 		private Subject<Screen> onScreenChanged = new Subject<Screen>();
@@ -122,7 +123,8 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens
 			this.container = container;
 			this.hub = hub;
 			sceneChanger = surfacingController;
-			game.AlertingManager.SetListener(this);
+			alertingManager = game.AlertingManager;
+			alertingManager.SetListener(this);
 		}
 
 		void IAlertingListener.NotEnoughHardCurrency(CurrencyAmount needed, Block onSuccess, FailBlock onFail) => ShowPurchase(needed, onSuccess, onFail);
@@ -174,6 +176,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens
 		private void OnDestroy()
 		{
 			destroyed = true;
+			alertingManager?.SetListener(null);
 		}
 
 		public int GetScreenCount(QueueType type)
