@@ -94,15 +94,18 @@ namespace Bathyscapher.Server
             };
         }
 
+        // The flags live in <data>/server/version.json, read on each request: an app_version below its
+        // min_app_version needs a forced update.
         private static JsonObject VersionCheck(Request r)
         {
+            JsonNode settings = JsonNode.Parse(File.ReadAllText(Path.Combine(r.Server.DataDir, "server", "version.json")));
             var q = new JsonObject
             {
-                ["need_forced_update"] = false,
-                ["show_rating"] = false,
-                ["time_rating_reset"] = 0,
-                ["is_prod"] = false,
-                ["use_local_files"] = false,
+                ["need_forced_update"] = Version.Parse(r.Form["app_version"]) < Version.Parse((string)settings["min_app_version"]),
+                ["show_rating"] = (bool)settings["show_rating"],
+                ["time_rating_reset"] = (long)settings["time_rating_reset"],
+                ["is_prod"] = (bool)settings["is_prod"],
+                ["use_local_files"] = (bool)settings["use_local_files"],
                 ["need_appinfo"] = r.Form.GetValueOrDefault("first") == "1"
             };
             string dir = Path.Combine(r.Server.DataDir, "RENRIREN");

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using Bathyscapher.Host;
 using Bathyscapher.Server;
 using DrasaRa.Bathyscapher.Presentation;
@@ -83,27 +84,35 @@ namespace Bathyscapher.Tests
             var rate = BBGC.Features.GetFeature<RateFeature>();
             var header = BBGC.Features.GetFeature<LocalizationFeature>().Get("BBGC_RATE_ALERT_HEADER");
             var renriren = (State)Manager.Instance.State;
+            string settings = File.ReadAllText(Path.Combine(game.Data, "server", "version.json"));
+            var answer = ((ISaveable)rate).GenerateSaveData();
             try
             {
-                rate.TryToOpenRate();
-                Assert.Empty(AlertButtons(header));
-
-                renriren.RatingEnabled = true;
+                // The server's answer at the start allows rating.
                 rate.TryToOpenRate();
                 AlertButtons(header)[0].onClick.Invoke();
                 game.Run(0.1f);
                 rate.TryToOpenRate();
                 Assert.Empty(AlertButtons(header));
 
-                renriren.DayXTimestamp = TimeModule.ActualTime + 1;
+                var changed = JsonNode.Parse(settings);
+                long day = TimeModule.ActualTime + 1;
+                changed["time_rating_reset"] = day;
+                CheckVersion(changed.ToJsonString(), () => renriren.DayXTimestamp == day);
                 rate.TryToOpenRate();
                 AlertButtons(header)[1].onClick.Invoke();
                 game.Run(0.1f);
+
+                changed["show_rating"] = false;
+                CheckVersion(changed.ToJsonString(), () => !renriren.RatingEnabled);
+                ((ISaveable)rate).PrepareFromLoad(answer);
+                rate.TryToOpenRate();
+                Assert.Empty(AlertButtons(header));
             }
             finally
             {
-                renriren.RatingEnabled = false;
-                renriren.DayXTimestamp = 0;
+                CheckVersion(settings, () => renriren.RatingEnabled && renriren.DayXTimestamp == 0);
+                ((ISaveable)rate).PrepareFromLoad(answer);
             }
         }
 
@@ -136,10 +145,19 @@ namespace Bathyscapher.Tests
             Assert.True(TimeModule.IsValid);
         }
 
+        // The server's version settings (<data>/server/version.json) reach the game with the version check of a resume.
+        private void CheckVersion(string settings, Func<bool> answered)
+        {
+            File.WriteAllText(Path.Combine(game.Data, "server", "version.json"), settings);
+            Engine.Pause(true);
+            Engine.Pause(false);
+            Assert.True(Boot.RunUntil(answered, 10f));
+        }
+
         private T ServerState<T>(string field) => (T)typeof(LocalServer).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game.Server);
 
         // The buttons of the alert on screen with this header (AlertsFeature puts it under the alerts root).
-        private static Button[] AlertButtons(string header)
+        internal static Button[] AlertButtons(string header)
         {
             var text = Object.FindObjectOfType<ServiceCanvasController>().Alerts.GetComponentsInChildren<Text>()
                 .FirstOrDefault(t => t.name == "Header" && t.text == header);

@@ -7,8 +7,16 @@ using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Model.Gaming.Details;
 using DrasaRa.Bathyscapher.Model.Gaming.Rockfall;
 using DrasaRa.Bathyscapher.Model.Gaming.Storaging;
+using DrasaRa.Bathyscapher.Presentation.Game;
+using DrasaRa.Bathyscapher.Presentation.UI.Screens;
+using TorroLor.GameCore;
+using TorroLor.GameCore.Features;
+using TorroLor.GameCore.Features.Localization;
+using TorroLor.GameCore.Features.Rate;
 using UniRx;
+using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Bathyscapher.Tests
 {
@@ -52,12 +60,19 @@ namespace Bathyscapher.Tests
             Assert.DoesNotContain(detail, vessel.CraftedDetails);
         }
 
+        // The data holds two vessels, so this is the run's one vessel install; the Game scene's RateController then asks
+        // for a rating, as the server's version answer allows (data/server/version.json).
         [Fact]
-        public void TheNextBathyscapheIsLicensedCraftedAndInstalled()
+        public void TheNextBathyscapheIsLicensedCraftedAndInstalledAndTheGameAsksForARating()
         {
             var current = Module.Bathyscaphe;
             var next = Module.BathyscapheToUnlock;
             Assert.NotNull(next);
+            var rate = BBGC.Features.GetFeature<RateFeature>();
+            var answer = ((ISaveable)rate).GenerateSaveData();
+            var scene = new Component[] { ProgressTests.Make<ScreenSystem>(false), ProgressTests.Make<RateController>() };
+            // Nothing in the way of the question: no repeller penalty running.
+            Assert.True(game.Dive(() => !State.RepellerProcessor.IsEnabled, 120f));
             var soft = Shop.CurrentSoftCurrency;
             Shop.AddSoftCurrency(Module.GetUnlockSoftPrice());
             var fails = 0;
@@ -70,10 +85,18 @@ namespace Bathyscapher.Tests
             Fill(next.BaseData.craftPack);
             Module.CraftBathyscapheByResources(next.Id);
             Module.InstallBathyscaphe(next.Id);
+            var buttons = FrameworkTests.AlertButtons(BBGC.Features.GetFeature<LocalizationFeature>().Get("BBGC_RATE_ALERT_HEADER"));
+            buttons.FirstOrDefault()?.onClick.Invoke();
+            ((ISaveable)rate).PrepareFromLoad(answer);
+            foreach (var component in scene)
+            {
+                Object.Destroy(component.gameObject);
+            }
 
             Assert.Same(next, Module.Bathyscaphe);
             Assert.Contains(current, Module.OldBathyscaphes);
             Assert.Empty(Module.CraftedBathyscaphes);
+            Assert.NotEmpty(buttons);
         }
 
         [Fact]
