@@ -35,7 +35,6 @@ namespace Bathyscapher.Server
             Map["renriren/code/redeem"] = Renriren(RedeemCode);
             Map["renriren/privacy/signup"] = Renriren(r => { r.Server.SignedPrivacy.Add(r.Form.GetValueOrDefault("player_id") ?? ""); return new JsonObject { ["signed"] = true }; });
             Map["renriren/purchase/android"] = Renriren(Purchase);
-            Map["renriren/purchase/ios"] = Renriren(Purchase);
             Files["renriren/" + ArchiveName] = r => r.Server.Archive;
             Map["game/player/create"] = CreatePlayer;
             Map["game/player/update"] = UpdatePlayer;

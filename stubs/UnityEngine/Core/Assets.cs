@@ -89,7 +89,6 @@ namespace UnityEngine
         }
 
         public static AssetBundleCreateRequest LoadFromFileAsync(string path) => new AssetBundleCreateRequest(LoadFromFile(path));
-        public static AssetBundle LoadFromMemory(byte[] binary) => binary == null ? null : new AssetBundle();
 
         public string[] GetAllAssetNames() => new string[0];
 

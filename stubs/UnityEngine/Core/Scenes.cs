@@ -24,7 +24,6 @@ namespace UnityEngine.SceneManagement
         public string name { get; }
         public int buildIndex { get; }
         public int handle { get; }
-        public bool isLoaded => handle != 0;
         public bool IsValid() => handle != 0;
     }
 

@@ -29,7 +29,6 @@ namespace UnityEngine.Networking
 
         private static readonly HttpClient client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
 
-        private readonly Dictionary<string, string> headers = new Dictionary<string, string>();
         private volatile bool done;
 
         public UnityWebRequest(string url, string method)
@@ -69,8 +68,6 @@ namespace UnityEngine.Networking
             return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(formData.data) { contentType = "application/x-www-form-urlencoded" });
         }
 
-        public void SetRequestHeader(string name, string value) => headers[name] = value;
-
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             result = Result.InProgress;
@@ -100,12 +97,6 @@ namespace UnityEngine.Networking
                         message.Content = new ByteArrayContent(uploadHandler.data ?? new byte[0]);
                         if (uploadHandler.contentType != null) message.Content.Headers.ContentType = MediaTypeHeaderValue.Parse(uploadHandler.contentType);
                     }
-                    foreach (var h in headers)
-                        if (!message.Headers.TryAddWithoutValidation(h.Key, h.Value) && message.Content != null)
-                        {
-                            message.Content.Headers.Remove(h.Key);
-                            message.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
-                        }
                     using (var response = await client.SendAsync(message, cts.Token))
                     {
                         responseCode = (long)response.StatusCode;

@@ -26,11 +26,6 @@ namespace UnityEngine.Events
             listeners?.RemoveAll(d => d.Equals(call));
         }
 
-        public void RemoveAllListeners()
-        {
-            listeners?.Clear();
-        }
-
         // A copy, so listeners may add or remove listeners while being called.
         protected Delegate[] Calls()
         {
