@@ -6,70 +6,70 @@ using UnityEngine.UI;
 
 namespace TorroLor.Clans.Controller.Fragments.ClanInfo
 {
-    /// <summary>
-    /// A clan with its members: the given clan, or else the player's. The clan and the members'
-    /// profiles are loaded before the list is filled.
-    /// </summary>
-    internal class ClanInfoFragment : Fragment
-    {
-        [SerializeField] private UsersListController usersList = null;
-        [SerializeField] private Text title = null;
+	/// <summary>
+	/// A clan with its members: the given clan, or else the player's. The clan and the members'
+	/// profiles are loaded before the list is filled.
+	/// </summary>
+	internal class ClanInfoFragment : Fragment
+	{
+		[SerializeField] private UsersListController usersList = null;
+		[SerializeField] private Text title = null;
 
-        internal override FragmentKind Kind => FragmentKind.ClanInfo;
+		internal override FragmentKind Kind => FragmentKind.ClanInfo;
 
-        internal Clan Clan { get; set; }
+		internal Clan Clan { get; set; }
 
-        protected override void Start()
-        {
-            base.Start();
-            ClanFullSettings settings = FragmentsController.Settings;
-            usersList.Inject(FragmentsController.Core, settings.configuration.ProfileIcons, settings.scoreIcon,
-                settings.subscriptionSprites, this);
-            Load();
-        }
+		protected override void Start()
+		{
+			base.Start();
+			ClanFullSettings settings = FragmentsController.Settings;
+			usersList.Inject(FragmentsController.Core, settings.configuration.ProfileIcons, settings.scoreIcon,
+				settings.subscriptionSprites, this);
+			Load();
+		}
 
-        internal void OnUserSelected(ClanUser user, IPlayerProfile profile, Vector2 position, Camera camera)
-        {
-            FragmentsController.ShowPlayerInfo(user.Id, user, profile);
-        }
+		internal void OnUserSelected(ClanUser user, IPlayerProfile profile, Vector2 position, Camera camera)
+		{
+			FragmentsController.ShowPlayerInfo(user.Id, user, profile);
+		}
 
-        private void Load()
-        {
-            IState state = FragmentsController.Core.State;
-            Clan clan = Clan ?? state.Clan;
-            if (clan == null)
-            {
-                return;
-            }
-            state.ClanCache.LoadClanAsync(clan.Id, true, (loaded) =>
-            {
-                if (Disposed)
-                {
-                    return;
-                }
-                Clan = loaded;
-                if (title != null)
-                {
-                    title.text = loaded.Title;
-                }
-                var users = new List<ClanUser>(loaded.Users);
-                state.ProfileCache.LoadPlayersAsync(users.ConvertAll(user => user.Id), () =>
-                {
-                    if (!Disposed)
-                    {
-                        usersList.Users = users;
-                    }
-                }, OnLoadFailed);
-            }, OnLoadFailed);
-        }
+		private void Load()
+		{
+			IState state = FragmentsController.Core.State;
+			Clan clan = Clan ?? state.Clan;
+			if (clan == null)
+			{
+				return;
+			}
+			state.ClanCache.LoadClanAsync(clan.Id, true, (loaded) =>
+			{
+				if (Disposed)
+				{
+					return;
+				}
+				Clan = loaded;
+				if (title != null)
+				{
+					title.text = loaded.Title;
+				}
+				var users = new List<ClanUser>(loaded.Users);
+				state.ProfileCache.LoadPlayersAsync(users.ConvertAll(user => user.Id), () =>
+				{
+					if (!Disposed)
+					{
+						usersList.Users = users;
+					}
+				}, OnLoadFailed);
+			}, OnLoadFailed);
+		}
 
-        private void OnLoadFailed(long errorCode, string message)
-        {
-            Debug.LogFormat("ClanInfo load failed: {0}; {1}", errorCode, message);
-            if (!Disposed)
-            {
-                ShowError(Load);
-            }
-        }
-    }
+		private void OnLoadFailed(long errorCode, string message)
+		{
+			Debug.LogFormat("ClanInfo load failed: {0}; {1}", errorCode, message);
+			if (!Disposed)
+			{
+				ShowError(Load);
+			}
+		}
+	}
 }
