@@ -15,6 +15,7 @@ using TorroLor.GameCore.Features.Localization;
 using TorroLor.GameCore.Features.Rate;
 using UniRx;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -71,26 +72,33 @@ namespace Bathyscapher.Tests
             var rate = BBGC.Features.GetFeature<RateFeature>();
             var answer = ((ISaveable)rate).GenerateSaveData();
             var scene = new Component[] { ProgressTests.Make<ScreenSystem>(false), ProgressTests.Make<RateController>() };
-            // Nothing in the way of the question: no repeller penalty running.
-            Assert.True(game.Dive(() => !State.RepellerProcessor.IsEnabled, 120f));
-            var soft = Shop.CurrentSoftCurrency;
-            Shop.AddSoftCurrency(Module.GetUnlockSoftPrice());
-            var fails = 0;
-
-            Module.UnlockBathyscapheBySoftCurrency(next.Id);
-            Assert.Equal(soft, Shop.CurrentSoftCurrency);
-            Module.InstallBathyscaphe(next.Id, null, (code, message) => fails++);
-            Assert.Equal(1, fails);
-            // The first new vessel's craft is the new-vessel tutorial's free step; later ones take the blueprint.
-            Fill(next.BaseData.craftPack);
-            Module.CraftBathyscapheByResources(next.Id);
-            Module.InstallBathyscaphe(next.Id);
-            var buttons = FrameworkTests.AlertButtons(BBGC.Features.GetFeature<LocalizationFeature>().Get("BBGC_RATE_ALERT_HEADER"));
-            buttons.FirstOrDefault()?.onClick.Invoke();
-            ((ISaveable)rate).PrepareFromLoad(answer);
-            foreach (var component in scene)
+            Button[] buttons;
+            try
             {
-                Object.Destroy(component.gameObject);
+                // Nothing in the way of the question: no repeller penalty running.
+                Assert.True(game.Dive(() => !State.RepellerProcessor.IsEnabled, 120f));
+                var soft = Shop.CurrentSoftCurrency;
+                Shop.AddSoftCurrency(Module.GetUnlockSoftPrice());
+                var fails = 0;
+
+                Module.UnlockBathyscapheBySoftCurrency(next.Id);
+                Assert.Equal(soft, Shop.CurrentSoftCurrency);
+                Module.InstallBathyscaphe(next.Id, null, (code, message) => fails++);
+                Assert.Equal(1, fails);
+                // The first new vessel's craft is the new-vessel tutorial's free step; later ones take the blueprint.
+                Fill(next.BaseData.craftPack);
+                Module.CraftBathyscapheByResources(next.Id);
+                Module.InstallBathyscaphe(next.Id);
+                buttons = FrameworkTests.AlertButtons(BBGC.Features.GetFeature<LocalizationFeature>().Get("BBGC_RATE_ALERT_HEADER"));
+                buttons.FirstOrDefault()?.onClick.Invoke();
+            }
+            finally
+            {
+                ((ISaveable)rate).PrepareFromLoad(answer);
+                foreach (var component in scene)
+                {
+                    Object.Destroy(component.gameObject);
+                }
             }
 
             Assert.Same(next, Module.Bathyscaphe);
