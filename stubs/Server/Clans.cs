@@ -1,9 +1,10 @@
 // Stand-in for the game's clans server (it can't be had): the routes under "clans/" that TorroLor.Clans.ClanCore
-// calls, answering with the shapes its converters read (src/TorroLor/Clans/Networking), plus the clan actions of the
-// screens whose code is absent (create, join, leave, list, top, timeline, messages). Every request is a JSON POST
+// sends, answering with the shapes its converters read (src/TorroLor/Clans/Networking). Every request is a JSON POST
 // carrying "player_id" and "player_key": a player's first request sets the key, a later one with another key fails.
 // A failure answers {"error_code": n, "error": "..."}. Kept in memory, per LocalServer: players, clans with their
 // members and join requests, scores, the clan timelines, the battles with their standings and the rewards taken.
+// A player waits on one join request at a time, with no clan: that clan is the one their standing names.
+// The top is of every clan (type 1) or of the clans of the player's country, a clan's being its creator's (type 0).
 // Battles follow the time server's clock (ClockShift included): battle n runs from n * BattlePeriod for
 // BattleDuration seconds. Every clan with members fights; its battle score is the distance (the "kilometer" of the
 // score update's "additional") its members travel during the battle. When a battle is first read after its end,
@@ -39,7 +40,7 @@ namespace Bathyscapher.Server
 
     internal sealed class ClanRecord
     {
-        public string Id, Title, Description, Icon;
+        public string Id, Title, Description, Icon, Country;
         public bool IsPublic;
         public int Capacity = 30;
         public readonly Dictionary<string, (int Role, long JoinDate)> Members = new Dictionary<string, (int, long)>();
@@ -73,8 +74,9 @@ namespace Bathyscapher.Server
             Clans("clan/get", (r, s, p, b) => s.Clans.TryGetValue(Text(b, "id") ?? "", out var clan) ? new JsonObject { ["clan"] = ClanJson(s, clan, true) } : Error(4, "Unknown clan"));
             Clans("clan/list", (r, s, p, b) => new JsonObject { ["clans"] = new JsonArray(s.Clans.Values.Where(c => c.IsPublic && c.Members.Count < c.Capacity).Select(c => (JsonNode)ClanJson(s, c, false)).ToArray()) });
             Clans("clan/create", ClanCreate);
+            Clans("clan/update", ClanUpdate);
             Clans("clan/join", ClanJoin);
-            Clans("clan/leave", (r, s, p, b) => Leave(s, p, Left, null, Now(r)) ? new JsonObject { ["left"] = true } : Error(5, "Not in a clan"));
+            Clans("clan/leave", (r, s, p, b) => Leave(s, p, Left, null, Now(r)) ? UserGet(r, s, p, b) : Error(5, "Not in a clan"));
             Clans("clan/requests", (r, s, p, b) => StaffClan(s, p) is ClanRecord clan
                 ? new JsonObject { ["incoming"] = new JsonObject(clan.Requests.Select(q => KeyValuePair.Create(q.Key, (JsonNode)UserJson(s, q.Key, 0, q.Value)))) }
                 : Error(5, "Not a clan administrator or moderator"));
@@ -82,7 +84,7 @@ namespace Bathyscapher.Server
             Clans("clan/kick", ClanKick);
             Clans("top", (r, s, p, b) =>
             {
-                var top = ClanTop(s);
+                var top = ClanTop(s).Where(c => Number(b, "type") == 1 || c.Country == p.Country).ToList();
                 return new JsonObject { ["clans"] = new JsonArray(top.Take(100).Select(c => (JsonNode)ClanJson(s, c, false)).ToArray()), ["user_clan_place"] = p.ClanId == null || p.Status != InClan ? 0 : top.FindIndex(c => c.Id == p.ClanId) + 1 };
             });
             Clans("timeline/get", (r, s, p, b) => UserClan(s, p) is ClanRecord clan
@@ -222,14 +224,28 @@ namespace Bathyscapher.Server
             var clan = new ClanRecord
             {
                 Id = (s.NextClanId++).ToString(CultureInfo.InvariantCulture), Title = title, Description = Text(b, "description") ?? "",
-                Icon = Text(b, "icon") ?? "0", IsPublic = b["is_public"] == null || b["is_public"].ToString() == "true"
+                Icon = Text(b, "icon") ?? "0", IsPublic = b["is_public"] == null || b["is_public"].ToString() == "true", Country = p.Country
             };
             s.Clans[clan.Id] = clan;
             Enter(s, clan, p, Administrator, Now(r));
             return ClanJson(s, clan, true);
         }
 
-        // A public clan with room takes the player at once; a private one gets a join request.
+        // The administrator renames the clan, changes its icon and whether it is public.
+        private static JsonObject ClanUpdate(Request r, ClansState s, ClanPlayer p, JsonObject b)
+        {
+            string title = Text(b, "title");
+            if (!(UserClan(s, p) is ClanRecord clan) || clan.Members[p.Id].Role != Administrator || string.IsNullOrWhiteSpace(title))
+            {
+                return new JsonObject { ["successful"] = false };
+            }
+            clan.Title = title;
+            clan.Icon = Text(b, "icon") ?? clan.Icon;
+            clan.IsPublic = b["is_public"] == null || b["is_public"].ToString() == "true";
+            return new JsonObject { ["successful"] = true, ["updated_clan"] = ClanJson(s, clan, true) };
+        }
+
+        // A public clan with room takes the player at once; a private one gets a join request, in place of an older one.
         private static JsonObject ClanJoin(Request r, ClansState s, ClanPlayer p, JsonObject b)
         {
             if (UserClan(s, p) != null) return Error(6, "Already in a clan");
@@ -237,11 +253,15 @@ namespace Bathyscapher.Server
             if (clan.Members.Count >= clan.Capacity) return Error(6, "The clan is full");
             if (!clan.IsPublic)
             {
+                foreach (var other in s.Clans.Values) other.Requests.Remove(p.Id);
                 clan.Requests[p.Id] = Now(r);
-                return new JsonObject { ["joined"] = false, ["requested"] = true };
+                (p.ClanId, p.Status, p.KickerId) = (clan.Id, NoClan, null);
             }
-            Enter(s, clan, p, Member, Now(r));
-            return new JsonObject { ["joined"] = true, ["requested"] = false };
+            else
+            {
+                Enter(s, clan, p, Member, Now(r));
+            }
+            return UserGet(r, s, p, b);
         }
 
         private static void Enter(ClansState s, ClanRecord clan, ClanPlayer p, int role, long now)
@@ -308,7 +328,11 @@ namespace Bathyscapher.Server
         {
             string userId = Text(b, "user_id") ?? "";
             if (!(StaffClan(s, p) is ClanRecord clan)) return Error(5, "Not a clan administrator or moderator");
-            if (clan.Requests.Remove(userId)) return new JsonObject { ["kicked"] = true };
+            if (clan.Requests.Remove(userId))
+            {
+                s.Players[userId].ClanId = null;
+                return new JsonObject { ["kicked"] = true };
+            }
             if (!clan.Members.TryGetValue(userId, out var member) || member.Role >= clan.Members[p.Id].Role)
             {
                 return new JsonObject { ["kicked"] = false };

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -11,7 +12,12 @@ using DrasaRa.Bathyscapher.Presentation.UI.Screens.Shop;
 using SimpleJSON;
 using TorroLor;
 using TorroLor.Clans;
+using TorroLor.Clans.Controller.Fragments;
+using TorroLor.Clans.Controller.Fragments.ClanEdit;
+using TorroLor.Clans.Controller.Fragments.ClanInfo;
+using TorroLor.Clans.Controller.Fragments.ClanTop;
 using TorroLor.Clans.Model;
+using TorroLor.Clans.View.Common;
 using TorroLor.GameCore;
 using TorroLor.GameCore.Features;
 using TorroLor.GameCore.Features.CoreDefaults;
@@ -36,8 +42,8 @@ namespace Bathyscapher.Tests
         {
             var core = OwnClan();
             string accepted = "a" + Guid.NewGuid().ToString("N"), declined = "d" + Guid.NewGuid().ToString("N");
-            Post("clan/join", accepted, core.State.Clan.Id);
-            Post("clan/join", declined, core.State.Clan.Id);
+            Post("clan/join", accepted, ("clan_id", core.State.Clan.Id));
+            Post("clan/join", declined, ("clan_id", core.State.Clan.Id));
             game.App.OpenClans();
             Assert.True(Boot.RunUntil(() => { core.CheckCounters(); return core.State.JoinRequestsCount == 2; }, 10f));
 
@@ -55,7 +61,141 @@ namespace Bathyscapher.Tests
             Assert.True(Boot.RunUntil(() => { core.CheckCounters(); return core.State.Clan.GetUser(accepted) != null; }, 10f));
             Assert.Null(core.State.Clan.GetUser(declined));
             Assert.Equal(0, core.State.JoinRequestsCount);
+            Assert.Equal(UserStatus.InClan, (UserStatus)Post("user/get", accepted)["status"].AsInt);
+            Assert.Equal(UserStatus.NoClan, (UserStatus)Post("user/get", declined)["status"].AsInt);
             core.Close();
+        }
+
+        [Fact]
+        public void TheTopListsClansInPlaceOrderWithTheUsersClanMarked()
+        {
+            var core = OwnClan();
+            string leader = "l" + Guid.NewGuid().ToString("N");
+            Post("clan/create", leader, ("title", "Leaders"));
+            Post("score/update", leader, ("score", 1000000000));
+            var top = Open<ClanTopFragment>(FragmentKind.ClanTop, "clanTop", t => Boot.Set(t.GetComponentInChildren<TopListController>(), "fragment", t));
+            try
+            {
+                var content = ProgressTests.Field<ScrollRect>(top.GetComponentInChildren<TopListController>(), "scroll").content;
+                Assert.True(Boot.RunUntil(() => content.GetComponentsInChildren<ClanCellController>().Length > 1, 10f));
+                var cells = content.GetComponentsInChildren<ClanCellController>();
+                string Text(ClanCellController cell, string field) => ProgressTests.Field<Text>(cell, field).text;
+                Assert.Equal(Enumerable.Range(1, cells.Length).Select(i => i.ToString()), cells.Select(c => Text(c, "placeText")));
+                Assert.Equal("Leaders", Text(cells[0], "titleText"));
+                Assert.Equal(cells.Select(c => long.Parse(Text(c, "scoreText"))).OrderByDescending(score => score), cells.Select(c => long.Parse(Text(c, "scoreText"))));
+                var marked = Assert.Single(cells, c => ProgressTests.Field<GameObject>(c, "userClanMarker").activeSelf);
+                Assert.Equal(core.State.Clan.Title, Text(marked, "titleText"));
+            }
+            finally
+            {
+                Close();
+            }
+        }
+
+        [Fact]
+        public void CreatingAClanPaysItsPriceAndWithTooLittleNothingIsPaidOrSent()
+        {
+            var core = Core();
+            IGameAdapter player = game.Game;
+            var shop = game.Game.ShopingManager.State;
+            var requests = new ConcurrentQueue<string>();
+            if (core.State.IsUserInClan)
+            {
+                bool left = false;
+                core.LeaveClan(() => left = true, null);
+                Assert.True(Boot.RunUntil(() => left, 10f));
+            }
+            var edit = Open<ClanEditFragment>(FragmentKind.ClanEdit, "clanEdit");
+            try
+            {
+                game.Game.AlertingManager.SetListener(new ChestTaker(game.Game));
+                game.Server.Log = requests.Enqueue;
+                long price = core.Settings.parameters.createClanPrice;
+                player.AddCurrency(price);
+                double spare = shop.HardCurrency.value - price + 1;
+                player.SpendCurrency(spare, PlaceOfSpendResources.Default);
+                ProgressTests.Field<InputField>(edit, "nameInput").text = "Abyss";
+                var save = ProgressTests.Field<Button>(edit, "saveButton");
+                save.onClick.Invoke();
+                Boot.Run(1f);
+                Assert.True(shop.HardCurrency == new CurrencyAmount(price - 1));
+                Assert.DoesNotContain(requests, line => line.Contains("clan/create"));
+
+                player.AddCurrency(spare);
+                var before = shop.HardCurrency;
+                save.onClick.Invoke();
+                Assert.True(Boot.RunUntil(() => edit == null, 10f));
+                Assert.True(core.State.IsUserInClan && core.State.User.Role.IsAdministrator());
+                Assert.Equal("Abyss", core.State.Clan.Title);
+                Assert.True(shop.HardCurrency == before - new CurrencyAmount(price));
+            }
+            finally
+            {
+                game.Server.Log = null;
+                game.Game.AlertingManager.SetListener(null);
+                Close();
+            }
+        }
+
+        [Fact]
+        public void EditingRenamesTheClanOnTheServerAndABadNameSendsNothing()
+        {
+            var core = OwnClan();
+            var requests = new ConcurrentQueue<string>();
+            var edit = Open<ClanEditFragment>(FragmentKind.ClanEdit, "clanEdit");
+            try
+            {
+                game.Server.Log = requests.Enqueue;
+                var name = ProgressTests.Field<InputField>(edit, "nameInput");
+                var save = ProgressTests.Field<Button>(edit, "saveButton");
+                Assert.Equal(core.State.Clan.Title, name.text);
+                name.text = " ";
+                save.onClick.Invoke();
+                Assert.True(ProgressTests.Field<ErrorInputView>(edit, "nameError").IsError);
+
+                string title = "Trench " + Guid.NewGuid().ToString("N").Substring(0, 6);
+                ((IGameAdapter)game.Game).AddCurrency(core.Settings.parameters.updateClanPrice);
+                name.text = title;
+                save.onClick.Invoke();
+                Assert.True(Boot.RunUntil(() => edit == null, 10f));
+                Assert.Equal(1, requests.Count(line => line.Contains("clan/update")));
+                Assert.Equal(title, Post("clan/get", "v" + Guid.NewGuid().ToString("N"), ("id", core.State.Clan.Id))["clan"]["title"].Value);
+            }
+            finally
+            {
+                game.Server.Log = null;
+                Close();
+            }
+        }
+
+        [Fact]
+        public void LeavingTheClanSetsLeftAndItsInfoThenAsksToJoinIt()
+        {
+            var core = OwnClan();
+            string mate = "m" + Guid.NewGuid().ToString("N"), clanId = core.State.Clan.Id;
+            Post("clan/join", mate, ("clan_id", clanId));
+            bool accepted = false;
+            core.PromotePlayer(mate, () => accepted = true, null);
+            Assert.True(Boot.RunUntil(() => accepted, 10f));
+            var info = Open<ClanInfoFragment>(FragmentKind.ClanInfo, "clanInfo");
+            try
+            {
+                var leave = ProgressTests.Field<Button>(info, "leaveButton");
+                var join = ProgressTests.Field<Button>(info, "joinButton");
+                Assert.True(Boot.RunUntil(() => leave.gameObject.activeSelf && !join.gameObject.activeSelf, 10f));
+                leave.onClick.Invoke();
+                Assert.True(Boot.RunUntil(() => core.State.UserStatus == UserStatus.Left, 10f));
+                Assert.True(Boot.RunUntil(() => join.gameObject.activeSelf && !leave.gameObject.activeSelf, 10f));
+
+                join.onClick.Invoke();
+                Assert.True(Boot.RunUntil(() => core.State.UserStatus == UserStatus.NoClan && core.State.Clan?.Id == clanId, 10f));
+                Post("clan/promote", mate, ("user_id", ((IGameAdapter)game.Game).PlayerId));
+                Assert.True(Boot.RunUntil(() => { core.CheckCounters(); return core.State.IsUserClan(clanId); }, 10f));
+            }
+            finally
+            {
+                Close();
+            }
         }
 
         [Fact]
@@ -63,7 +203,7 @@ namespace Bathyscapher.Tests
         {
             var core = OwnClan();
             string mate = "m" + Guid.NewGuid().ToString("N");
-            Post("clan/join", mate, core.State.Clan.Id);
+            Post("clan/join", mate, ("clan_id", core.State.Clan.Id));
             bool joined = false;
             core.PromotePlayer(mate, () => joined = true, null);
             Assert.True(Boot.RunUntil(() => joined, 10f));
@@ -72,7 +212,7 @@ namespace Bathyscapher.Tests
             Block counted = () => changes++;
             core.State.OnNewMessagesCountChanged += counted;
 
-            Post("message/send", mate, core.State.Clan.Id);
+            Post("message/send", mate);
             game.App.OpenClans();
             bool seen = Boot.RunUntil(() => { core.CheckCounters(); return core.State.UnreadedMessageCount == unread + 1; }, 10f);
             core.State.OnNewMessagesCountChanged -= counted;
@@ -137,7 +277,7 @@ namespace Bathyscapher.Tests
         [Fact]
         public void TheInviteCardShowsTheRewardAndOpensTheInvites()
         {
-            var core = BBGC.Features.Clans().Core;
+            var core = Core();
             var card = new GameObject("InviteFriends");
             card.SetActive(false);
             var controller = card.AddComponent<InviteFriendsController>();
@@ -156,49 +296,64 @@ namespace Bathyscapher.Tests
             UnityEngine.Object.Destroy(card);
         }
 
-        [Fact]
-        public void AClanIsPaidForOnlyWithEnoughHardCurrency()
-        {
-            IGameAdapter player = game.Game;
-            var shop = game.Game.ShopingManager.State;
-            player.AddCurrency(10);
-            var before = shop.HardCurrency;
-            bool paid = false;
-            long failure = 0;
-            player.PrepareForSpendCurrency(before.value + 1, () => paid = true, (code, message) => failure = code);
-            Assert.False(paid);
-            Assert.Equal(-200L, failure);
+        private static ClanCore Core() => BBGC.Features.Clans().Core;
 
-            player.PrepareForSpendCurrency(10, () => player.SpendCurrency(10, PlaceOfSpendResources.CreateClan), null);
-            Assert.True(shop.HardCurrency == before - new CurrencyAmount(10));
-        }
-
-        // The player as administrator of a private clan of their own (the clan edit screen is not in the source).
+        // The player as administrator of a private clan of their own, made as the clan edit screen makes it.
         private ClanCore OwnClan()
         {
-            var core = BBGC.Features.Clans().Core;
-            var player = (IGameAdapter)game.Game;
-            if (!core.State.IsUserInClan)
+            var core = Core();
+            Assert.True(Boot.RunUntil(() => { core.CheckCounters(); return core.State.Initialized; }, 10f));
+            if (core.State.IsUserInClan && core.State.User.Role.IsAdministrator())
             {
-                Post("clan/create", player.PlayerId, null, player.PlayerKey);
+                return core;
             }
-            Assert.True(Boot.RunUntil(() => { core.CheckCounters(); return core.State.IsUserInClan; }, 10f));
+            bool done = false;
+            if (core.State.IsUserInClan)
+            {
+                core.LeaveClan(() => done = true, null);
+                Assert.True(Boot.RunUntil(() => done, 10f));
+            }
+            ((IGameAdapter)game.Game).AddCurrency(core.Settings.parameters.createClanPrice);
+            core.CreateClan("Deep", new PredefinedIcon(0), false, () => done = true, null);
+            Assert.True(Boot.RunUntil(() => done && core.State.IsUserInClan, 10f));
             return core;
         }
 
-        // A request of another player to the clans server, as their own game would send it.
-        private void Post(string path, string playerId, string clanId, string key = "key")
+        // A clan screen opened as the game opens one (AppController.OpenClanFragmend), from its prefab, which the
+        // clan configuration's fragments asset holds until Close.
+        private T Open<T>(FragmentKind kind, string field, Action<T> setUp = null) where T : Fragment
+        {
+            var prefab = (T)ProgressTests.Make(typeof(T), true, Engine.Prefab(field).transform);
+            setUp?.Invoke(prefab);
+            var fragments = ScriptableObject.CreateInstance<ClanFragments>();
+            Boot.Set(fragments, field, prefab);
+            Boot.Set(Core().Settings.configuration, "fragments", fragments);
+            game.App.OpenClanFragmend(kind);
+            Boot.Run(0.05f);
+            return UnityEngine.Object.FindObjectOfType<T>();
+        }
+
+        private static void Close()
+        {
+            Core().Close();
+            Boot.Set(Core().Settings.configuration, "fragments", null);
+        }
+
+        // A request of another player to the clans server, as their own game would send it; its reply.
+        private JSONNode Post(string path, string playerId, params (string Key, JSONNode Value)[] fields)
         {
             var body = new JSONObject();
             body["player_id"] = playerId;
-            body["player_key"] = key;
-            body["clan_id"] = clanId;
-            body["title"] = "Deep";
-            body["is_public"] = false;
+            body["player_key"] = "key";
             body["text"] = "help";
-            using (var client = new HttpClient())
+            foreach (var (key, value) in fields)
             {
-                client.PostAsync("http://127.0.0.1:" + game.Server.Port + "/clans/" + path, new StringContent(body.ToString(), Encoding.UTF8, "application/json")).Result.Dispose();
+                body[key] = value;
+            }
+            using (var client = new HttpClient())
+            using (var reply = client.PostAsync("http://127.0.0.1:" + game.Server.Port + "/clans/" + path, new StringContent(body.ToString(), Encoding.UTF8, "application/json")).Result)
+            {
+                return JSON.Parse(reply.Content.ReadAsStringAsync().Result);
             }
         }
 

@@ -202,7 +202,7 @@ namespace Bathyscapher.Tests
             return (T)Make(typeof(T), wake, null);
         }
 
-        private static Component Make(Type type, bool wake, Transform parent)
+        internal static Component Make(Type type, bool wake, Transform parent)
         {
             var gameObject = new GameObject(type.Name);
             gameObject.SetActive(false);
@@ -240,7 +240,7 @@ namespace Bathyscapher.Tests
             return component;
         }
 
-        private static T Field<T>(object target, string name) =>
+        internal static T Field<T>(object target, string name) =>
             (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
     }
 }

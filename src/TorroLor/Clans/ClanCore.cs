@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using TorroLor.Clans.Analytics;
 using TorroLor.Clans.Controller;
 using TorroLor.Clans.Controller.Fragments;
+using TorroLor.Clans.Controller.Fragments.ClanTop;
 using TorroLor.Clans.Controller.Panels;
 using TorroLor.Clans.Model;
 using TorroLor.Clans.Networking;
@@ -150,18 +151,69 @@ namespace TorroLor.Clans
                 return;
             }
             countersLoading = true;
-            JSONNode parameters = ProfileParameters();
-            parameters["from_feed_id"] = state.LastFeedItemId;
-            Send("user/get", parameters, new GetClanUserRequestConverter((answer) =>
-            {
-                countersLoading = false;
-                state.Apply(answer);
-            }), (code, message) =>
+            SendForStanding("user/get", ProfileParameters(), () => countersLoading = false, (code, message) =>
             {
                 countersLoading = false;
                 Debug.LogWarning(string.Format("Clans user check failed: {0}; {1}", code, message));
             });
             state.EventsCore.BattleEvent.SynchronizeBattle(false);
+        }
+
+        /// <summary>
+        /// Local and World are the clan tops, Local among the clans of the player's country.
+        /// </summary>
+        internal void GetTop(TopType type, Block<TopResponse> onSuccess, FailBlock onFail)
+        {
+            JSONObject parameters = new JSONObject();
+            parameters["type"] = (int)type;
+            Send("top", parameters, new TopResponseConverter(false, onSuccess), onFail);
+        }
+
+        /// <summary>
+        /// The clans a player with no clan is offered to join.
+        /// </summary>
+        internal void GetClans(Block<List<Clan>> onSuccess, FailBlock onFail)
+        {
+            Send("clan/list", new JSONObject(), new ClanListConverter(onSuccess), onFail);
+        }
+
+        /// <summary>
+        /// The player becomes the administrator of the new clan.
+        /// </summary>
+        internal void CreateClan(string title, Icon icon, bool isPublic, Block onSuccess, FailBlock onFail)
+        {
+            Pay(settings.parameters.createClanPrice, PlaceOfSpendResources.CreateClan, (refund) =>
+                Send("clan/create", ClanParameters(title, icon, isPublic), new ClanCreateConverter((clan) =>
+                {
+                    state.SetClan(UserStatus.InClan, clan, clan.GetUser(state.Game.PlayerId));
+                    DelegateUtils.SafeInvoke(onSuccess);
+                }), refund), onFail);
+        }
+
+        /// <summary>
+        /// Edits the player's clan (its administrator's right); the clan is updated in place.
+        /// </summary>
+        internal void UpdateClan(string title, Icon icon, bool isPublic, Block onSuccess, FailBlock onFail)
+        {
+            Pay(settings.parameters.updateClanPrice, PlaceOfSpendResources.UpdateClan, (refund) =>
+                Send("clan/update", ClanParameters(title, icon, isPublic), new ClanUpdateConverter((clan) =>
+                    DelegateUtils.SafeInvoke(onSuccess), refund, state.Clan), null), onFail);
+        }
+
+        /// <summary>
+        /// Joins a public clan with room at once; a private one gets a join request, and the
+        /// player stays with no clan, that clan being the one the request waits at.
+        /// </summary>
+        internal void JoinClan(string clanId, Block onSuccess, FailBlock onFail)
+        {
+            JSONObject parameters = new JSONObject();
+            parameters["clan_id"] = clanId;
+            SendForStanding("clan/join", parameters, onSuccess, onFail);
+        }
+
+        internal void LeaveClan(Block onSuccess, FailBlock onFail)
+        {
+            SendForStanding("clan/leave", new JSONObject(), onSuccess, onFail);
         }
 
         internal void GetIncomingPlayers(Block<ClanUser[]> onSuccess, FailBlock onFail)
@@ -228,6 +280,46 @@ namespace TorroLor.Clans
                 CheckCounters();
                 DelegateUtils.SafeInvoke(onSuccess);
             }, answerKey), onFail);
+        }
+
+        /// <summary>
+        /// A request whose reply is the player's clan standing, as the state takes it.
+        /// </summary>
+        private void SendForStanding(string path, JSONNode parameters, Block onSuccess, FailBlock onFail)
+        {
+            parameters["from_feed_id"] = state.LastFeedItemId;
+            Send(path, parameters, new GetClanUserRequestConverter((answer) =>
+            {
+                state.Apply(answer);
+                DelegateUtils.SafeInvoke(onSuccess);
+            }), onFail);
+        }
+
+        /// <summary>
+        /// A payment the game refuses sends nothing; the price is spent before sending and given
+        /// back when the request fails.
+        /// </summary>
+        private void Pay(long price, PlaceOfSpendResources place, Block<FailBlock> send, FailBlock onFail)
+        {
+            IGameAdapter game = state.Game;
+            game.PrepareForSpendCurrency(price, () =>
+            {
+                game.SpendCurrency(price, place);
+                send((code, message) =>
+                {
+                    game.AddCurrency(price);
+                    DelegateUtils.SafeInvoke(onFail, code, message);
+                });
+            }, onFail);
+        }
+
+        private static JSONObject ClanParameters(string title, Icon icon, bool isPublic)
+        {
+            JSONObject parameters = new JSONObject();
+            parameters["title"] = title;
+            parameters["icon"] = icon.ToString();
+            parameters["is_public"] = isPublic;
+            return parameters;
         }
 
         private JSONNode ProfileParameters()

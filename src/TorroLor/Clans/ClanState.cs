@@ -64,28 +64,32 @@ namespace TorroLor.Clans
             return user != null && Game != null && user.Id == Game.PlayerId;
         }
 
-        /// <summary>
-        /// A clan with the same id is updated in place; OnClanChanged comes when the player's
-        /// clan or status changed.
-        /// </summary>
         internal void Apply(ClanUserAnswer answer)
         {
-            bool clanChanged = UserStatus != answer.Status || (Clan != null ? Clan.Id : null) != (answer.Clan != null ? answer.Clan.Id : null);
-            UserStatus = answer.Status;
-            User = answer.User;
             KickerId = answer.KickerId;
-            Clan = answer.Clan;
-            ClanCache.Put(Clan);
+            SetClan(answer.Status, answer.Clan, answer.User);
             Initialized = true;
-            if (clanChanged)
-            {
-                DelegateUtils.SafeInvoke(OnClanChanged, Clan);
-            }
             SetJoinRequestsCount(answer.JoinRequestsCount);
             if (UnreadedMessageCount != answer.UnreadMessagesCount)
             {
                 UnreadedMessageCount = answer.UnreadMessagesCount;
                 DelegateUtils.SafeInvoke(OnNewMessagesCountChanged);
+            }
+        }
+
+        /// <summary>
+        /// OnClanChanged comes when the player's clan or status changed.
+        /// </summary>
+        internal void SetClan(UserStatus status, Clan clan, ClanUser user)
+        {
+            bool clanChanged = UserStatus != status || (Clan != null ? Clan.Id : null) != (clan != null ? clan.Id : null);
+            UserStatus = status;
+            User = user;
+            Clan = clan;
+            ClanCache.Put(Clan);
+            if (clanChanged)
+            {
+                DelegateUtils.SafeInvoke(OnClanChanged, Clan);
             }
         }
 

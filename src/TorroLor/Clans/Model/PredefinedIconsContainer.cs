@@ -12,6 +12,8 @@ namespace TorroLor.Clans.Model
         [SerializeField] private SpritePack[] icons;
         [SerializeField] private SpritePack defaultIcon;
 
+        internal int Count => icons != null ? icons.Length : 0;
+
         /// <summary>
         /// An index outside the list gives the default icon (an empty pack if none is set).
         /// </summary>

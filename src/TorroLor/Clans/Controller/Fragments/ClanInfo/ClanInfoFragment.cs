@@ -8,12 +8,17 @@ namespace TorroLor.Clans.Controller.Fragments.ClanInfo
 {
     /// <summary>
     /// A clan with its members: the given clan, or else the player's. The clan and the members'
-    /// profiles are loaded before the list is filled.
+    /// profiles are loaded before the list is filled. While the player is in no clan, a clan
+    /// offers joining it; the player's own clan offers leaving it, and editing it to its
+    /// administrator. After joining or leaving the clan is loaded again.
     /// </summary>
     internal class ClanInfoFragment : Fragment
     {
         [SerializeField] private UsersListController usersList = null;
         [SerializeField] private Text title = null;
+        [SerializeField] private Button joinButton = null;
+        [SerializeField] private Button leaveButton = null;
+        [SerializeField] private Button editButton = null;
 
         internal override FragmentKind Kind => FragmentKind.ClanInfo;
 
@@ -25,6 +30,10 @@ namespace TorroLor.Clans.Controller.Fragments.ClanInfo
             ClanFullSettings settings = FragmentsController.Settings;
             usersList.Inject(FragmentsController.Core, settings.configuration.ProfileIcons, settings.scoreIcon,
                 settings.subscriptionSprites, this);
+            ClanCore core = FragmentsController.Core;
+            joinButton.onClick.AddListener(() => core.JoinClan(Clan.Id, Load, OnLoadFailed));
+            leaveButton.onClick.AddListener(() => core.LeaveClan(Load, OnLoadFailed));
+            editButton.onClick.AddListener(() => FragmentsController.Show(FragmentKind.ClanEdit));
             Load();
         }
 
@@ -52,6 +61,10 @@ namespace TorroLor.Clans.Controller.Fragments.ClanInfo
                 {
                     title.text = loaded.Title;
                 }
+                bool own = state.IsUserClan(loaded);
+                joinButton.gameObject.SetActive(!state.IsUserInClan);
+                leaveButton.gameObject.SetActive(own);
+                editButton.gameObject.SetActive(own && state.User != null && state.User.Role.IsAdministrator());
                 var users = new List<ClanUser>(loaded.Users);
                 state.ProfileCache.LoadPlayersAsync(users.ConvertAll(user => user.Id), () =>
                 {
