@@ -8,10 +8,12 @@
 // Battles follow the time server's clock (ClockShift included): battle n runs from n * BattlePeriod for
 // BattleDuration seconds. Every clan with members fights; its battle score is the distance (the "kilometer" of the
 // score update's "additional") its members travel during the battle. When a battle is first read after its end,
-// its standings and the clan top places (by the members' total score, first TopRewardPlaces) are frozen.
+// its standings and the clan top places (by the members' total score, as many as "top_reward_places" of
+// <data>/server/clans.json, read then) are frozen. The timeline comes newest first.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -61,7 +63,6 @@ namespace Bathyscapher.Server
     {
         private const long BattlePeriod = 24 * 3600;
         private const long BattleDuration = 12 * 3600;
-        private const int TopRewardPlaces = 10;
         private const int Member = 1, Moderator = 2, Administrator = 3;
         private const int InClan = 0, Kicked = 1, Left = 2, NoClan = 3;
         private const int MessageItem = 0, JoinedItem = 1, LeftItem = 2, KickedItem = 3, PromotedItem = 4;
@@ -88,7 +89,7 @@ namespace Bathyscapher.Server
                 return new JsonObject { ["clans"] = new JsonArray(top.Take(100).Select(c => (JsonNode)ClanJson(s, c, false)).ToArray()), ["user_clan_place"] = p.ClanId == null || p.Status != InClan ? 0 : top.FindIndex(c => c.Id == p.ClanId) + 1 };
             });
             Clans("timeline/get", (r, s, p, b) => UserClan(s, p) is ClanRecord clan
-                ? new JsonObject { ["timeline"] = new JsonArray(clan.Timeline.Where(i => (long)i["id"] > Number(b, "from_id")).Select(i => i.DeepClone()).ToArray()) }
+                ? new JsonObject { ["timeline"] = new JsonArray(clan.Timeline.Where(i => (long)i["id"] > Number(b, "from_id")).Reverse().Select(i => i.DeepClone()).ToArray()) }
                 : Error(5, "Not in a clan"));
             Clans("message/send", (r, s, p, b) =>
             {
@@ -353,7 +354,9 @@ namespace Bathyscapher.Server
                 battle.Final = s.Clans.Values.Where(c => c.Members.Count > 0 || battle.Scores.ContainsKey(c.Id))
                     .Select(c => (c.Id, battle.Scores.GetValueOrDefault(c.Id))).OrderByDescending(c => c.Item2).ThenBy(c => c.Id, StringComparer.Ordinal).ToList();
                 var top = ClanTop(s);
-                battle.TopPlaces = top.Take(TopRewardPlaces).Select((c, i) => (c.Id, i + 1)).ToDictionary(c => c.Id, c => c.Item2);
+                string path = Path.Combine(r.Server.DataDir, "server", "clans.json");
+                int places = File.Exists(path) ? (int?)JsonNode.Parse(File.ReadAllText(path))["top_reward_places"] ?? 0 : 0;
+                battle.TopPlaces = top.Take(places).Select((c, i) => (c.Id, i + 1)).ToDictionary(c => c.Id, c => c.Item2);
             }
             return battle;
         }

@@ -199,7 +199,7 @@ namespace Bathyscapher.Tests
         }
 
         [Fact]
-        public void AClanMatesMessageCountsAsUnread()
+        public void ReadingTheChatClearsTheUnreadCountAndAMessageReachesTheMates()
         {
             var core = OwnClan();
             string mate = "m" + Guid.NewGuid().ToString("N");
@@ -211,14 +211,83 @@ namespace Bathyscapher.Tests
             int changes = 0;
             Block counted = () => changes++;
             core.State.OnNewMessagesCountChanged += counted;
+            var requests = new ConcurrentQueue<string>();
+            try
+            {
+                Post("message/send", mate);
+                Assert.True(Boot.RunUntil(() => { core.CheckCounters(); return core.State.UnreadedMessageCount == unread + 1; }, 10f));
+                var info = Open<ClanInfoFragment>(FragmentKind.ClanInfo, "clanInfo");
+                var timeline = ProgressTests.Field<Text>(info, "timeline");
+                Assert.True(Boot.RunUntil(() => core.State.UnreadedMessageCount == 0 && timeline.text.Contains("help"), 10f));
+                Assert.True(changes >= 2);
+                Post("message/send", mate);
+                Assert.True(Boot.RunUntil(() => { core.CheckCounters(); return core.State.UnreadedMessageCount > 0; }, 10f));
+                Assert.Equal(1, core.State.UnreadedMessageCount);
 
-            Post("message/send", mate);
-            game.App.OpenClans();
-            bool seen = Boot.RunUntil(() => { core.CheckCounters(); return core.State.UnreadedMessageCount == unread + 1; }, 10f);
-            core.State.OnNewMessagesCountChanged -= counted;
-            core.Close();
-            Assert.True(seen);
-            Assert.True(changes > 0);
+                long mateUnread = Post("user/get", mate)["unread_messages"].AsLong;
+                var input = ProgressTests.Field<InputField>(info, "messageInput");
+                var send = ProgressTests.Field<Button>(info, "sendButton");
+                game.Server.Log = requests.Enqueue;
+                input.text = " ";
+                send.onClick.Invoke();
+                input.text = "hello";
+                send.onClick.Invoke();
+                Assert.True(Boot.RunUntil(() => timeline.text.Contains("hello"), 10f));
+                Assert.Equal(1, requests.Count(line => line.Contains("message/send")));
+                Assert.Equal(mateUnread + 1, Post("user/get", mate)["unread_messages"].AsLong);
+            }
+            finally
+            {
+                core.State.OnNewMessagesCountChanged -= counted;
+                game.Server.Log = null;
+                Close();
+            }
+        }
+
+        [Fact]
+        public void TravellingRaisesTheBattleDistanceOnTheServerWithTheNextScoreUpdate()
+        {
+            var core = OwnClan();
+            var battleEvent = core.State.EventsCore.BattleEvent;
+            var journey = game.Game.GamingManager.State.Journey;
+            var requests = new ConcurrentQueue<string>();
+            var nextFlag = ProgressTests.Field<PLong>(journey.LocationFlagsProcessor, "nextKilometer");
+            long shift = game.Server.ClockShift;
+            // A synchronization started after this call has finished.
+            void Synchronize()
+            {
+                int finished = 0;
+                Block count = () => finished++;
+                battleEvent.OnSynchronizeFinished += count;
+                Assert.True(Boot.RunUntil(() => { battleEvent.SynchronizeBattle(true); return finished >= 2; }, 10f));
+                battleEvent.OnSynchronizeFinished -= count;
+            }
+            double Distance() => battleEvent.Battle.ClansData.First(c => c.id == core.State.Clan.Id).Score;
+            try
+            {
+                // No flag on the way, so the score (the flags) stays the same.
+                Boot.Set(journey.LocationFlagsProcessor, "nextKilometer", (PLong)(journey.Kilometers + 1000));
+                // The battle after next: the next one may be over already for another test.
+                for (int i = 0; i < 2; i++)
+                {
+                    Synchronize();
+                    game.Server.ClockShift = battleEvent.NextBattleTime + 10 - DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                }
+                // The distance so far reaches the server; what it gains on the dive comes with the 5-second updates alone.
+                game.Server.Log = requests.Enqueue;
+                ((IGameProvider)game.Game).ForceUpdateScore();
+                Assert.True(Boot.RunUntil(() => requests.Any(line => line.Contains("score/update")), 10f));
+                Synchronize();
+                double before = Distance(), start = journey.Kilometers * 1000 + journey.Meters;
+                Assert.True(game.Dive(() => journey.Kilometers * 1000 + journey.Meters > start + 10, 120f));
+                Assert.True(Boot.RunUntil(() => { battleEvent.SynchronizeBattle(true); return Distance() > before; }, 10f));
+            }
+            finally
+            {
+                game.Server.Log = null;
+                game.Server.ClockShift = shift;
+                Boot.Set(journey.LocationFlagsProcessor, "nextKilometer", nextFlag);
+            }
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using TorroLor.Clans.Controller.Fragments;
 using TorroLor.Clans.Controller.Fragments.ClanTop;
 using TorroLor.Clans.Controller.Panels;
 using TorroLor.Clans.Model;
+using TorroLor.Clans.Model.Timeline;
 using TorroLor.Clans.Networking;
 using TorroLor.GameCore.Features.CoreDefaults;
 using TorroLor.GameCore.Features.CoreDefaults.Analytics;
@@ -37,6 +38,7 @@ namespace TorroLor.Clans
         private bool countersLoading;
         private bool scoreSending;
         private double sentScore = double.NaN;
+        private string sentAdditional;
 
         private ClanCore(ClanFullSettings settings)
         {
@@ -111,7 +113,8 @@ namespace TorroLor.Clans
         }
 
         /// <summary>
-        /// Default sends only a changed score; Force sends it anyway. One update is sent at a time.
+        /// Default sends only a changed score or additional data; Force sends them anyway. One
+        /// update is sent at a time.
         /// </summary>
         public void UpdateScore(UpdateImportance importance)
         {
@@ -121,17 +124,19 @@ namespace TorroLor.Clans
                 return;
             }
             double score = game.Score;
-            if (importance == UpdateImportance.Default && score == sentScore)
+            JSONNode additional = game.GenerateAdditionalScoreData();
+            if (importance == UpdateImportance.Default && score == sentScore && additional.ToString() == sentAdditional)
             {
                 return;
             }
             scoreSending = true;
             JSONNode parameters = ProfileParameters();
-            parameters["additional"] = game.GenerateAdditionalScoreData();
+            parameters["additional"] = additional;
             Send("score/update", parameters, new UpdateScoreRequestConverter((answer) =>
             {
                 scoreSending = false;
                 sentScore = score;
+                sentAdditional = additional.ToString();
                 state.Apply(answer);
             }), (code, message) =>
             {
@@ -214,6 +219,41 @@ namespace TorroLor.Clans
         internal void LeaveClan(Block onSuccess, FailBlock onFail)
         {
             SendForStanding("clan/leave", new JSONObject(), onSuccess, onFail);
+        }
+
+        /// <summary>
+        /// The timeline items of the player's clan after fromId, newest first. Reading them moves
+        /// LastFeedItemId to the newest item, so no message counts as unread.
+        /// </summary>
+        internal void GetTimeline(long fromId, Block<List<FeedItem>> onSuccess, FailBlock onFail)
+        {
+            JSONObject parameters = new JSONObject();
+            parameters["from_id"] = fromId;
+            Send("timeline/get", parameters, new GetTimelineRequestConverter((items) =>
+            {
+                if (items.Count > 0)
+                {
+                    state.ReadFeed(items[0].id);
+                }
+                DelegateUtils.SafeInvoke(onSuccess, items);
+            }), onFail);
+        }
+
+        internal void SendMessage(string text, Block onSuccess, FailBlock onFail)
+        {
+            JSONObject parameters = new JSONObject();
+            parameters["text"] = text;
+            Send("message/send", parameters, new SuccessResponceConverter((answer) =>
+            {
+                if (answer.IsSuccess)
+                {
+                    DelegateUtils.SafeInvoke(onSuccess);
+                }
+                else
+                {
+                    DelegateUtils.SafeInvoke(onFail, DataConverter<NetworkSuccessAnswer>.WrongAnswerCode, "Not sent");
+                }
+            }, "sent"), onFail);
         }
 
         internal void GetIncomingPlayers(Block<ClanUser[]> onSuccess, FailBlock onFail)

@@ -93,6 +93,19 @@ namespace TorroLor.Clans
             }
         }
 
+        /// <summary>
+        /// The timeline was read up to the given item: no message is unread any more.
+        /// </summary>
+        internal void ReadFeed(long lastItemId)
+        {
+            LastFeedItemId = lastItemId;
+            if (UnreadedMessageCount != 0)
+            {
+                UnreadedMessageCount = 0;
+                DelegateUtils.SafeInvoke(OnNewMessagesCountChanged);
+            }
+        }
+
         internal void Apply(UpdateScoreAnswer answer)
         {
             if (User != null)
