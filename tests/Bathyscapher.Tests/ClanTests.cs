@@ -17,6 +17,7 @@ using TorroLor.Clans.Controller.Fragments.ClanEdit;
 using TorroLor.Clans.Controller.Fragments.ClanInfo;
 using TorroLor.Clans.Controller.Fragments.ClanTop;
 using TorroLor.Clans.Model;
+using TorroLor.Clans.View.ClanTop;
 using TorroLor.Clans.View.Common;
 using TorroLor.GameCore;
 using TorroLor.GameCore.Features;
@@ -85,6 +86,14 @@ namespace Bathyscapher.Tests
                 Assert.Equal(cells.Select(c => long.Parse(Text(c, "scoreText"))).OrderByDescending(score => score), cells.Select(c => long.Parse(Text(c, "scoreText"))));
                 var marked = Assert.Single(cells, c => ProgressTests.Field<GameObject>(c, "userClanMarker").activeSelf);
                 Assert.Equal(core.State.Clan.Title, Text(marked, "titleText"));
+
+                var country = ProgressTests.Field<CountryTopView>(top, "countryView");
+                ProgressTests.Field<Toggle>(top, "localToggle").isOn = true;
+                Assert.True(country.gameObject.activeSelf);
+                Assert.Equal(((IGameAdapter)game.Game).Country, country.CountryName);
+                ProgressTests.Field<Toggle>(top, "recomendationsToggle").isOn = true;
+                Assert.False(country.gameObject.activeSelf);
+                Assert.True(Boot.RunUntil(() => content.GetComponentsInChildren<ClanCellController>().Select(c => Text(c, "titleText")).SequenceEqual(new[] { "Leaders" }), 10f));
             }
             finally
             {
