@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using TorroLor.Clans.Analytics;
 using TorroLor.Clans.Controller;
 using TorroLor.Clans.Controller.Fragments;
+using TorroLor.Clans.Controller.Fragments.ClanTop;
 using TorroLor.Clans.Controller.Panels;
 using TorroLor.Clans.Model;
+using TorroLor.Clans.Model.Timeline;
 using TorroLor.Clans.Networking;
 using TorroLor.GameCore.Features.CoreDefaults;
 using TorroLor.GameCore.Features.CoreDefaults.Analytics;
@@ -36,6 +38,7 @@ namespace TorroLor.Clans
         private bool countersLoading;
         private bool scoreSending;
         private double sentScore = double.NaN;
+        private string sentAdditional;
 
         private ClanCore(ClanFullSettings settings)
         {
@@ -110,7 +113,8 @@ namespace TorroLor.Clans
         }
 
         /// <summary>
-        /// Default sends only a changed score; Force sends it anyway. One update is sent at a time.
+        /// Default sends only a changed score or additional data; Force sends them anyway. One
+        /// update is sent at a time.
         /// </summary>
         public void UpdateScore(UpdateImportance importance)
         {
@@ -120,17 +124,19 @@ namespace TorroLor.Clans
                 return;
             }
             double score = game.Score;
-            if (importance == UpdateImportance.Default && score == sentScore)
+            JSONNode additional = game.GenerateAdditionalScoreData();
+            if (importance == UpdateImportance.Default && score == sentScore && additional.ToString() == sentAdditional)
             {
                 return;
             }
             scoreSending = true;
             JSONNode parameters = ProfileParameters();
-            parameters["additional"] = game.GenerateAdditionalScoreData();
+            parameters["additional"] = additional;
             Send("score/update", parameters, new UpdateScoreRequestConverter((answer) =>
             {
                 scoreSending = false;
                 sentScore = score;
+                sentAdditional = additional.ToString();
                 state.Apply(answer);
             }), (code, message) =>
             {
@@ -150,18 +156,104 @@ namespace TorroLor.Clans
                 return;
             }
             countersLoading = true;
-            JSONNode parameters = ProfileParameters();
-            parameters["from_feed_id"] = state.LastFeedItemId;
-            Send("user/get", parameters, new GetClanUserRequestConverter((answer) =>
-            {
-                countersLoading = false;
-                state.Apply(answer);
-            }), (code, message) =>
+            SendForStanding("user/get", ProfileParameters(), () => countersLoading = false, (code, message) =>
             {
                 countersLoading = false;
                 Debug.LogWarning(string.Format("Clans user check failed: {0}; {1}", code, message));
             });
             state.EventsCore.BattleEvent.SynchronizeBattle(false);
+        }
+
+        /// <summary>
+        /// Local and World are the clan tops, Local among the clans of the player's country.
+        /// </summary>
+        internal void GetTop(TopType type, Block<TopResponse> onSuccess, FailBlock onFail)
+        {
+            JSONObject parameters = new JSONObject();
+            parameters["type"] = (int)type;
+            Send("top", parameters, new TopResponseConverter(false, onSuccess), onFail);
+        }
+
+        /// <summary>
+        /// The clans a player with no clan is offered to join.
+        /// </summary>
+        internal void GetClans(Block<List<Clan>> onSuccess, FailBlock onFail)
+        {
+            Send("clan/list", new JSONObject(), new ClanListConverter(onSuccess), onFail);
+        }
+
+        /// <summary>
+        /// The player becomes the administrator of the new clan.
+        /// </summary>
+        internal void CreateClan(string title, Icon icon, bool isPublic, Block onSuccess, FailBlock onFail)
+        {
+            Pay(settings.parameters.createClanPrice, PlaceOfSpendResources.CreateClan, (refund) =>
+                Send("clan/create", ClanParameters(title, icon, isPublic), new ClanCreateConverter((clan) =>
+                {
+                    state.SetClan(UserStatus.InClan, clan, clan.GetUser(state.Game.PlayerId));
+                    DelegateUtils.SafeInvoke(onSuccess);
+                }), refund), onFail);
+        }
+
+        /// <summary>
+        /// Edits the player's clan (its administrator's right); the clan is updated in place.
+        /// </summary>
+        internal void UpdateClan(string title, Icon icon, bool isPublic, Block onSuccess, FailBlock onFail)
+        {
+            Pay(settings.parameters.updateClanPrice, PlaceOfSpendResources.UpdateClan, (refund) =>
+                Send("clan/update", ClanParameters(title, icon, isPublic), new ClanUpdateConverter((clan) =>
+                    DelegateUtils.SafeInvoke(onSuccess), refund, state.Clan), null), onFail);
+        }
+
+        /// <summary>
+        /// Joins a public clan with room at once; a private one gets a join request, and the
+        /// player stays with no clan, that clan being the one the request waits at.
+        /// </summary>
+        internal void JoinClan(string clanId, Block onSuccess, FailBlock onFail)
+        {
+            JSONObject parameters = new JSONObject();
+            parameters["clan_id"] = clanId;
+            SendForStanding("clan/join", parameters, onSuccess, onFail);
+        }
+
+        internal void LeaveClan(Block onSuccess, FailBlock onFail)
+        {
+            SendForStanding("clan/leave", new JSONObject(), onSuccess, onFail);
+        }
+
+        /// <summary>
+        /// The timeline items of the player's clan after fromId, newest first. Reading them moves
+        /// LastFeedItemId to the newest item, so no message counts as unread.
+        /// </summary>
+        internal void GetTimeline(long fromId, Block<List<FeedItem>> onSuccess, FailBlock onFail)
+        {
+            JSONObject parameters = new JSONObject();
+            parameters["from_id"] = fromId;
+            Send("timeline/get", parameters, new GetTimelineRequestConverter((items) =>
+            {
+                if (items.Count > 0)
+                {
+                    state.ReadFeed(items[0].id);
+                }
+                DelegateUtils.SafeInvoke(onSuccess, items);
+            }), onFail);
+        }
+
+        internal void SendMessage(string text, Block onSuccess, FailBlock onFail)
+        {
+            JSONObject parameters = new JSONObject();
+            parameters["text"] = text;
+            Send("message/send", parameters, new SuccessResponceConverter((answer) =>
+            {
+                if (answer.IsSuccess)
+                {
+                    DelegateUtils.SafeInvoke(onSuccess);
+                }
+                else
+                {
+                    DelegateUtils.SafeInvoke(onFail, DataConverter<NetworkSuccessAnswer>.WrongAnswerCode, "Not sent");
+                }
+            }, "sent"), onFail);
         }
 
         internal void GetIncomingPlayers(Block<ClanUser[]> onSuccess, FailBlock onFail)
@@ -228,6 +320,46 @@ namespace TorroLor.Clans
                 CheckCounters();
                 DelegateUtils.SafeInvoke(onSuccess);
             }, answerKey), onFail);
+        }
+
+        /// <summary>
+        /// A request whose reply is the player's clan standing, as the state takes it.
+        /// </summary>
+        private void SendForStanding(string path, JSONNode parameters, Block onSuccess, FailBlock onFail)
+        {
+            parameters["from_feed_id"] = state.LastFeedItemId;
+            Send(path, parameters, new GetClanUserRequestConverter((answer) =>
+            {
+                state.Apply(answer);
+                DelegateUtils.SafeInvoke(onSuccess);
+            }), onFail);
+        }
+
+        /// <summary>
+        /// A payment the game refuses sends nothing; the price is spent before sending and given
+        /// back when the request fails.
+        /// </summary>
+        private void Pay(long price, PlaceOfSpendResources place, Block<FailBlock> send, FailBlock onFail)
+        {
+            IGameAdapter game = state.Game;
+            game.PrepareForSpendCurrency(price, () =>
+            {
+                game.SpendCurrency(price, place);
+                send((code, message) =>
+                {
+                    game.AddCurrency(price);
+                    DelegateUtils.SafeInvoke(onFail, code, message);
+                });
+            }, onFail);
+        }
+
+        private static JSONObject ClanParameters(string title, Icon icon, bool isPublic)
+        {
+            JSONObject parameters = new JSONObject();
+            parameters["title"] = title;
+            parameters["icon"] = icon.ToString();
+            parameters["is_public"] = isPublic;
+            return parameters;
         }
 
         private JSONNode ProfileParameters()
