@@ -129,11 +129,7 @@ namespace Bathyscapher.Tests
             long shift = game.Server.ClockShift;
             try
             {
-                Engine.Pause(true);
-                var chronometer = Object.FindObjectOfType<ChronometerBehaviour>();
-                var pauseTime = typeof(ChronometerBehaviour).GetField("pauseTime", BindingFlags.Instance | BindingFlags.NonPublic);
-                pauseTime.SetValue(chronometer, (long)pauseTime.GetValue(chronometer) - 600);
-                game.Server.ClockShift = TimeModule.ActualTime + 600 - DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                game.GoAway(600);
                 int port = game.Server.Port;
                 string title = LocalizationUtils.Instance.GetString("BBGC_INIT_ERROR_TITLE");
                 bool alerted;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Bathyscapher.Host;
 using Bathyscapher.Server;
 using DrasaRa.Bathyscapher;
@@ -8,6 +9,7 @@ using DrasaRa.Bathyscapher.Model.Core;
 using DrasaRa.Bathyscapher.Model.Gaming.Rockfall;
 using DrasaRa.Bathyscapher.Presentation.UI.Localization;
 using TorroLor.Chronometer;
+using UnityEngine;
 using UniRx;
 using Xunit;
 
@@ -75,6 +77,19 @@ namespace Bathyscapher.Tests
             Server.ClockShift = shift;
             TimeModule.Validate();
             Assert.True(Boot.RunUntil(() => TimeModule.IsValid, 10f));
+        }
+
+        /// <summary>
+        /// The app goes to the background for the given seconds: the device clock and the time server's clock move on
+        /// that far; the caller brings it back with Engine.Pause(false).
+        /// </summary>
+        public void GoAway(long seconds)
+        {
+            Engine.Pause(true);
+            var chronometer = UnityEngine.Object.FindObjectOfType<ChronometerBehaviour>();
+            var pauseTime = typeof(ChronometerBehaviour).GetField("pauseTime", BindingFlags.Instance | BindingFlags.NonPublic);
+            pauseTime.SetValue(chronometer, (long)pauseTime.GetValue(chronometer) - seconds);
+            Server.ClockShift = TimeModule.ActualTime + seconds - DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         }
 
         /// <summary>

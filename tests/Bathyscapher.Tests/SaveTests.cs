@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using Bathyscapher.Host;
 using DrasaRa.Bathyscapher.Model;
@@ -13,7 +12,6 @@ using TorroLor.GameCore.Features.Save;
 using UnityEngine;
 using Xunit;
 using GameSave = DrasaRa.Bathyscapher.Model.Saving.SaveState;
-using Object = UnityEngine.Object;
 
 namespace Bathyscapher.Tests
 {
@@ -80,11 +78,7 @@ namespace Bathyscapher.Tests
             long shift = game.Server.ClockShift;
             try
             {
-                Engine.Pause(true);
-                game.Server.ClockShift = TimeModule.ActualTime + 1800 - DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-                var chronometer = Object.FindObjectOfType<ChronometerBehaviour>();
-                var pauseTime = typeof(ChronometerBehaviour).GetField("pauseTime", BindingFlags.Instance | BindingFlags.NonPublic);
-                pauseTime.SetValue(chronometer, (long)pauseTime.GetValue(chronometer) - 1800);
+                game.GoAway(1800);
                 Engine.Pause(false);
                 string saved = File.ReadAllText(SavePath);
                 game.Game.OnQuit();
