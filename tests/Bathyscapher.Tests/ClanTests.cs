@@ -17,6 +17,7 @@ using TorroLor.Clans.Controller.Fragments.ClanEdit;
 using TorroLor.Clans.Controller.Fragments.ClanInfo;
 using TorroLor.Clans.Controller.Fragments.ClanTop;
 using TorroLor.Clans.Model;
+using TorroLor.Clans.Model.Helpers;
 using TorroLor.Clans.View.ClanTop;
 using TorroLor.Clans.View.Common;
 using TorroLor.GameCore;
@@ -192,6 +193,15 @@ namespace Bathyscapher.Tests
                 var leave = ProgressTests.Field<Button>(info, "leaveButton");
                 var join = ProgressTests.Field<Button>(info, "joinButton");
                 Assert.True(Boot.RunUntil(() => leave.gameObject.activeSelf && !join.gameObject.activeSelf, 10f));
+                // The members, each with its place, name (the mate has no nickname) and score.
+                var content = ProgressTests.Field<ScrollRect>(ProgressTests.Field<UsersListController>(info, "usersList"), "scroll").content;
+                Assert.True(Boot.RunUntil(() => content.GetComponentsInChildren<UserCellController>().Any(c => c.User.Id == mate), 10f));
+                var cells = content.GetComponentsInChildren<UserCellController>();
+                Assert.Equal(info.Clan.Users.Count(u => u.Role.IsClanMember()), cells.Length);
+                string Text(UserCellController cell, string field) => ProgressTests.Field<Text>(cell, field).text;
+                Assert.Equal(Enumerable.Range(1, cells.Length).Select(i => i.ToString()), cells.Select(c => Text(c, "placeText")));
+                Assert.All(cells, c => Assert.Equal(c.User.Score.ToString(), Text(c, "scoreText")));
+                Assert.Equal(mate.PlayerIdToTempNick(), Text(cells.Single(c => c.User.Id == mate), "nameText"));
                 leave.onClick.Invoke();
                 Assert.True(Boot.RunUntil(() => core.State.UserStatus == UserStatus.Left, 10f));
                 Assert.True(Boot.RunUntil(() => join.gameObject.activeSelf && !leave.gameObject.activeSelf, 10f));
