@@ -81,7 +81,6 @@ namespace Bathyscapher.Tests
                 var content = ProgressTests.Field<ScrollRect>(top.GetComponentInChildren<TopListController>(), "scroll").content;
                 Assert.True(Boot.RunUntil(() => content.GetComponentsInChildren<ClanCellController>().Length > 1, 10f));
                 var cells = content.GetComponentsInChildren<ClanCellController>();
-                string Text(ClanCellController cell, string field) => ProgressTests.Field<Text>(cell, field).text;
                 Assert.Equal(Enumerable.Range(1, cells.Length).Select(i => i.ToString()), cells.Select(c => Text(c, "placeText")));
                 Assert.Equal("Leaders", Text(cells[0], "titleText"));
                 Assert.Equal(cells.Select(c => long.Parse(Text(c, "scoreText"))).OrderByDescending(score => score), cells.Select(c => long.Parse(Text(c, "scoreText"))));
@@ -198,7 +197,6 @@ namespace Bathyscapher.Tests
                 Assert.True(Boot.RunUntil(() => content.GetComponentsInChildren<UserCellController>().Any(c => c.User.Id == mate), 10f));
                 var cells = content.GetComponentsInChildren<UserCellController>();
                 Assert.Equal(info.Clan.Users.Count(u => u.Role.IsClanMember()), cells.Length);
-                string Text(UserCellController cell, string field) => ProgressTests.Field<Text>(cell, field).text;
                 Assert.Equal(Enumerable.Range(1, cells.Length).Select(i => i.ToString()), cells.Select(c => Text(c, "placeText")));
                 Assert.All(cells, c => Assert.Equal(c.User.Score.ToString(), Text(c, "scoreText")));
                 Assert.Equal(mate.PlayerIdToTempNick(), Text(cells.Single(c => c.User.Id == mate), "nameText"));
@@ -420,6 +418,9 @@ namespace Bathyscapher.Tests
             Boot.Run(0.05f);
             return UnityEngine.Object.FindObjectOfType<T>();
         }
+
+        // What a text field of a cell shows.
+        private static string Text(Component cell, string field) => ProgressTests.Field<Text>(cell, field).text;
 
         private static void Close()
         {
