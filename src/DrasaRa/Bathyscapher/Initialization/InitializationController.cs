@@ -206,8 +206,9 @@ namespace DrasaRa.Bathyscapher.Initialization
 			}
 			else
 			{
-				// The game-init flag is not cleared on success or on bundler error, so while it
-				// stays set the setters and later init calls are ignored.
+				// The game-init flag is cleared on success or on bundler error, so the setters
+				// and later init calls work again once the run has ended.
+				isOnGameInitialization = false;
 				onGameInitializeStepChanged.OnNext(new InitializationStep(InitGameState.Success));
 			}
 		}
@@ -248,6 +249,7 @@ namespace DrasaRa.Bathyscapher.Initialization
 				// The handler unsubscribes on both error and finish so a later caching event
 				// cannot restart the chain.
 				Bundler.OnCachingStateChanged -= OnBundlerStateChanged;
+				isOnGameInitialization = false;
 				onGameInitializeStepChanged.OnNext(new InitializationStep(InitGameState.BundlerCacheError));
 			}
 			else if (args.IsFinished)
