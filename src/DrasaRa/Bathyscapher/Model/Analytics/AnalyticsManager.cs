@@ -1022,7 +1022,7 @@ namespace DrasaRa.Bathyscapher.Model.Analytics
                 var anotherData = new Dictionary<string, object>();
 
                 anotherData.Add(currentSessionTimeKey, ChronometerFeature.SessionTime);
-                anotherData.Add(adsArtifactsForContinueKey, forContinue ? noKey : yesKey);
+                anotherData.Add(adsArtifactsForContinueKey, forContinue ? yesKey : noKey);
 
                 parameters.Add(adsArtifactsKey, anotherData);
             }
