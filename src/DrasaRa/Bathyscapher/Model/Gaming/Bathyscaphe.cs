@@ -576,19 +576,15 @@ namespace DrasaRa.Bathyscapher.Model.Gaming
 			Detail nextInstalledDetail =
 				GetDetailWithTypeAndLevel(type, installedDetail.Level + 1);
 
-			foreach (Detail craftedDetail in craftedDetails)
+			while (craftedDetails.Contains(nextInstalledDetail))
 			{
-				if ((craftedDetail.Type == type) &&
-				    (craftedDetail.Level == nextInstalledDetail.Level))
-				{
-					nextInstalledDetail =
-						GetDetailWithTypeAndLevel(type,
-						                          nextInstalledDetail.Level + 1);
+				nextInstalledDetail =
+					GetDetailWithTypeAndLevel(type,
+					                          nextInstalledDetail.Level + 1);
 
-					if (nextInstalledDetail == null)
-					{
-						return null;
-					}
+				if (nextInstalledDetail == null)
+				{
+					return null;
 				}
 			}
 
@@ -1207,8 +1203,8 @@ namespace DrasaRa.Bathyscapher.Model.Gaming
 
 		/// <summary>
 		/// Does nothing when the details key is absent. Each known id is then pushed through
-		/// unlock, craft and install. Unknown ids are skipped, and ids not above the installed
-		/// level remain crafted.
+		/// unlock, craft and install. Unknown and installed ids are skipped, and ids below the
+		/// installed level remain crafted.
 		/// </summary>
 		public void ReplaceBasicParameters(JSONNode data)
 		{
@@ -1228,7 +1224,7 @@ namespace DrasaRa.Bathyscapher.Model.Gaming
 			{
 				Detail d = GetDetailWithId(detailId);
 
-				if (d == null)
+				if ((d == null) || installedDetails.Contains(d))
 				{
 					continue;
 				}
