@@ -165,7 +165,7 @@ namespace DrasaRa.Bathyscapher.Model.Gaming.BathyscapheOffer
 
             // An installed vehicle whose id is not lower than the reward's makes the active offer
             // pointless, so it is removed.
-            if (ActiveOffer != null && bathyscaphe.Id >= ActiveOffer.Bathyscaphe.Id)
+            if (ActiveOffer != null && ActiveOffer.Bathyscaphe != null && bathyscaphe.Id >= ActiveOffer.Bathyscaphe.Id)
             {
                 ActiveOffer = null;
             }
