@@ -69,8 +69,8 @@ namespace DrasaRa.Bathyscapher.Model.Gaming.Chests
 		{
 			get
 			{
-				// Created once and reused, so every daily claim returns the same chest instance
-				// and reward.
+				// Created once and reused until a daily claim takes it; the next claim gets a new
+				// chest and reward.
 				return chest ?? (chest = processor.OpenChest(chestBase));
 			}
 		}
@@ -82,7 +82,9 @@ namespace DrasaRa.Bathyscapher.Model.Gaming.Chests
 			timeToNextChest = TorroLor.Chronometer.TimeModule.ActualTime + chestBase.timeBetweenChest;
 			onUpdateDailyChest.OnNext(null);
 
-			return Chest;
+			IChest takenChest = Chest;
+			chest = null;
+			return takenChest;
 		}
 
 		JSONNode IEncodable.ToJSON()
