@@ -194,7 +194,7 @@ namespace DrasaRa.Bathyscapher.Model.Gaming
             new JSONObject
             {
                  { postInstallReportedKey, PostInstallReported }
-                ,{ firstStartTimeKey, (float) FirstStartTime }
+                ,{ firstStartTimeKey, (double) FirstStartTime }
                 ,{ totalSessionTimeKey, (float) TotalSessionTime }
                 ,{ effectProcessorKey, ((IEncodable) EffectProcessor).ToJSON() }
                 ,{ artifactProcessorKey, ((IEncodable) ArtifactProcessor).ToJSON() }

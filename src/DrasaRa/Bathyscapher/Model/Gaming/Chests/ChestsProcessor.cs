@@ -433,11 +433,9 @@ namespace DrasaRa.Bathyscapher.Model.Gaming.Chests
 		{
 			JSONNode res = new JSONObject();
 			res[teleportDailyCountKey] = teleportDailyCount;
-			// Stored as float, so large epoch-second values lose precision on round trip (a float
-			// keeps about 7 significant digits).
-			res[resetTeleportTimeKey] = (float)resetTeleportTime;
+			res[resetTeleportTimeKey] = (double)resetTeleportTime;
 			res[rewardDailyCountKey] = rewardDailyCount;
-			res[resetRewardTimeKey] = (float)resetRewardTime;
+			res[resetRewardTimeKey] = (double)resetRewardTime;
 			res[dailyChestKey] = ((IEncodable)DailyChestManager).ToJSON();
 			
 			return res;

@@ -90,9 +90,7 @@ namespace DrasaRa.Bathyscapher.Model.Gaming.Chests
 		JSONNode IEncodable.ToJSON()
 		{
 			JSONNode res = new JSONObject();
-			// Float cast loses precision for large timestamps, same as the processor's saved
-			// times.
-			res[timeToNextChestKey] = (float)timeToNextChest;
+			res[timeToNextChestKey] = (double)timeToNextChest;
 			
 			return res;
 		}
