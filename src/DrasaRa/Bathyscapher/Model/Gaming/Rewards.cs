@@ -90,8 +90,8 @@ namespace DrasaRa.Bathyscapher.Model.Gaming
             maxRewardTime = prototype.maxRewardTime;
         }
 
-        public override string Name => I2.Loc.ScriptLocalization.BOX_REWARD_SOFT_CUR_DESC;
-        public override string Description => LocalizationUtils.Instance.GetStringWithValue("PLURAL_SOFT_CUR", Reward.ToPrettyString());
+        public override string Name => LocalizationUtils.Instance.GetStringWithValue("PLURAL_SOFT_CUR", Reward.ToPrettyString());
+        public override string Description => I2.Loc.ScriptLocalization.BOX_REWARD_SOFT_CUR_DESC;
         public override string BigIconName => "box-box_reward_soft_cur";
         public override string SmallIconName => "box-box_reward_soft_cur";
 
