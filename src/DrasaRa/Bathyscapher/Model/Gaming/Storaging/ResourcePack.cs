@@ -125,6 +125,7 @@ namespace DrasaRa.Bathyscapher.Model.Gaming.Storaging
 				if (!notEmptyResourcesValid)
 				{
 					notEmptyResources.Clear();
+					nonEmptyResourcesIDs.Clear();
 					foreach (var res in this.idToResource.Values)
 					{
 						// Zero and negative amounts are excluded, matching the emptiness test in
