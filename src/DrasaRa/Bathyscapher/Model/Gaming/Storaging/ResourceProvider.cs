@@ -52,10 +52,11 @@ namespace DrasaRa.Bathyscapher.Model.Gaming.Storaging
 			if (dt <= 0f) return ResourceAmount.zero;
 			
 			ResourceAmount resEstimate = ProductionSpeed * dt;
-			// Above one unit per call the result is floored and the countdown is left untouched.
+			// Above one unit per call the whole units are returned and the leftover time runs the countdown.
 			if (resEstimate > rpsOptimisationPoint)
 			{
-				return resEstimate.Floor();
+				var whole = resEstimate.Floor();
+				return whole + Extract(dt - (float)(whole / ProductionSpeed));
 			}
 			
 			// Countdown keeps leftover time across calls so slow producers still emit units.
