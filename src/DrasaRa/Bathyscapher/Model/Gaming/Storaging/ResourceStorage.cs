@@ -380,7 +380,10 @@ namespace DrasaRa.Bathyscapher.Model.Gaming.Storaging
             bool spend = false;
             foreach (var resource in pack.NotEmptyResources)
             {
-                var existResource = GetResource(resource.Id).Amount;
+                var storedResource = GetResource(resource.Id);
+                if (storedResource == null)
+                    continue;
+                var existResource = storedResource.Amount;
                 var resourceForSpend = -(resource.Amount > existResource ? existResource : resource.Amount);
                 this.pack.AddResource(resource.Id, resourceForSpend);
                 totalAmount += resourceForSpend;
@@ -635,6 +638,7 @@ namespace DrasaRa.Bathyscapher.Model.Gaming.Storaging
             if (totalAmount > capacity)
             {
                 DumpOverload();
+                totalAmount = pack.TotalAmount;
             }
         }
 
@@ -681,8 +685,8 @@ namespace DrasaRa.Bathyscapher.Model.Gaming.Storaging
                 int i = 0;
                 foreach (var resource in resources)
                 {
-                    // totalAmount is not recomputed here; it keeps the value UpdateTotalAmount set
-                    // before the trim.
+                    // totalAmount is not recomputed here; UpdateTotalAmount recomputes it after
+                    // the trim.
                     pack.SetResourceAmount(resource.Id, resourceAmounts[i]);
                     ++i;
                 }
