@@ -34,7 +34,7 @@ namespace DrasaRa.Bathyscapher.Model.Players {
 			gameServer = BBGC.Features.GameServer();
 
 			var saveData = repository.SaveProvider.GetSaveDataByKey(SaveKeys.saveKey);
-			if (saveData != null) {
+			if (saveData != null && saveData.data[SaveKeys.playerKey] != null) {
 				// A saved player is reused, so ValidatePlayer skips server registration for it.
 				player = new LocalGamePlayer(saveData.data[SaveKeys.playerKey]);
 			}
@@ -87,14 +87,14 @@ namespace DrasaRa.Bathyscapher.Model.Players {
 			// Only a player with no save is created on the server; a loaded player is validated
 			// locally without a round trip.
 			var playerToRegister = player == null;
-			if (playerToRegister)
-				player = new LocalGamePlayer();
+			var target = playerToRegister ? new LocalGamePlayer() : player;
 
-			player.UpdateScore(repository.GamingManagerProvider.Journey.LocationFlagsProcessor.TotalCollectedFlags);
-			player.UpdateWeeklyScore(TimeModule.ActualTime);
+			target.UpdateScore(repository.GamingManagerProvider.Journey.LocationFlagsProcessor.TotalCollectedFlags);
+			target.UpdateWeeklyScore(TimeModule.ActualTime);
 
 			if (playerToRegister) {
-				gameServer.Connection.CreatePlayer(player, _ => {
+				gameServer.Connection.CreatePlayer(target, _ => {
+					player = target;
 					DelegateUtils.SafeInvoke(onSuccess);
 					// Validated is set only after the server accepts the new player; on failure
 					// later UpdatePlayer calls stay no-ops.
@@ -122,7 +122,8 @@ namespace DrasaRa.Bathyscapher.Model.Players {
 
 		SaveData ISaveable.ToSaveData() {
 			var node = new JSONObject();
-			node[SaveKeys.playerKey] = player.ToJson();
+			if (player != null)
+				node[SaveKeys.playerKey] = player.ToJson();
 			return new SaveData(SaveKeys.saveKey, node);
 		}
 
