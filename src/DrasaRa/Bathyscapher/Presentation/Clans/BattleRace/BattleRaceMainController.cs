@@ -188,9 +188,9 @@ namespace DrasaRa.Bathyscapher.Presentation.Clans.BattleRace
             double otherClanScore,
             float playerClanPos)
         {
-            // Scales the player's position by the score ratio; a player at 0.5 with 20 points puts
-            // a clan with 30 points at 0.75.
-            return (float)(otherClanScore / playerClanScore) * playerClanPos;
+            // Offsets the player's position by the score difference over a track of 2 * milesToCenter;
+            // with 10, a player at 0.5 puts a clan 5 points ahead at 0.75.
+            return playerClanPos + (float)((otherClanScore - playerClanScore) / (milesToCenter * 2d));
         }
     }
 }
