@@ -55,9 +55,9 @@ namespace DrasaRa.Bathyscapher.Presentation.Game.Bathyscaphes
         public void OnMouseDown()
         {
 
-            if (!tutorialManager.CanMoveBathyscaphe &&
+            if ((!tutorialManager.CanMoveBathyscaphe &&
                 screenSystem.IsHasAnyScreen &&
-                !gamingManager.TeleportWaiting &&
+                !gamingManager.TeleportWaiting) ||
                 clanCore.IsClansShowed)
                 return;
 
