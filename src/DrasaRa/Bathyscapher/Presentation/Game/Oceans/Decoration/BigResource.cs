@@ -113,6 +113,7 @@ namespace DrasaRa.Bathyscapher.Presentation.Game.Oceans.Decoration
 
             if (!this.tutorialManager.State.BathyscapheMoveCompleted)
             {
+                this.Collide.enabled = false;
                 return;
             }
 
