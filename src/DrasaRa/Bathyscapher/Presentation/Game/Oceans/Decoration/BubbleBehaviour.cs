@@ -152,8 +152,8 @@ namespace DrasaRa.Bathyscapher.Presentation.Game.Oceans.Decoration
         private void SetMaterial(UnityEngine.Material material)
         {
             // A copy is made per call so the tint affects only this bubble.
-            material = new UnityEngine.Material(material);
-            skeleton.material = material;
+            this.material = new UnityEngine.Material(material);
+            skeleton.material = this.material;
         }
 
         private void OnMouseDown()
