@@ -317,13 +317,13 @@ namespace DrasaRa.Bathyscapher.Presentation.Game.Oceans
 
 		private IEnumerator OnBundleLoadFinished(BundleLoadInfo loadInfo, Block onSuccess)
 		{
-			// The bundle can arrive after this object is destroyed; then the previous bundle is
+			// The bundle can arrive after this object is destroyed; then the newly loaded bundle is
 			// released and nothing is set up.
 			if (disposed)
 			{
-				if (currentBundle != null)
+				if (loadInfo.bundle != null)
 				{
-					bundler.UnloadAssetBundle(currentBundle);
+					bundler.UnloadAssetBundle(loadInfo.bundle);
 				}
 
 				yield break;
