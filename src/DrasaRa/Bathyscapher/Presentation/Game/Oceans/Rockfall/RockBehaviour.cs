@@ -41,6 +41,7 @@ namespace DrasaRa.Bathyscapher.Presentation.Game.Oceans.Rockfall
         private bool onMouseDown;
         private bool returnItem;
         private bool ricochet;
+        private bool dodgeReported;
 
         public Sprite Sprite
         {
@@ -94,8 +95,9 @@ namespace DrasaRa.Bathyscapher.Presentation.Game.Oceans.Rockfall
         private void ReturnItem()
         {
             // Leaving the screen counts as a dodge only when the rock never bounced.
-            if (!ricochet)
+            if (!ricochet && !dodgeReported)
             {
+                dodgeReported = true;
                 questManager.OnDodgeRocksSubject.OnNext(null);
             }
 
@@ -157,6 +159,7 @@ namespace DrasaRa.Bathyscapher.Presentation.Game.Oceans.Rockfall
             // The flags are cleared here because the pool reuses the instance.
             returnItem = false;
             ricochet = false;
+            dodgeReported = false;
         }
 
         private Vector2 CalculatePosition(float x, float yStart, float yEnd, float yMinValue)
