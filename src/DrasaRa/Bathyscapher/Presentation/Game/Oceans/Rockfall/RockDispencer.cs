@@ -62,8 +62,13 @@ namespace DrasaRa.Bathyscapher.Presentation.Game.Oceans.Rockfall
         {
             // Ignores views already returned, so a second call neither despawns twice nor reports
             // a second miss.
-            if (behaviour == null ||
-                !behaviours.Contains(behaviour))
+            if (behaviour == null)
+            {
+                behaviours.Remove(behaviour);
+                return;
+            }
+
+            if (!behaviours.Contains(behaviour))
             {
                 return;
             }
