@@ -93,6 +93,7 @@ namespace DrasaRa.Bathyscapher.Presentation.Game
             {
                 StopCoroutine(loadCoroutine);
                 loadCoroutine = null;
+                loadCallbacks = null;
             }
 
             if (bundle != null)
