@@ -141,6 +141,10 @@ namespace DrasaRa.Bathyscapher.Presentation.Transit
 
             // If the asset is missing or has the wrong type, this value is null.
             var skeletonData = request.asset as SkeletonDataAsset;
+            if (skeletonData == null)
+            {
+                yield break;
+            }
             graphic.Clear();
 
             graphic.skeletonDataAsset = skeletonData;

@@ -88,6 +88,11 @@ namespace DrasaRa.Bathyscapher.Presentation.Game.UI
 
         private void PrepareSkeleton(SkeletonGraphic graphic, SkeletonDataAsset asset, string anim)
         {
+            if (asset == null)
+            {
+                return;
+            }
+
             // Clear, then assign, then Initialize(true), so the old skeleton is dropped before the
             // new asset is rebuilt.
             graphic.Clear();

@@ -70,6 +70,11 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Store.DetailsStore
 
         private void PrepareSkeleton(SkeletonGraphic graphic, SkeletonDataAsset asset, string anim)
         {
+            if (asset == null)
+            {
+                return;
+            }
+
             // Clearing before setting the asset and calling Initialize(true) rebuilds the skeleton
             // from the new data.
             graphic.Clear();
