@@ -150,8 +150,10 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.DropItems {
                 if (dropItem.DropType == DropItemType.Detail) {
                     if (((DetailDropItemData)dropItem).isRecipe) {
                         itemView.mainImage.color = new Color(1.0f, 1.0f, 1.0f, recipeAlpha);
+                        itemView.frontImage.gameObject.SetActive(true);
                     }
                     else {
+                        itemView.mainImage.color = Color.white;
                         itemView.frontImage.gameObject.SetActive(false);
                     }
                 }
@@ -355,7 +357,9 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.DropItems {
             item.backImage.enabled = itemData.DropType == DropItemType.Detail;
             item.frontImage.enabled = itemData.DropType == DropItemType.Detail;
             item.mainImage.SetNativeSize();
-            item.rectTransform.sizeDelta = new Vector2(sprite.rect.width / sprite.pixelsPerUnit, sprite.rect.height / sprite.pixelsPerUnit);
+            if (sprite != null) {
+                item.rectTransform.sizeDelta = new Vector2(sprite.rect.width / sprite.pixelsPerUnit, sprite.rect.height / sprite.pixelsPerUnit);
+            }
 
             return item;
         }
