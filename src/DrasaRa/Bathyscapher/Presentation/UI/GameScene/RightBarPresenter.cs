@@ -92,9 +92,9 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.GameScene
 
         /// <summary>
         /// While a handler screen is on top, an open screen or offline statistic does not block;
-        /// teleports and the unfinished tutorials always do. Needs offlineController set.
+        /// teleports and the unfinished tutorials always do.
         /// </summary>
-        bool IsShowBlocked => (offlineController.Showed == true && handler == null) ||
+        bool IsShowBlocked => (offlineController != null && offlineController.Showed == true && handler == null) ||
                               (system.IsHasAnyScreen == true && handler == null) ||
                               (gamingManager.TeleportIsShow == true || tutorialManager.State.BasicTutorialCompleted == false) || tutorialManager.CanShowNewBathyscapheTutorial;
 

@@ -47,7 +47,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.GameScene.TopBar
         /// A screen that implements ITopBarHandler or offline stats allow the bar only while a
         /// handler is set. A teleport or an unfinished tutorial always blocks it.
         /// </summary>
-        private bool IsShowBlocked => offlineController.Showed && handler == null
+        private bool IsShowBlocked => offlineController != null && offlineController.Showed && handler == null
                                       || system.IsHasAnyScreen && handler == null
                                       || gamingManager.TeleportIsShow 
                                       || !tutorialManager.State.BasicTutorialCompleted
@@ -124,6 +124,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.GameScene.TopBar
                     this.handler.ITopBar = null;
                 }
                 this.handler = handler;
+                this.handler.ITopBar = this;
                 Visible = true;
             }
         }
