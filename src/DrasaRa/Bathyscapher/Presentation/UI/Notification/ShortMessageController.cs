@@ -107,6 +107,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Notification
             }
             if (message == null)
             {
+                onClose.OnNext(messagePrototype);
                 return;
             }
 
@@ -177,7 +178,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Notification
             });
             // Stays fully shown for four seconds before it hides itself.
             sequence.append(4);
-            sequence.append(Hide);
+            sequence.append(gameObject, Hide);
         }
 
         private void Hide()
