@@ -144,6 +144,13 @@ namespace DrasaRa.Bathyscapher.Presentation.UI
             // Also cancels the point tweens and delayed calls on this object, and switches every
             // glow off.
             AnimationCancel();
+            if (this.animatedPoint)
+            {
+                Color pointColor = this.point.color;
+                pointColor.a = 1;
+                this.point.color = pointColor;
+                PointLoopAnimation();
+            }
         }
 
         private void AnimationCancel()
