@@ -91,12 +91,11 @@ public class ProgressNotPreservedController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Every status change toggles visibility without reading the status again, so the display
-	/// follows CanShow only when the changes alternate.
+	/// Every status change reads the status again, so the display follows CanShow.
 	/// </summary>
 	private void OnConnectionStatusChanged()
 	{
-		if (!showed)
+		if (CanShow)
 		{
 			Show();
 		}
