@@ -201,7 +201,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Artifacts
             clickAnimations = 0;
             buttonsClickSubscription.SafeUnsubscribe();
             buttonsClickSubscription = new CompositeDisposable();
-            foreach (var item in availableArtifactItems)
+            foreach (var item in availableArtifactItems.ToArray())
             {
                 if(item.SoftButtonCliked)
                 {
