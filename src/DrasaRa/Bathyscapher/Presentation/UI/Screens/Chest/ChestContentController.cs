@@ -68,6 +68,8 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Chest
         private GameConfiguration     gameConfiguration;
 
         private List<PageRewardView>  pageRewardItems = new List<PageRewardView>();
+        private Detail                detailToShow;
+        private PageRewardView        detailPage;
 
         private int  currentIndex;
         private bool disposed;
@@ -246,16 +248,12 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Chest
                 pageReward.centerText.gameObject.SetActive(false);
                 pageReward.bottomText.PrimaryTermModifier = Localize.TermModification.ToUpper;
                 pageReward.bottomText.SetTerm(detail.baseData.name);
-                // The sprite read two lines down needs currentBundle, which is set only in the
-                // load callback. It is found only if that callback has already run by then;
-                // otherwise the sprite is null.
+                // The sprite needs currentBundle, which is set only in the load callback, so the
+                // callback reads it and puts it on this page.
+                detailToShow = detail;
+                detailPage   = pageReward;
                 LoadBundle();
                 pageReward.backdropDetail.SetActive(true);
-                DetailSprite = GetDetailSprite(detail);
-                if (atlas != null)
-                {
-                    pageReward.icon.sprite     = DetailSprite;
-                }
                 // A locked part is shown as a recipe: its icon is dimmed to detailAlpha and the
                 // recipe marker is turned on.
                 isRecipe=bathyscaphe.IsLockedDetail(detail);
@@ -264,8 +262,8 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Chest
                     pageReward.recipe.SetActive(true);
                     pageReward.icon.color=new Color(1f,1f,1f,detailAlpha);
                 }
-                // The sprite has already been taken, so the bundle is released at once rather than
-                // held for the life of the screen.
+                // The bundle is released once the sprite is taken rather than held for the life of
+                // the screen.
                 UnloadBundle();
             }
             
@@ -326,6 +324,23 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Chest
             // time.
             UnloadBundle();
             currentBundle = loadInfo.bundle;
+            ApplyDetailSprite();
+        }
+
+        private void ApplyDetailSprite()
+        {
+            if (detailToShow == null)
+            {
+                return;
+            }
+
+            DetailSprite = GetDetailSprite(detailToShow);
+            if (atlas != null)
+            {
+                detailPage.icon.sprite = DetailSprite;
+            }
+
+            UnloadBundle();
         }
 
         private Sprite GetDetailSprite(Detail detail)
