@@ -489,8 +489,9 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Chest
         }
 
         /// <summary>
-        /// The pulse starts after 0.5 s. With no keys and no unlimited-keys subscription the
-        /// keystore opens: 0.7 s later on first show so the chest can appear, otherwise at once.
+        /// The pulse starts after 0.5 s. With no keys and no unlimited-keys subscription a keyhole
+        /// (non-ad) chest opens the keystore: 0.7 s later on first show so the chest can appear,
+        /// otherwise at once.
         /// </summary>
         private void StartIdleAnimation(bool first = false)
         {
@@ -498,7 +499,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Chest
 
             LeanTween.delayedCall(gameObject, 0.5f, () => LoopIdleAnimation(0));
 
-            if (!chest.IsOpen &&
+            if (!chest.IsOpen && !chest.IsAds &&
             shopingManager.State.ChestKeys == 0 &&
             !shopingManager.State.SubscriptionModule.IsThisFeatureAvailable(SubscriptionFeature.UNLIMITED_KEYS))
             {
