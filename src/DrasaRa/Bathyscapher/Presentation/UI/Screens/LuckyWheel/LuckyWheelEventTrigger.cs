@@ -51,6 +51,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.LuckyWheel
         {
             periodPosition = data.position;
             startPosition = data.position;
+            currentPosition = data.position;
             
             // The per-frame timer lives only from press to release. OnPointerUp clears it, so a
             // press without a release keeps it running.
