@@ -54,6 +54,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.LuckyWheel
             LeanTween.alphaGraphic(Image, 0, .2f).setOnComplete(() => gameObject.SetActive(false));
 
             animated = false;
+            loop = false;
         }
 
         public void StartAnimation()
