@@ -158,6 +158,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.PurchaseOfResources {
             }
             this.resource = resource;
             UpdateAll();
+            TrySubscribeToTimer();
         }
 
         /// <summary>
@@ -358,7 +359,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.PurchaseOfResources {
 
         /// <summary>
         /// Only one timer subscription may exist at a time. It needs both a resource and an active
-        /// component, so it is attempted from both Start and OnEnable.
+        /// component, so it is attempted from Start, OnEnable and SetResource.
         /// </summary>
         private void TrySubscribeToTimer() {
             if (resource == null) return;
@@ -486,7 +487,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.PurchaseOfResources {
             // It is turned into zero on return.
             ResourceAmount neededAmount = ResourceAmount.max;
             if (selectedDetail == null && selectedBathyscaphe != null)
-                neededAmount = selectedBathyscaphe.BaseData.craftPack[resource.Id];
+                neededAmount = selectedBathyscaphe.BaseData.craftPack.TryGetValue(resource.Id, out ResourceAmount bathyscapheNeeded) ? bathyscapheNeeded : neededAmount;
             else if(selectedDetail == null)
                 foreach (var bathyscaphe in module.NotCraftedBathyscaphes)
                     if(bathyscaphe.BaseData.craftPack.ContainsKey(resource.Id))
@@ -496,7 +497,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.PurchaseOfResources {
             // null, both loops run, and the minimum is taken across bathyscaphes and details
             // together.
             if (selectedBathyscaphe == null && selectedDetail != null)
-                neededAmount = selectedDetail.baseData.craftPack[resource.Id];
+                neededAmount = selectedDetail.baseData.craftPack.TryGetValue(resource.Id, out ResourceAmount detailNeeded) ? detailNeeded : neededAmount;
             else if(selectedBathyscaphe == null)
                 foreach (var detail in module.Bathyscaphe.NotCraftedDetails)
                     if(detail.baseData.craftPack.ContainsKey(resource.Id))
