@@ -414,18 +414,20 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Store.BathyscapheStore
             if (bathyscaphe != null)
             {
                 RectTransform content = scrollView.GetComponent<ScrollRect>().content;
-                // Finds the child bound to the chosen bathyscaphe and marks it centred; children
-                // after the match keep their previous IsCenterItem flag.
+                // Finds the child bound to the chosen bathyscaphe and marks it centred; every other
+                // child has its IsCenterItem flag cleared.
+                bool found = false;
                 for (int i = 0; i < content.childCount; i++)
                 {
                     BathyscapheStoreItem item = content.GetChild(i).GetComponent<BathyscapheStoreItem>();
                     if (item.Bathyscaphe != null)
                     {
-                        if (item.Bathyscaphe.Id == bathyscaphe.Id)
+                        if (!found && item.Bathyscaphe.Id == bathyscaphe.Id)
                         {
                             item.IsCenterItem = true;
                             centerItem.Value = item;
-                            break;
+                            found = true;
+                            continue;
                         }
                         item.IsCenterItem = false;
                     }
