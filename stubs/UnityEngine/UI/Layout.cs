@@ -126,5 +126,9 @@ namespace UnityEngine.UI
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
         }
+
+        public static void MarkLayoutForRebuild(RectTransform rect)
+        {
+        }
     }
 }

@@ -143,6 +143,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Artifacts
         {
             // Right padding equals the buttons' width plus 24, e.g. 180 wide gives 204.
             layoutGroup.padding.right = (int)(buttonsRoot.rect.width + 24);
+            LayoutRebuilder.MarkLayoutForRebuild((RectTransform)layoutGroup.transform);
             enabled = false;
         }
 

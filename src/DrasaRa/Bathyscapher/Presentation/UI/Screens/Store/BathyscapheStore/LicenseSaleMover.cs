@@ -31,6 +31,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Store.BathyscapheStore
 			enabled = false;
 			float newPadding = checkParentTransform.rect.width - checkTransform.rect.width;
 			layoutGroup.padding.right = (int)(newPadding + addRightPadding);
+			LayoutRebuilder.MarkLayoutForRebuild((RectTransform)layoutGroup.transform);
 		}
 	}
 }
