@@ -69,6 +69,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Store.BathyscapheStore
 
 		void LiftFrontScenery(Null @null)
 		{
+			LeanTween.cancel(gameObject);
 			LeanTween.value(gameObject, FrontSceneryYAdditionalOfset, currentFrontSceneryYAdditionalOfset, 0, 0.2f);
 		}
 
