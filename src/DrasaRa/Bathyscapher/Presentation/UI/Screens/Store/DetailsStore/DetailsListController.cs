@@ -170,6 +170,9 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Store.DetailsStore
 			var name = $"{visualId}-{(int) detail.Type}-{detail.baseData.level}";
 
 			// sprites stays null until a bundle finishes loading.
+			if (sprites == null)
+				return null;
+
 			foreach (var sprite in sprites)
 			{
 				if (sprite.name == name)
