@@ -81,7 +81,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Store.DetailsStore
 			.AddTo(subscription);
 
 			SafeAreaData data;
-			var resolution = SafeAreaDataContainer.TryGetData("game", out data) ? data.Area : new Rect();
+			var resolution = SafeAreaDataContainer.TryGetData("game", out data) ? data.Area : new Rect(0, 0, UnityEngine.Screen.width, UnityEngine.Screen.height);
 			// Without safe-area data the scale is 0; then the divisions below are only reached if
 			// the top inset exceeds the trigger.
 			var scale = SafeAreaDataContainer.TryGetData("game", out data) ? data.ScaleFactor : 0;
