@@ -196,7 +196,7 @@ namespace DrasaRa.Bathyscapher.Presentation.Game.Oceans
             }
             // After the burst, waits 0.2–5 s by default before the whole pattern is built again.
             sequence.append(UnityEngine.Random.Range(lightningBetweenTimeMin, lightningBetweenTimeMax));
-            sequence.append(LoopLightningAnimation);
+            sequence.append(gameObject, LoopLightningAnimation);
         }
 
         private void StopDarkAnimation()

@@ -84,7 +84,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Store.Info
             seq.append(LeanTween.value(gameObject, UpdateLayoutGroup, 0, 10, 0.7f).setEaseOutSine());
             seq.append(LeanTween.value(gameObject, UpdateLayoutGroup, 10, 0, 0.3f).setEaseSpring());
             seq.append(1);
-            seq.append(LoopAnimation);
+            seq.append(gameObject, LoopAnimation);
         }
 
         private void UpdateLayoutGroup(float value)

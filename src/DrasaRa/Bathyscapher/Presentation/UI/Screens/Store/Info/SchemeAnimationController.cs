@@ -79,8 +79,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Store.Info
             {
                 LeanTween.cancel(detail.gameObject);
             }
-            // Cancels the delayed calls on this object. Sequence delayed calls created without a
-            // target may still fire, which is why LoopAnimation rechecks animationEnabled.
+            // Cancels the tweens and delayed calls on this object, the loop's next call included.
             LeanTween.cancel(this.gameObject);
         }
         
@@ -117,7 +116,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Store.Info
                 sequence.append(LeanTween.value(this.gameObject, this.UpdateColor, Color.black, this.whiteColor, this.flashingTime));
                 sequence.append(LeanTween.value(this.gameObject, this.UpdateColor, this.whiteColor, Color.black, this.flashingTime));   
             }       
-            sequence.append(LeanTween.delayedCall(this.betweenTime, this.LoopAnimation));
+            sequence.append(LeanTween.delayedCall(this.gameObject, this.betweenTime, this.LoopAnimation));
         }
 
         private void UpdateColor(Color color)
