@@ -182,7 +182,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Store.Info
             this.status = PanelStatus.Default;
             this.schemeController.SetDetailType(DetailType.None);
             // The object is deactivated only when the tween completes. A Show during the tween
-            // sets it active again, but the pending completion may still deactivate it.
+            // cancels it, so the pending completion does not run.
             LeanTween.moveAnchored(rectTransform, new Vector2(0, -rectTransform.rect.height), transitionTime)
                 .setEaseOutQuad()
                 .setOnComplete(() => { this.gameObject.SetActive(false); });
@@ -209,6 +209,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Store.Info
             this.IsShow = true;
             this.status = PanelStatus.Default;
             this.schemeController.SetDetailType(DetailType.None);
+            LeanTween.cancel(gameObject);
             LeanTween.moveAnchored(rectTransform, new Vector2(0, 0), transitionTime)
                 .setEaseOutQuad();
 
