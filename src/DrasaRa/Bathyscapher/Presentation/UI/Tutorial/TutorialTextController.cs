@@ -30,6 +30,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Tutorial
         private int                       numberString;
         private Coroutine                 showCoroutine;
         private Coroutine                 hideCoroutine;
+        private TorroLor.Block          hideCallback;
         private float                     textBottomOffset;
 
         private void Awake()
@@ -77,6 +78,13 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Tutorial
             {
                 StopCoroutine(hideCoroutine);
                 hideCoroutine = null;
+
+                var pendingHideCallback = hideCallback;
+                hideCallback = null;
+                if (pendingHideCallback != null)
+                {
+                    pendingHideCallback.SafeInvoke();
+                }
             }
 
             ShowString(strings[numberString]);
@@ -88,6 +96,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Tutorial
             // a fresh sequence.
             strings = null;
 
+            hideCallback = successCallback;
             hideCoroutine = StartCoroutine(HideCoroutine(successCallback));
         }
 
