@@ -40,6 +40,8 @@ namespace DrasaRa.Bathyscapher.SceneLoading
     private Canvas canvas;
     private LoadingScreen activeScreen;
     private bool isBusy;
+    private Coroutine loadRoutine;
+    private Block loadCallback;
     /// <summary>
     /// Objects asking to keep the screen up after a load. The screen hides only when the last of
     /// them releases through RequestHideLoader.
@@ -85,9 +87,17 @@ namespace DrasaRa.Bathyscapher.SceneLoading
       bool forceLoad = false)
     {
       // forceLoad lets a new load start while isBusy is still set. An earlier LoadSceneAsync
-      // coroutine keeps running.
+      // coroutine is stopped, and its callback runs now so that its caller is not left waiting.
       if (forceLoad)
+      {
         isBusy = false;
+        if (loadRoutine != null)
+        {
+          StopCoroutine(loadRoutine);
+          loadCallback.SafeInvoke();
+        }
+        loadRoutine = null;
+      }
 
       // A null scene or an ongoing load is ignored, and the callback is not invoked.
       if (sceneParams == null || isBusy)
@@ -95,7 +105,8 @@ namespace DrasaRa.Bathyscapher.SceneLoading
         return;
       }
       isBusy = true;
-      StartCoroutine(LoadSceneAsync(sceneParams, loaderParams, callback));
+      loadCallback = callback;
+      loadRoutine = StartCoroutine(LoadSceneAsync(sceneParams, loaderParams, callback));
     }
 
     public void ShowLoader(LoaderParams loaderParams = null, Block onComplete = null)
@@ -142,6 +153,8 @@ namespace DrasaRa.Bathyscapher.SceneLoading
     {
       // Drops every hold, so later RequestHideLoader calls find nothing to remove and do nothing.
       loaderHoldRequesters.Clear();
+      if (loadRoutine == null)
+        isBusy = false;
 
       if (activeScreen != null)
       {
@@ -249,10 +262,12 @@ namespace DrasaRa.Bathyscapher.SceneLoading
       // The callback still runs now.
       if (loaderHoldRequesters.Count > 0)
       {
+        loadRoutine = null;
         callback.SafeInvoke();
         yield break;
       }
 
+      loadRoutine = null;
       activeScreen.Hide(false);
       isBusy = false;
       callback.SafeInvoke();
