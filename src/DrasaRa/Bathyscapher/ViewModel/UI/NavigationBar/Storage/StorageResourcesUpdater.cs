@@ -113,8 +113,8 @@ namespace DrasaRa.Bathyscapher.ViewModel.UI.NavigationBar.Storage
 
         private bool UpdateVisualResource(ResourceAmount difference)
         {
-            // With a ratio of 50, a difference of 120 gives 2 new items and -60 gives 1 removal.
-            int amount = (int)(difference / resourceRatio);
+            // With a ratio of 50, going from 30 to 130 gives 2 new items and from 130 to 70 gives 1 removal.
+            int amount = (int)(storage.TotalAmount / resourceRatio) - (int)(prevAmountForRatio / resourceRatio);
 
             if (amount != 0)
             {
