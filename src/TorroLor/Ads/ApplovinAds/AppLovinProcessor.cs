@@ -37,10 +37,19 @@ namespace TorroLor.Ads.ApplovinAds
             AppLovin.ShowRewardedInterstitial();
         }
 
+        internal void RetryLoad()
+        {
+            if (loadAdsTryCount >= maxLoadTryCount)
+            {
+                loadAdsTryCount = 0;
+                Preload();
+            }
+        }
+
         private void Preload()
         {
-            // After three consecutive failures loading stops until a later success resets the
-            // count.
+            // After three consecutive failures loading stops until a later success or a show
+            // request resets the count.
             if (loadAdsTryCount >= maxLoadTryCount)
             {
                 return;

@@ -26,7 +26,15 @@ namespace TorroLor.Ads.ApplovinAds
             this.sdkKey = sdkKey;
         }
 
-        internal override bool IsRewardedAvailable => AppLovin.IsIncentInterstitialReady();
+        internal override bool IsRewardedAvailable
+        {
+            get
+            {
+                // A show request restarts loading that stopped after three failures.
+                processor?.RetryLoad();
+                return AppLovin.IsIncentInterstitialReady();
+            }
+        }
 
         internal override void ShowRewarded(Block onSuccess, Block onSkip, FailBlock onFail)
         {
