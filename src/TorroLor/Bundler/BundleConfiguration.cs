@@ -108,9 +108,13 @@ namespace TorroLor.Bundler
                 }
             }
             
-            // A new entry is not added to idToBundle if that map is already built, so indexer and
-            // TryGetBundle(int) will not find it.
+            // A new entry is also added to idToBundle if that map is already built, so indexer and
+            // TryGetBundle(int) find it.
             allBundleInfo.Add(info);
+            if (idToBundle != null)
+            {
+                idToBundle[info.Id] = info;
+            }
         }
 
         /// <summary>
