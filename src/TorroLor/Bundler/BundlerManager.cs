@@ -232,7 +232,10 @@ namespace TorroLor.Bundler
                 {
                     usingInfoByBundle.Remove(usingInfo.bundle);
                 }
-                usingInfoByInfo.Remove(usingInfo.bundleInfo);
+                if (usingInfoByInfo.TryGetValue(usingInfo.bundleInfo, out var current) && current == usingInfo)
+                {
+                    usingInfoByInfo.Remove(usingInfo.bundleInfo);
+                }
                 usingInfo.UnloadBundle(true);
             }
         }
@@ -248,14 +251,19 @@ namespace TorroLor.Bundler
                 usingInfoByBundle.Add(usingInfo.bundle, usingInfo);
             }
 
-            // Callbacks run before the failure cleanup; on failure they receive a null bundle.
+            // A failed load drops the entry before callbacks run, so requests made from them start
+            // a new load; on failure the callbacks receive a null bundle.
+            if (request.IsFailed)
+            {
+                usingInfoByInfo.Remove(usingInfo.bundleInfo);
+            }
+
             usingInfo.InvokeAndClean();
 
             // A failed load clears the count, so later requests for the same entry start a new
             // load instead of waiting on a dead one.
             if (request.IsFailed)
             {
-                usingInfoByInfo.Remove(usingInfo.bundleInfo);
                 usingInfo.ResetRequestCount();
                 CheckForFullUnload(usingInfo);
             }
