@@ -163,7 +163,15 @@ namespace TorroLor.Chronometer
                 yield break;
             }
 
-            var answer = JsonUtility.FromJson<ServerAnswer>(request.downloadHandler.text);
+            ServerAnswer answer = null;
+            try
+            {
+                answer = JsonUtility.FromJson<ServerAnswer>(request.downloadHandler.text);
+            }
+            catch (ArgumentException)
+            {
+                answer = null;
+            }
             if (IsValidAnswer(answer, salt))
             {
                 TimeModule.Instance.SetServerTime(this, answer.response.Time);
