@@ -137,7 +137,7 @@ namespace TorroLor.Clans.Components
                 return;
             }
 
-            var yOffset = Scroll.content.anchoredPosition.y;
+            var yOffset = -Scroll.content.anchoredPosition.y;
             if (loader != null)
             {
                 var loaderValue = 0f;
