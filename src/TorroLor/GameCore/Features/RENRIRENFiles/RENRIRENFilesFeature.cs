@@ -47,9 +47,10 @@ namespace TorroLor.GameCore.Features.RENRIRENFiles
             {
                 return File.ReadAllBytes(path);
             }
-            // Unlike TextByName, this looks up the name with its extension and fails on a null
-            // asset when nothing matches.
-            return config.AssetByName(filename).bytes;
+            // Like TextByName, this looks up the name without its extension and gives an empty
+            // array when nothing matches.
+            var asset = config.AssetByName(Path.GetFileNameWithoutExtension(filename));
+            return (asset != null) ? asset.bytes : new byte[0];
         }
     }
 }
