@@ -92,9 +92,9 @@ namespace TorroLor.RENRIREN.Modules {
 
         internal bool EqualVersion(FilesVersion version) {
             if (group != version.group || number != version.number)
-                return true;
+                return false;
 
-            return false;
+            return true;
         }
 
         private void UpdateResourceDirectory() {

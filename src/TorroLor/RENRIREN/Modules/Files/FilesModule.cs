@@ -206,9 +206,10 @@ namespace TorroLor.RENRIREN.Modules.Files
 		{
 			Logger.LogMessage("Start downloading next archive...");
 
-			// A download already in progress drops this request without calling either callback.
+			// A download already in progress rejects this request through onFail.
 			if(state.IsUpdating == true)
 			{
+				Common.SafeInvoke(onFail, FailCode.ProcessingArchive, "Already downloading archive.");
 				return;
 			}
 
@@ -280,12 +281,12 @@ namespace TorroLor.RENRIREN.Modules.Files
 						// failure it is left on disk.
 						File.Delete(archiveFileName);
 						
-						if(state.NextVersion != null && state.ActiveVersion.EqualVersion(state.NextVersion) == false)
+						if(state.NextVersion != null && state.ActiveVersion.EqualVersion(state.NextVersion) == false && state.NextVersion.EqualVersion(version) == false)
 						{
-							RemoveVersion(state.ActiveVersion);
+							RemoveVersion(state.NextVersion);
 						}
 						
-						state.ActiveVersion = version;
+						state.NextVersion = version;
 						// Without runtime replacement, the swap waits until the next time the
 						// module is created.
 						if(state.IsRuntimeReplaceAllowed)
