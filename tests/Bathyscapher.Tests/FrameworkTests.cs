@@ -156,6 +156,34 @@ namespace Bathyscapher.Tests
             }
         }
 
+        [Fact]
+        public void AResumeWhoseTimeServerAnswersAnErrorPageShowsTheStartErrorAlert()
+        {
+            game.Run(0.1f);
+            long shift = game.Server.ClockShift;
+            var time = Routes.Map["time"];
+            try
+            {
+                game.GoAway(600);
+                lock (Routes.Map)
+                {
+                    Routes.Map["time"] = r => throw new InvalidOperationException("<html><body>502 Bad Gateway</body></html>");
+                }
+                Engine.Pause(false);
+
+                Assert.True(Boot.RunUntil(() => AlertButtons(LocalizationUtils.Instance.GetString("BBGC_INIT_ERROR_TITLE")).Length > 0, 30f));
+                Assert.False(game.App.IsInitialized);
+            }
+            finally
+            {
+                lock (Routes.Map)
+                {
+                    Routes.Map["time"] = time;
+                }
+                game.Restore(shift);
+            }
+        }
+
         // The server's version settings (<data>/server/version.json) reach the game with the version check of a resume.
         private void CheckVersion(string settings, Func<bool> answered)
         {
