@@ -11,6 +11,7 @@ using DrasaRa.Bathyscapher.Presentation.Transit;
 using DrasaRa.Bathyscapher.Presentation.UI.GameScene.Statistic;
 using DrasaRa.Bathyscapher.Presentation.UI.Notification;
 using DrasaRa.Bathyscapher.Presentation.UI.Screens;
+using DrasaRa.Bathyscapher.SceneLoading;
 using DrasaRa.Common.CameraUtils;
 using TorroLor.GameCore.Features.CoreDefaults;
 using UniRx;
@@ -105,6 +106,43 @@ namespace Bathyscapher.Tests
             Assert.True(journey.CheckUpdateLocation());
             Assert.False(journey.NewLocation);
             Assert.False(journey.CheckUpdateLocation());
+        }
+
+        [Fact]
+        public void ALoadHiddenWhileHeldOrCutShortByAForcedLoadLeavesTheLoaderFreeForTheNextScene()
+        {
+            var loader = Object.FindObjectOfType<SceneLoader>();
+            Func<string> scene = () => SceneManager.GetActiveScene().name;
+            // No load is under way: the loader's screen is down (the game's first load is over).
+            Boot.RunUntil(() => !loader.GetComponent<Canvas>().enabled, 30, false);
+            try
+            {
+                // The rockfall paywall hides the loader outright while a load it covers is held.
+                loader.LoadScene(new AfloatSceneParams(), UpDownLoaderParams.up);
+                Assert.True(Boot.RunUntil(() => scene() == "Loading", 10, false));
+                loader.RequestHoldLoader(new object());
+                Assert.True(Boot.RunUntil(() => scene() == "Afloat", 10, false));
+                game.Run(1);
+                loader.HideLoader();
+                loader.LoadScene(new GameSceneParams(), UpDownLoaderParams.down);
+                Assert.True(Boot.RunUntil(() => scene() == "Game", 10, false));
+                game.Run(1);
+
+                // A forced load cuts the running one short: its caller is answered at once, the forced one completes.
+                bool first = false, forced = false;
+                loader.LoadScene(new AfloatSceneParams(), UpDownLoaderParams.up, () => first = true);
+                game.Run(0.3f);
+                loader.LoadScene(new GameSceneParams(), StandartLoaderParams.standart, () => forced = true, true);
+                Assert.True(Boot.RunUntil(() => first && forced, 10, false));
+                Assert.Equal("Game", scene());
+            }
+            finally
+            {
+                loader.HideLoader();
+                loader.LoadScene(new GameSceneParams(), forceLoad: true);
+                Boot.RunUntil(() => scene() == "Game", 10, false);
+                game.Run(1);
+            }
         }
 
         [Fact]
