@@ -132,6 +132,7 @@ namespace Bathyscapher.Tests
                 game.SetClock(shift);
                 game.SetClock(shift + daily.TimeToNextChest - TimeModule.ActualTime + 10);
                 Assert.False(daily.ChestIsTaken);
+                Assert.NotSame(chest, daily.TakeDailyBonus());
             }
             finally
             {

@@ -1,3 +1,4 @@
+using System.Linq;
 using Bathyscapher.Host;
 using DrasaRa.Bathyscapher.Model.Core.Providing;
 using DrasaRa.Bathyscapher.Model.Gaming;
@@ -49,6 +50,21 @@ namespace Bathyscapher.Tests
             Assert.True(Distance > distance);
             Assert.True(Held > held);
             Assert.True(Oxygen.Reserve < air);
+        }
+
+        // Long steps or a fast harvester give more than a unit a step: here 1.9 of the first resource, so 100 steps give
+        // about 190.
+        [Fact]
+        public void ExtractionAboveAUnitAStepKeepsTheFractionsOver()
+        {
+            var levels = State.Journey.LevelProcessor;
+            var provider = levels.MetaLevel.ResourceProviders.First();
+            double speed = 1.9 / provider.ProductionSpeed.value.Value, extracted = 0;
+            for (int i = 0; i < 100; i++)
+            {
+                extracted += levels.ResourceProcessor.Process(1f, speed).GetResourceAmount(provider.ResourceId).value.Value;
+            }
+            Assert.InRange(extracted, 170, 210);
         }
 
         [Fact]

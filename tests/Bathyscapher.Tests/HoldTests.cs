@@ -39,6 +39,34 @@ namespace Bathyscapher.Tests
         private double Amount(int id) => Hold.GetResourceAmount(id).value.Value;
 
         [Fact]
+        public void ASmallerHoldTrimsEveryStoredResourceAndItsTotal()
+        {
+            Put(1, 40);
+            var capacity = Hold.Capacity;
+            try
+            {
+                Hold.Capacity = 80;
+                Hold.AddResourcePack(new ResourcePack(2, 40, State.ResourceFactory));
+                Hold.Capacity = 40;
+                Assert.Equal(20, Amount(1));
+                Assert.Equal(40, Hold.TotalAmount.value.Value);
+                Assert.True(Hold.IsFull);
+                // Emptied and left out of a trim, then stored again: the next trim takes its share too.
+                Hold.TakeoutResource(1);
+                Hold.Capacity = 10;
+                Hold.Capacity = 100;
+                Hold.AddResourcePack(new ResourcePack(1, 40, State.ResourceFactory));
+                Hold.Capacity = 25;
+                Assert.Equal(20, Amount(1));
+                Assert.Equal(5, Amount(2));
+            }
+            finally
+            {
+                Hold.Capacity = capacity;
+            }
+        }
+
+        [Fact]
         public void SellingFromTheHoldPaysForAllOrPartAndDroppingPaysNothing()
         {
             Put(1, 30);
