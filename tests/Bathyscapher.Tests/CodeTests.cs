@@ -38,8 +38,9 @@ namespace Bathyscapher.Tests
         }
 
         [Fact]
-        public void AnUnknownCodeGivesNothingAndAReplacingCodeSetsTheValue()
+        public void AnUnknownCodeGivesNothingAndAReplacingCodeSetsTheValueAndLeavesAnInstalledDetailInstalledOnly()
         {
+            var vessel = game.Game.GamingManager.State.BathyscapheModule.Bathyscaphe;
             var soft = shop.SoftCurrency.value.Value;
             var hard = shop.HardCurrency.value.Value;
             var keys = shop.ChestKeys;
@@ -47,18 +48,21 @@ namespace Bathyscapher.Tests
             Redeem("NOPE");
             Boot.Run(0.5f);
             Assert.Equal(soft, shop.SoftCurrency.value.Value, 6);
-            Redeem("SET");
+            // The code also names the installed engine among the details it puts in.
+            Redeem("SET", Codes.Replace("4321", "4321,\"dtls\":[" + vessel.Engine.Id + "]"));
 
             Assert.True(Boot.RunUntil(() => shop.SoftCurrency.value.Value == 4321, 5f));
             Assert.Equal(hard, shop.HardCurrency.value.Value, 6);
             Assert.Equal(keys, shop.ChestKeys);
+            Assert.DoesNotContain(vessel.Engine, vessel.CraftedDetails);
+            Assert.DoesNotContain(vessel.Engine, vessel.NotCraftedDetails);
         }
 
         // The app comes back to the front opened by the deep link "?code=...": RENRIREN's Android adapter reads it from
         // the activity's intent on resume. The server reads its codes from <data>/server/codes.json.
-        private void Redeem(string code)
+        private void Redeem(string code, string codes = Codes)
         {
-            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(game.Data, "server")).FullName, "codes.json"), Codes);
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(game.Data, "server")).FullName, "codes.json"), codes);
             var field = typeof(AndroidJavaObject).GetField("members", BindingFlags.Instance | BindingFlags.NonPublic);
             var activity = new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity");
             var intent = new AndroidJavaObject("android.content.Intent");

@@ -69,6 +69,13 @@ namespace Bathyscapher.Tests
             var current = Module.Bathyscaphe;
             var next = Module.BathyscapheToUnlock;
             Assert.NotNull(next);
+            // Before it is left, the first vessel (three levels a type) has a type's level 2 licensed, then gets a pack that
+            // crafts its level 3 before its level 2: with both crafted, none is left to offer as the next upgrade.
+            var second = current.DetailsToUnlock.First(d => d.Level == 2);
+            Shop.AddSoftCurrency(current.GetUnlockSoftPriceForDetail(second));
+            current.UnlockDetailBySoftCurrency(second.Id);
+            current.CraftPackDetails(new[] { current.GetDetailWithTypeAndLevel(second.Type, 3), second });
+            Assert.Null(current.GetNextIntalledDetail(second.Type));
             var rate = BBGC.Features.GetFeature<RateFeature>();
             var answer = ((ISaveable)rate).GenerateSaveData();
             var scene = new Component[] { ProgressTests.Make<ScreenSystem>(false), ProgressTests.Make<RateController>() };
