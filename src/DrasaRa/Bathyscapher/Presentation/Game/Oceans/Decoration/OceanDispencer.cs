@@ -49,7 +49,7 @@ namespace DrasaRa.Bathyscapher.Presentation.Game.Oceans.Decoration
 		// private:
 		private Coroutine coroutine;
 		private LayerItemPresenter itemPresenter;
-		protected TutorialManager azp;		
+		private TutorialManager tutorialManager;		
 		public float speedOriginMultiplier = 1;
 
 		private float speedWithoutAdsFactor = 0.7f;	
@@ -82,7 +82,7 @@ namespace DrasaRa.Bathyscapher.Presentation.Game.Oceans.Decoration
 		[Inject]
 		private void Inject(TutorialManager tutorialManager)
 		{
-			azp = tutorialManager;
+			this.tutorialManager = tutorialManager;
 		}
 		
 		protected override EffectModule GetModule(EffectProcessor processor)
@@ -124,7 +124,7 @@ namespace DrasaRa.Bathyscapher.Presentation.Game.Oceans.Decoration
 				// basic tutorial is completed.
 				if (Mathf.Approximately(GetActualPower(), 1))
 				{
-					speedOrigin.Value = 1*speedWithoutAdsFactor *(azp.State.BasicTutorialCompleted ? 1 : TutorialSpeedFactor);
+					speedOrigin.Value = 1*speedWithoutAdsFactor *(tutorialManager.State.BasicTutorialCompleted ? 1 : TutorialSpeedFactor);
 				}
 				else
 				{
