@@ -84,7 +84,7 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.GameScene
             }
 
             if (handler != null)
-                handler.ITopBar = null;
+                handler.RightBar = null;
             handler = showedHandler;
 
             Visible = true;

@@ -8,9 +8,6 @@ namespace DrasaRa.Bathyscapher.ViewModel.UI.RightBar
 
 	public interface IRightBarHandler
 	{
-		/// <summary>
-		/// Named ITopBar but typed IRightBar; implementers must use this exact name.
-		/// </summary>
-		IRightBar ITopBar { get; set; }
+		IRightBar RightBar { get; set; }
 	}
 }
