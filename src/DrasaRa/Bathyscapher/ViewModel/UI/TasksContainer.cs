@@ -60,10 +60,9 @@ namespace DrasaRa.Bathyscapher.ViewModel.UI
         private ResourceTask[] tasksData;
 
         /// <summary>
-        /// Despite the name, lookup is by TaskType. The first matching row wins, and a missing type
-        /// returns null.
+        /// The first matching row wins, and a missing type returns null.
         /// </summary>
-        public ResourceTask GetById(TaskType type)
+        public ResourceTask GetByType(TaskType type)
         {
             foreach (var bd in tasksData)
             {
