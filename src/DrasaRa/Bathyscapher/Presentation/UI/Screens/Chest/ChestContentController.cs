@@ -201,13 +201,13 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Chest
             {
                 var pageReward = CreatePage(); 
                 pageReward.centerText.text = reward.ResourcePack.TotalAmount.ToPrettyString();
-                // Despite the name, this takes the last non-empty resource. When the list is empty
-                // it is null, and the Id read below would throw.
-                var firstResource = reward.ResourcePack.NotEmptyResources.Count > 0
+                // The last non-empty resource. When the list is empty it is null, and the Id read
+                // below would throw.
+                var lastResource = reward.ResourcePack.NotEmptyResources.Count > 0
                     ? reward.ResourcePack.NotEmptyResources[reward.ResourcePack.NotEmptyResources.Count - 1]
                     : null;
 
-                if (resourceIconContainer.TryGetResourceIcons(firstResource.Id, out var icons))
+                if (resourceIconContainer.TryGetResourceIcons(lastResource.Id, out var icons))
                 {
                     if (atlas != null)
                     {
