@@ -15,7 +15,7 @@ namespace UnityEngine
 {
     public static class Engine
     {
-        private enum M { Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy, OnApplicationPause, OnApplicationQuit }
+        private enum Message { Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy, OnApplicationPause, OnApplicationQuit }
 
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<Component> comps = new List<Component>();
@@ -62,14 +62,14 @@ namespace UnityEngine
                 if (!c.destroyed && c.running && !c.started)
                 {
                     c.started = true;
-                    Send(c, M.Start);
+                    Send(c, Message.Start);
                 }
             }
             starting.Clear();
-            Each(M.FixedUpdate);
-            Each(M.Update);
+            Each(Message.FixedUpdate);
+            Each(Message.Update);
             Resume(false);
-            Each(M.LateUpdate);
+            Each(Message.LateUpdate);
             Reap();
             Resume(true);
             Reap();
@@ -81,7 +81,7 @@ namespace UnityEngine
         {
             foreach (var c in comps.ToArray())
             {
-                if (c.awoken && !c.destroyed && c.go.Live) Send(c, M.OnApplicationPause, paused);
+                if (c.awoken && !c.destroyed && c.go.Live) Send(c, Message.OnApplicationPause, paused);
             }
             if (paused) PlayerPrefs.Save();
         }
@@ -92,7 +92,7 @@ namespace UnityEngine
             HasQuit = true;
             foreach (var c in comps.ToArray())
             {
-                if (c.awoken && !c.destroyed && c.go.Live) Send(c, M.OnApplicationQuit);
+                if (c.awoken && !c.destroyed && c.go.Live) Send(c, Message.OnApplicationQuit);
             }
             PlayerPrefs.Save();
         }
@@ -116,7 +116,7 @@ namespace UnityEngine
             HasQuit = false;
         }
 
-        private static void Each(M m)
+        private static void Each(Message m)
         {
             foreach (var c in comps.ToArray())
             {
@@ -171,7 +171,7 @@ namespace UnityEngine
                     {
                         foreach (var c in go.comps.ToArray())
                         {
-                            if (c.awoken && !c.destroyed) Send(c, M.OnDestroy);
+                            if (c.awoken && !c.destroyed) Send(c, Message.OnDestroy);
                         }
                     }
                     g.transform.Link(null, -1);
@@ -186,13 +186,13 @@ namespace UnityEngine
                     break;
                 case Component c:
                     Stop(c);
-                    if (c.awoken) Send(c, M.OnDestroy);
+                    if (c.awoken) Send(c, Message.OnDestroy);
                     c.destroyed = true;
                     c.go.comps.Remove(c);
                     break;
                 case ScriptableObject so:
-                    Send(so, M.OnDisable);
-                    Send(so, M.OnDestroy);
+                    Send(so, Message.OnDisable);
+                    Send(so, Message.OnDestroy);
                     so.destroyed = true;
                     break;
                 default:
@@ -237,12 +237,12 @@ namespace UnityEngine
             if (!c.awoken)
             {
                 c.awoken = true;
-                Send(c, M.Awake);
+                Send(c, Message.Awake);
                 if (c.destroyed || !c.go.Live) return;
             }
             if (c.running || (c is Behaviour b && !b.isEnabled)) return;
             c.running = true;
-            Send(c, M.OnEnable);
+            Send(c, Message.OnEnable);
             if (!c.started) starting.Add(c);
         }
 
@@ -250,13 +250,13 @@ namespace UnityEngine
         {
             if (!c.running) return;
             c.running = false;
-            Send(c, M.OnDisable);
+            Send(c, Message.OnDisable);
         }
 
         internal static void Wake(Object so)
         {
-            Send(so, M.Awake);
-            Send(so, M.OnEnable);
+            Send(so, Message.Awake);
+            Send(so, Message.OnEnable);
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
@@ -281,7 +281,7 @@ namespace UnityEngine
             }
         }
 
-        private static void Send(object target, M m, object arg = null)
+        private static void Send(object target, Message m, object arg = null)
         {
             var type = target.GetType();
             if (!messages.TryGetValue(type, out var found))
@@ -289,10 +289,10 @@ namespace UnityEngine
                 found = new MethodInfo[10];
                 for (int i = 0; i < found.Length; i++)
                 {
-                    var args = i == (int)M.OnApplicationPause ? new[] { typeof(bool) } : Type.EmptyTypes;
+                    var args = i == (int)Message.OnApplicationPause ? new[] { typeof(bool) } : Type.EmptyTypes;
                     for (var t = type; t != null && t != typeof(Object) && found[i] == null; t = t.BaseType)
                     {
-                        found[i] = t.GetMethod(((M)i).ToString(), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic
+                        found[i] = t.GetMethod(((Message)i).ToString(), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic
                                                | BindingFlags.DeclaredOnly, null, args, null);
                     }
                 }
