@@ -163,7 +163,7 @@ namespace TorroLor.Chronometer
                 yield break;
             }
 
-            ServerAnswer answer = null;
+            ServerAnswer answer;
             try
             {
                 answer = JsonUtility.FromJson<ServerAnswer>(request.downloadHandler.text);
