@@ -29,7 +29,7 @@ namespace Bathyscapher.Host
                     {
                         tutorial.SkipBaseTutorial();
                     }
-                    loader.LoadScene(oxygen.IsEmpty ? new AfloatSceneParams() : (SceneParams)new GameSceneParams(), StandartLoaderParams.standart);
+                    loader.LoadScene(oxygen.IsEmpty ? new AfloatSceneParams() : new GameSceneParams(), StandartLoaderParams.standart);
                     break;
                 case "Afloat":
                     if (oxygen.IsEmpty)

@@ -107,7 +107,7 @@ namespace SimpleJSON
         public override bool Equals(object obj) { return this == obj; }
         public override int GetHashCode() { return base.GetHashCode(); }
 
-        public static implicit operator JSONNode(string s) { return s == null ? (JSONNode)JSONNull.Instance : new JSONString(s); }
+        public static implicit operator JSONNode(string s) { return s == null ? JSONNull.Instance : new JSONString(s); }
         public static implicit operator JSONNode(int n) { return new JSONNumber(n); }
         public static implicit operator JSONNode(long n) { return new JSONNumber(n); }
         public static implicit operator JSONNode(float n) { return new JSONNumber(n); }

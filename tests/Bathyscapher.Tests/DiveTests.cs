@@ -31,7 +31,7 @@ namespace Bathyscapher.Tests
         private void ReadyToDive()
         {
             game.Game.TutorialManager.SkipBaseTutorial();
-            Oxygen.ManualPumping((float)Oxygen.baseData.airCapacity);
+            Oxygen.ManualPumping(Oxygen.baseData.airCapacity);
             game.Run(0.1f);
             Boot.RunUntil(() => !State.PaywallManager.CurrentPaywall.IsEnabled, 300f, false);
             foreach (var resource in Hold.AppearedResources)

@@ -62,7 +62,7 @@ namespace Bathyscapher.Tests
             {
                 for (var time = 0f; time < seconds && !done(); time += 10f)
                 {
-                    oxygen.ManualPumping((float)oxygen.baseData.airCapacity);
+                    oxygen.ManualPumping(oxygen.baseData.airCapacity);
                     Boot.RunUntil(done, 10f, false);
                 }
             }

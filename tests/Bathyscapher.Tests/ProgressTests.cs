@@ -66,7 +66,7 @@ namespace Bathyscapher.Tests
             flags.OnMapOpen.Subscribe(_ => opened++);
 
             Assert.True(Travel(game, () => picked > 0));
-            Assert.Equal((double)picked, ((IGameAdapter)game.Game).Score);
+            Assert.Equal(picked, ((IGameAdapter)game.Game).Score);
             var timer = Make<GlobalDiscreteTimer>();
             var screens = Make<ScreenSystem>(false);
             var badges = Make<NotificationPointsMediator>();

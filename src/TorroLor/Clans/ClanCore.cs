@@ -96,7 +96,7 @@ namespace TorroLor.Clans
             Open(root);
             if (panels != null)
             {
-                fragments.ShowPanel(state.Registered ? (ClanPanel)panels.Landing : panels.PlayerRegister);
+                fragments.ShowPanel(state.Registered ? panels.Landing : panels.PlayerRegister);
             }
             CheckCounters();
         }

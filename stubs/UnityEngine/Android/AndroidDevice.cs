@@ -67,7 +67,7 @@ namespace UnityEngine
                     case "android.app.Activity.getPurchaseResolver": return resolver ?? (resolver = new AndroidJavaObject("mobi.torrolor.unity.purchase.PurchaseResolver"));
                     case "android.provider.Settings$Secure.getString": return (string)args[1] == "android_id" ? DeviceId() : null;
                     case "android.content.pm.PackageManager.queryIntentActivities": return List();
-                    case "android.content.pm.PackageManager.getPackageInfo": return Make("android.content.pm.PackageInfo", null, ("versionCode", (object)1), ("versionName", Application.version));
+                    case "android.content.pm.PackageManager.getPackageInfo": return Make("android.content.pm.PackageInfo", null, ("versionCode", 1), ("versionName", Application.version));
                     case "android.view.WindowManager.getDefaultDisplay": return new AndroidJavaObject("android.view.Display");
                     case "android.view.Display.getMetrics":
                         var metrics = (AndroidJavaObject)args[0];

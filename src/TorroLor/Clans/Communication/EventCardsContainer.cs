@@ -49,7 +49,7 @@ namespace TorroLor.Clans.Communication
             {
                 return;
             }
-            currentCard = Instantiate(settings.BattleEventCard, content != null ? content : (Transform)transform, false);
+            currentCard = Instantiate(settings.BattleEventCard, content != null ? content : transform, false);
             currentCard.Inject(this, core, core.Settings, fragments);
             if (!currentCard.UpdateCardWithEvent(battleEvent))
             {

@@ -6,7 +6,7 @@ namespace DrasaRa.Bathyscapher.Views.UI
     {
         protected override double ToDouble(CurrencyAmount value)
         {
-            return (double)value.value;
+            return value.value;
         }
     }
 }
