@@ -862,7 +862,8 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.LuckyWheel
 			for (var i = 0; i < numberOfOutcomes; i++)
 			{
 				// Repeated copies of one outcome share the Clones list of the first controller
-				// made for it. The last argument is true only for the first copy.
+				// made for it. The last argument shows the divider on the copies of the first outcome,
+				// where each round of outcomes starts.
 				var outcome = outcomes[i % outcomes.Count];
 				var parent = i < maxItemsInLeftColumn
 					? leftContentColumn.transform
