@@ -262,9 +262,6 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Chest
                     pageReward.recipe.SetActive(true);
                     pageReward.icon.color=new Color(1f,1f,1f,detailAlpha);
                 }
-                // The bundle is released once the sprite is taken rather than held for the life of
-                // the screen.
-                UnloadBundle();
             }
             
             
@@ -340,6 +337,8 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Chest
                 detailPage.icon.sprite = DetailSprite;
             }
 
+            // The bundle is released once the sprite is taken rather than held for the life of
+            // the screen.
             UnloadBundle();
         }
 
