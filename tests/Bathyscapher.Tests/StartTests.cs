@@ -1,6 +1,10 @@
+using System.Collections.Generic;
 using DrasaRa.Bathyscapher.Initialization;
+using DrasaRa.Bathyscapher.Resources;
+using TorroLor.Resolutor;
 using UniRx;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Bathyscapher.Tests
 {
@@ -21,18 +25,31 @@ namespace Bathyscapher.Tests
             Assert.NotNull(game.Game.GamingManager.State);
         }
 
+        // A game cache still loading ends the run with an error, and a retry once it has loaded succeeds.
         [Fact]
         public void AFinishedGameInitializationRunsAgainWhenRetried()
         {
             // The shared bundler's cache is prepared already and reports nothing more, so the run leaves its check out.
             var initialization = new InitializationController { IsBundlerCheckEnabled = false };
-            int successes = 0;
-            using (initialization.OnGameInitializeStepChanged.Subscribe(step => successes += step.IsSuccess ? 1 : 0))
+            var cache = Object.FindObjectOfType<GameResourceCache>();
+            var state = typeof(ResourceCache).GetProperty(nameof(ResourceCache.State));
+            var loaded = state.GetValue(cache);
+            var steps = new List<InitGameState>();
+            using (initialization.OnGameInitializeStepChanged.Subscribe(step => steps.Add(step.state)))
             {
+                state.SetValue(cache, CacheState.Initialising);
+                try
+                {
+                    initialization.InitializeGame();
+                }
+                finally
+                {
+                    state.SetValue(cache, loaded);
+                }
                 initialization.InitializeGame();
                 initialization.InitializeGame();
             }
-            Assert.Equal(2, successes);
+            Assert.Equal(new[] { InitGameState.GameCacheError, InitGameState.Success, InitGameState.Success }, steps);
         }
     }
 }

@@ -8,5 +8,6 @@ namespace DrasaRa.Bathyscapher.Initialization
 		Undefined = 0,
 		Success = 1,
 		BundlerCacheError = 2,
+		GameCacheError = 3,
 	}
 }

@@ -231,6 +231,14 @@ namespace DrasaRa.Bathyscapher.Initialization
 		private void InitializeGameCache()
 		{
 			GameCache = GameObject.FindObjectOfType<GameResourceCache>();
+			// Core init waits for the caches; one still loading or failed here ends the run, as
+			// asking the chain again would run this step again.
+			if (!IsCacheInitialized)
+			{
+				isOnGameInitialization = false;
+				onGameInitializeStepChanged.OnNext(new InitializationStep(InitGameState.GameCacheError));
+				return;
+			}
 			CheckNextInitializeStep();
 		}
 
