@@ -115,7 +115,7 @@ namespace Bathyscapher.Tests
         }
 
         [Fact]
-        public void ADetailIsNeitherCraftedWithoutItsResourcesNorInstalledBeforeCrafting()
+        public void ADetailIsNeitherCraftedWithoutItsResourcesOrTheirPriceNorInstalledBeforeCrafting()
         {
             var vessel = Module.Bathyscaphe;
             var detail = vessel.NotCraftedDetails.FirstOrDefault() ?? vessel.DetailsToUnlock.First();
@@ -125,12 +125,20 @@ namespace Bathyscapher.Tests
                 vessel.UnlockDetailByHardCurrency(detail.Id);
             }
             var fails = 0;
-            Fill(new Dictionary<int, ResourceAmount>());
+            // One unit of the pack is held; buying the rest fails without hard currency, and the unit is kept.
+            var first = detail.baseData.craftPack.First();
+            Fill(new Dictionary<int, ResourceAmount> { { first.Key, 1 } });
+            var hard = Shop.CurrentHardCurrency;
+            Shop.SpendHardCurrency(hard);
 
             vessel.InstallDetail(detail.Id, null, (code, message) => fails++);
             vessel.CraftDetailByResources(detail.Id, null, (code, message) => fails++);
+            vessel.CraftDetailWithPurchaseOfResources(detail.Id, null, (code, message) => fails++);
+            var held = Module.ResourceStorage.TotalAmount;
+            Shop.AddHardCurrency(hard);
 
-            Assert.Equal(2, fails);
+            Assert.Equal(3, fails);
+            Assert.Equal(1, (double)held.value);
             Assert.Contains(detail, vessel.NotCraftedDetails);
             Assert.NotSame(detail, vessel.GetInstalledDetail(detail.Type));
         }

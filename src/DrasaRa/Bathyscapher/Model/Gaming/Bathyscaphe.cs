@@ -1012,8 +1012,8 @@ namespace DrasaRa.Bathyscapher.Model.Gaming
 			CurrencyAmount priceHardCurrency = this.coreConnector.GetPriceCraftDetailByHardCurrency(this,
 			                                                                                       detail);
 			
-			this.coreConnector.SpendResources(this, detail.baseData.craftPack, true);
 			this.coreConnector.SpendHardCurrency(this, priceHardCurrency, () => {
+					this.coreConnector.SpendResources(this, detail.baseData.craftPack, true);
 					CraftDetail(detail, () =>
 					{
 					    AnalyticsManager.Instance.CraftDetail(detail, 

@@ -323,11 +323,11 @@ namespace DrasaRa.Bathyscapher.Model.Gaming {
 			}
 
 			var price = ResourceStorage.GetPricePurchaseResurces(outputBathyscaphe.BaseData.craftPack, true);
-			// The resources are spent before the hard currency charge. If that charge then fails,
-			// the resources are not put back.
-			ResourceStorage.SpendResourcePack(outputBathyscaphe.BaseData.craftPack, true);
 
+			// The resources are spent once the hard currency charge succeeds, so a failed charge
+			// keeps them.
 			repository.ShopingProvider.SpendHardCurrency(price, () => {
+				ResourceStorage.SpendResourcePack(outputBathyscaphe.BaseData.craftPack, true);
 				CraftBathyscaphe(outputBathyscaphe, () => {
 					AnalyticsManager.Instance.CraftBathyscaphe(bathyscapheId, AnalyticsManager.CraftingType.PurchaseOfAllResources);
 					onSuccess.SafeInvoke();
