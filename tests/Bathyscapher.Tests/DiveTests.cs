@@ -1,10 +1,16 @@
+using System.Collections.Generic;
 using System.Linq;
 using Bathyscapher.Host;
 using DrasaRa.Bathyscapher.Model.Core.Providing;
 using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Model.Gaming.Storaging;
+using DrasaRa.Bathyscapher.Presentation.Game.Oceans;
+using DrasaRa.Bathyscapher.Presentation.Game.Oceans.Decoration;
+using DrasaRa.Common.CameraUtils;
 using UniRx;
+using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Bathyscapher.Tests
 {
@@ -65,6 +71,40 @@ namespace Bathyscapher.Tests
                 extracted += levels.ResourceProcessor.Process(1f, speed).GetResourceAmount(provider.ResourceId).value.Value;
             }
             Assert.InRange(extracted, 170, 210);
+        }
+
+        // The ocean's views start their loops again when shown again: the background, hidden for an empty sprite list,
+        // cross-fades once it has sprites, and a bubble taken back to its pool flashes again when it is spawned.
+        [Fact]
+        public void TheOceanBackgroundAndABubbleAnimateAgainWhenShownAgain()
+        {
+            var scaler = ProgressTests.Make<OrthographicScaler>(false);
+            var background = ProgressTests.Make<BackgroundPresenter>(false);
+            var render = new GameObject("render").AddComponent<SpriteRenderer>();
+            render.transform.SetParent(background.transform, false);
+            var bubble = ProgressTests.Make<BubbleBehaviour>(false);
+            try
+            {
+                Boot.Container.Inject(background);
+                background.gameObject.SetActive(true);
+                background.Sprites = new List<Sprite>();
+                Assert.False(background.gameObject.activeSelf);
+                background.Sprites = new List<Sprite> { new Sprite() };
+                game.Run(0.5f);
+                Assert.True(render.color.a < 1f);
+
+                bubble.gameObject.SetActive(true);
+                bubble.gameObject.SetActive(false);
+                bubble.gameObject.SetActive(true);
+                Assert.NotNull(ProgressTests.Field<LTSeq>(bubble, "sequence"));
+            }
+            finally
+            {
+                foreach (var component in new Component[] { scaler, background, bubble })
+                {
+                    Object.Destroy(component.gameObject);
+                }
+            }
         }
 
         [Fact]

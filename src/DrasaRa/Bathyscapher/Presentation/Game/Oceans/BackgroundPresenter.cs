@@ -86,10 +86,11 @@ namespace DrasaRa.Bathyscapher.Presentation.Game.Oceans
             UpdateFrontRenderSprite();
             UpdateNextRenderSprite();
 
+            // Activated first, as a coroutine does not start on an inactive object.
+            gameObject.SetActive(true);
+
             changeRoutine = ChangeBackgroundRoutine();
             StartCoroutine(changeRoutine);
-
-            gameObject.SetActive(true);
         }
 
         private void SortRenders() {
