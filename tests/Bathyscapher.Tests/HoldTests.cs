@@ -3,7 +3,11 @@ using System.Linq;
 using DrasaRa.Bathyscapher.Model.Core.Providing;
 using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Model.Gaming.Storaging;
+using DrasaRa.Bathyscapher.Presentation.UI.Screens;
+using DrasaRa.Bathyscapher.Presentation.UI.Screens.Hold;
+using DrasaRa.Bathyscapher.ViewModel.UI.NavigationBar;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Bathyscapher.Tests
 {
@@ -37,6 +41,24 @@ namespace Bathyscapher.Tests
         }
 
         private double Amount(int id) => Hold.GetResourceAmount(id).value.Value;
+
+        // Opened from the ocean, the hold's bar leads back down to it; opened over another screen, the bar closes it.
+        [Fact]
+        public void TheHoldsBarLeadsBackToTheOceanOrClosesOverAnotherScreen()
+        {
+            var hold = ProgressTests.Make<HoldScreen>(false);
+            try
+            {
+                hold.PrepareForShowing(null, QueueType.Standart, new Dictionary<string, object> { { HoldScreen.isCalledFromOceanKey, false } });
+                Assert.Equal(NavigationBarType.Close, ((INavigationBarHandler)hold).NavBarType);
+                hold.PrepareForShowing(null, QueueType.Standart, new Dictionary<string, object> { { HoldScreen.isCalledFromOceanKey, true } });
+                Assert.Equal(NavigationBarType.BottomArrow, ((INavigationBarHandler)hold).NavBarType);
+            }
+            finally
+            {
+                Object.Destroy(hold.gameObject);
+            }
+        }
 
         [Fact]
         public void ASmallerHoldTrimsEveryStoredResourceAndItsTotal()

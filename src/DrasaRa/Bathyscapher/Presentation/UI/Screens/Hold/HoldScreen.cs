@@ -170,6 +170,10 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens.Hold
             INavigationBarHandler handler = Handler;
 
             bool isCalledFromOcean = (bool)data[isCalledFromOceanKey];
+            // Opened from the ocean the bar leads back down to it; over another screen it closes.
+            navBarType = isCalledFromOcean ? NavigationBarType.BottomArrow : NavigationBarType.Close;
+            if (handler.NavigationBar != null)
+                handler.NavigationBar.BarType = navBarType;
         }
         #endregion
 
