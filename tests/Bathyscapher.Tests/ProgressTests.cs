@@ -7,11 +7,13 @@ using DrasaRa.Bathyscapher.Model.Core.Providing;
 using DrasaRa.Bathyscapher.Model.Gaming;
 using DrasaRa.Bathyscapher.Model.Messaging;
 using DrasaRa.Bathyscapher.Presentation;
+using DrasaRa.Bathyscapher.Presentation.Game;
 using DrasaRa.Bathyscapher.Presentation.Transit;
 using DrasaRa.Bathyscapher.Presentation.UI.GameScene.Statistic;
 using DrasaRa.Bathyscapher.Presentation.UI.Notification;
 using DrasaRa.Bathyscapher.Presentation.UI.Screens;
 using DrasaRa.Bathyscapher.SceneLoading;
+using DrasaRa.Bathyscapher.ViewModel.UI.Screens;
 using DrasaRa.Common.CameraUtils;
 using TorroLor.GameCore.Features.CoreDefaults;
 using UniRx;
@@ -20,6 +22,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using Screen = DrasaRa.Bathyscapher.Presentation.UI.Screens.Screen;
 
 namespace Bathyscapher.Tests
 {
@@ -166,6 +169,48 @@ namespace Bathyscapher.Tests
             }
         }
 
+        // Only the close of the visible top reports the screen it reveals: a screen closed under another one in its queue,
+        // or under a higher queue's screen, leaves the top as it is.
+        [Fact]
+        public void ClosingAScreenUnderTheTopLeavesTheTopReported()
+        {
+            var setup = Make<DrasaRa.Bathyscapher.ScreenHubSetup>(false);
+            var hub = ScriptableObject.CreateInstance<ScreenPrefabHub>();
+            var pages = new[] { ScreenType.Artifacts, ScreenType.LuckyWheel, ScreenType.Shop }.Select(type =>
+            {
+                var page = Make<Page>(false);
+                page.type = type;
+                return (Screen)page;
+            }).ToArray();
+            typeof(ScreenPrefabHub).GetField("screens", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(hub, pages);
+            setup.GetType().GetField("hub", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(setup, hub);
+            setup.gameObject.SetActive(true);
+            var changer = Make<SceneChanger>(false);
+            var screens = Make<ScreenSystem>();
+            var changes = new System.Collections.Generic.List<Screen>();
+            try
+            {
+                using (screens.OnScreenChanged.Subscribe(changes.Add))
+                {
+                    screens.ShowEffectsScreen();
+                    screens.ShowLuckyWheel();
+                    screens.CloseScreen(changes[0]);
+                    screens.ShowShop();
+                    screens.CloseScreen(changes[1]);
+                    screens.CloseScreen(changes[2]);
+                }
+            }
+            finally
+            {
+                foreach (var component in pages.Append<Component>(setup).Append(changer).Append(screens))
+                {
+                    Object.Destroy(component.gameObject);
+                }
+            }
+            Assert.Equal(new[] { ScreenType.Artifacts, ScreenType.LuckyWheel, ScreenType.Shop }, changes.Take(3).Select(screen => screen.Type));
+            Assert.Equal(new Screen[] { null }, changes.Skip(3));
+        }
+
         [Fact]
         public void AnAffordableLicenceIsHintedOnceUntilItGoesOutOfReachAgain()
         {
@@ -276,6 +321,20 @@ namespace Bathyscapher.Tests
                 gameObject.SetActive(true);
             }
             return component;
+        }
+
+        // A screen of the given type that hides at once.
+        private sealed class Page : Screen
+        {
+            public ScreenType type;
+
+            public override ScreenType Type => type;
+
+            public override void Hide(bool remove)
+            {
+                base.Hide(remove);
+                Hided();
+            }
         }
 
         internal static T Field<T>(object target, string name) =>

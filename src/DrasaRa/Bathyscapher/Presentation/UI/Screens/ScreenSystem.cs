@@ -662,7 +662,8 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens
 				if (node != null)
 				{
 					var nextScreenShowed = false;
-					if (node == queue.Last)
+					var closingTop = node == queue.Last;
+					if (closingTop)
 					{
 						// The screen below is shown before the closing node is removed. ShowScreen
 						// then treats the closing screen as "previous" and calls Hide(false) on
@@ -679,10 +680,12 @@ namespace DrasaRa.Bathyscapher.Presentation.UI.Screens
 					queueRemoved = true;
 
 					// Ищем актуальный скрин для отображения
-					if (!nextScreenShowed)
+					// As in ShowScreen, a change under an open higher-queue screen is not reported.
+					if (!nextScreenShowed && closingTop)
 					{
 						var nextScreen = GetScreenFromLowerQueue(screen.QueueType);
-						onScreenChanged.OnNext(nextScreen);
+						if (!HasScreenInHigherQueues(screen.QueueType))
+							onScreenChanged.OnNext(nextScreen);
 						currentScreen = nextScreen;
 					}
 				}
