@@ -1,6 +1,7 @@
 // Stand-in for AppLovin's legacy Unity plugin (ads; no network here). A rewarded video loads at once and, when
-// shown, plays to the end: the plugin's events are sent on the next frame, as UnitySendMessage would, to the method
-// onAppLovinEventReceived(string) of the components on the listener GameObject named by SetUnityAdListener.
+// shown, plays to the end (unless a test sets ClosedEarly: then no reward is approved): the plugin's events are sent on
+// the next frame, as UnitySendMessage would, to the method onAppLovinEventReceived(string) of the components on the
+// listener GameObject named by SetUnityAdListener.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,6 +18,8 @@ public static class AppLovin
     private static bool loaded;
     private static Messenger messenger;
     private static Type[] listenerTypes;
+
+    public static bool ClosedEarly { get; set; }
 
     public static void InitializeSdk() { }
 
@@ -38,7 +41,10 @@ public static class AppLovin
             return;
         }
         loaded = false;
-        Send("DISPLAYEDREWARDED", "VIDEOBEGAN", "VIDEOSTOPPED", "REWARDAPPROVEDINFO", "HIDDENREWARDED");
+        if (ClosedEarly)
+            Send("DISPLAYEDREWARDED", "VIDEOBEGAN", "VIDEOSTOPPED", "HIDDENREWARDED");
+        else
+            Send("DISPLAYEDREWARDED", "VIDEOBEGAN", "VIDEOSTOPPED", "REWARDAPPROVEDINFO", "HIDDENREWARDED");
     }
 
     private static void Send(params string[] names)

@@ -10,6 +10,8 @@ using DrasaRa.Bathyscapher.Model.Gaming.Shop;
 using DrasaRa.Bathyscapher.Model.Gaming.Traveling;
 using DrasaRa.Bathyscapher.Model.Shoping;
 using TorroLor;
+using TorroLor.GameCore;
+using TorroLor.GameCore.Features.Ads;
 using UniRx;
 using UnityEngine;
 using Xunit;
@@ -201,6 +203,27 @@ namespace Bathyscapher.Tests
 
             Assert.True(watched);
             Assert.Equal(keys + chests.AdsPackKeysCount, shop.State.ChestKeys);
+
+            // An AppLovin ad closed before its reward was approved is skipped (the networks take turns at random).
+            var outcomes = new List<string>();
+            AppLovin.ClosedEarly = true;
+            try
+            {
+                for (var tries = 0; tries < 40 && !outcomes.Contains("applovin skipped"); tries++)
+                {
+                    string platform = null;
+                    var count = outcomes.Count;
+                    BBGC.Features.GetFeature<AdsFeature>().ShowRewarded(p => platform = p, p => outcomes.Add(p + " watched"),
+                        () => outcomes.Add(platform + " skipped"), (code, message) => outcomes.Add("failed"));
+                    Boot.RunUntil(() => outcomes.Count > count, 2f, false);
+                }
+            }
+            finally
+            {
+                AppLovin.ClosedEarly = false;
+            }
+            Assert.Contains("applovin skipped", outcomes);
+            Assert.DoesNotContain("applovin watched", outcomes);
         }
 
         // Licenses, crafts (for hard currency) and installs details of the first vessel as the Store's buttons do, up to

@@ -16,6 +16,8 @@ namespace TorroLor.Ads.ApplovinAds
         private       int loadAdsTryCount;
 
         [CanBeNull] private Block adsShowedBlock;
+        [CanBeNull] private Block adsSkippedBlock;
+        private bool rewardApproved;
 
         internal void Activate()
         {
@@ -25,7 +27,7 @@ namespace TorroLor.Ads.ApplovinAds
             Preload();
         }
 
-        internal void Show([NotNull] Block onSuccess)
+        internal void Show([NotNull] Block onSuccess, [NotNull] Block onSkip)
         {
             // If no ad is ready the call returns without invoking any callback.
             if (AppLovin.IsIncentInterstitialReady() == false)
@@ -34,6 +36,8 @@ namespace TorroLor.Ads.ApplovinAds
             }
 
             adsShowedBlock = onSuccess;
+            adsSkippedBlock = onSkip;
+            rewardApproved = false;
             AppLovin.ShowRewardedInterstitial();
         }
 
@@ -74,6 +78,10 @@ namespace TorroLor.Ads.ApplovinAds
             {
                 OnAdLoadFailed();
             }
+            else if (e.StartsWith("REWARDAPPROVEDINFO"))
+            {
+                rewardApproved = true;
+            }
             else if (string.Equals(e, "HIDDENREWARDED"))
             {
                 OnAdHidden();
@@ -96,11 +104,12 @@ namespace TorroLor.Ads.ApplovinAds
 
         private void OnAdHidden()
         {
-            // The next ad is requested before the reward callback runs; the stored callback is
-            // cleared so it fires once.
+            // The next ad is requested before the reward callback runs; the stored callbacks are
+            // cleared so one fires once. An ad closed before its reward was approved is a skip.
             Preload();
-            DelegateUtils.SafeInvoke(adsShowedBlock);
+            DelegateUtils.SafeInvoke(rewardApproved ? adsShowedBlock : adsSkippedBlock);
             adsShowedBlock = null;
+            adsSkippedBlock = null;
         }
     }
 }

@@ -45,8 +45,8 @@ namespace TorroLor.Ads.ApplovinAds
             }
             else
             {
-                // Skip and fail callbacks are not passed on; only success is reported.
-                processor.Show(onSuccess);
+                // The fail callback is not passed on; success or skip is reported when the ad hides.
+                processor.Show(onSuccess, onSkip);
             }
         }
 
