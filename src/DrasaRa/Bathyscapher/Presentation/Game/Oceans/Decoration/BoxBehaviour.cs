@@ -215,6 +215,8 @@ namespace DrasaRa.Bathyscapher.Presentation.Game.Oceans.Decoration
             if (sequence != null)
                 sequence.reset();
             sequence = null;
+            // The reset sequence never reaches its last step, so OnEnable can start a new loop.
+            loopAnimation = false;
         }
 
         private void OnEnable()

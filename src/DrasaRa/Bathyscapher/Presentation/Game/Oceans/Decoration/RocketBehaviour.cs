@@ -130,6 +130,8 @@ namespace DrasaRa.Bathyscapher.Presentation.Game.Oceans.Decoration
             }
 
             sequence = null;
+            // The reset sequence never reaches its last step, so OnEnable can start a new loop.
+            loopAnimation = false;
         }
 
         private void LateUpdate()
