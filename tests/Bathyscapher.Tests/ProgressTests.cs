@@ -182,8 +182,8 @@ namespace Bathyscapher.Tests
                 page.type = type;
                 return (Screen)page;
             }).ToArray();
-            typeof(ScreenPrefabHub).GetField("screens", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(hub, pages);
-            setup.GetType().GetField("hub", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(setup, hub);
+            Boot.Set(hub, "screens", pages);
+            Boot.Set(setup, "hub", hub);
             setup.gameObject.SetActive(true);
             var changer = Make<SceneChanger>(false);
             var screens = Make<ScreenSystem>();
